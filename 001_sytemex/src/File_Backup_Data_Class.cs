@@ -1,0 +1,98 @@
+  using System;
+using System.Collections;
+
+using System.Data.OleDb;
+using System.Data;
+using System.Data.OracleClient;
+using System.Data.SqlClient;
+
+using Microsoft.Win32;
+using System.Security.Cryptography;
+
+using System.Net.NetworkInformation;
+
+using System.Management;
+using System.ServiceProcess;
+
+
+public class File_Backup_Data_Class
+{
+    /// <summary>
+    /// Reader, adapter and data set fields are never assigned here; the read methods declare their
+    /// own locals of the same names, which shadow these.
+    /// </summary>
+    OleDbDataReader dr;
+    OleDbDataAdapter da;
+    DataSet ds;
+    OleDbCommand cmd;
+
+    string connnn = "";
+
+    public File_Backup_Data_Class(string _conn)
+    {
+        connnn = _conn;
+    }
+
+    public int ExecuteCommand(string sql)
+    {
+
+        OleDbConnection cccc = new OleDbConnection(connnn);
+        cccc.Close();
+        cccc.Open();
+
+        cmd = new OleDbCommand(sql, cccc);
+        // Zero means no timeout, so a long backup statement can block this call indefinitely.
+        cmd.CommandTimeout = 0;
+        int ia = cmd.ExecuteNonQuery();
+
+        cccc.Close();
+
+        return ia;
+    }
+
+    public string GetFieldValue(string Sql, string Field)
+    {
+
+        OleDbConnection CN = new OleDbConnection(connnn);
+        CN.Close();
+        CN.Open();
+
+        String Data = "";
+        System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
+        System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
+
+        // Returns an empty string when the query yields no rows; a database null also becomes an
+        // empty string.
+        if (dr.Read() == true)
+        {
+            // Lower-casing lets callers compare values without regard to case.
+            Data = dr[Field].ToString().ToLower();
+        }
+
+        CN.Close();
+
+        return Data;
+    }
+
+    public ArrayList GetFieldValueList(string Sql, string Field)
+    {
+        OleDbConnection CN = new OleDbConnection(connnn);
+        CN.Close();
+        CN.Open();
+
+        ArrayList Data = new ArrayList();
+
+        System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
+        System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
+
+        // An empty result gives an empty list, never null.
+        while (dr.Read() == true)
+        {
+            Data.Add(dr[Field].ToString().ToLower());
+        }
+
+        CN.Close();
+
+        return Data;
+    }
+}
