@@ -28,23 +28,26 @@ public class sys_data_class
         conn.Open();
     }
 
-    public int ENQ(string sql)
+    public int ENQ(string sql, params object[] values)
     {
         conn.Close();
         conn.Open();
         cmd = new OleDbCommand(sql, conn);
+        foreach (object v in values) cmd.Parameters.AddWithValue("?", v);
         cmd.CommandTimeout = 0;
         int i = cmd.ExecuteNonQuery();
         conn.Close();
         return (i);
     }
 
-    public string GetFieldValue(string Sql, string Field)
+    public string GetFieldValue(string Sql, string Field, params object[] values)
     {
         conn.Close();
         conn.Open();
         string Result = "";
-        dr = new OleDbCommand(Sql, conn).ExecuteReader();
+        cmd = new OleDbCommand(Sql, conn);
+        foreach (object v in values) cmd.Parameters.AddWithValue("?", v);
+        dr = cmd.ExecuteReader();
         if (dr.Read())
         {
             Result = dr[Field].ToString().ToLower();

@@ -65,7 +65,7 @@ namespace threadt.File_Backup_Class
                 //对端命令操作进行过滤................
                 if (_title.Trim() != "noset")
                 {
-                    if (_title.Trim().IndexOf("ren") >= 0)
+                    if (_title.Trim().IndexOf("ren,") == 0)
                     {
                         string from_path = _title.Trim().Substring(4, _title.Trim().IndexOf(",", 4) - 4);
                         string to_path = _title.Trim().Substring(_title.Trim().LastIndexOf(",") + 1, _title.Trim().Length - _title.Trim().LastIndexOf(",") - 1);
@@ -78,12 +78,12 @@ namespace threadt.File_Backup_Class
                             catch { }
                         }
                     }
-                    if (_title.Trim().IndexOf("cir") >= 0)
+                    if (_title.Trim().IndexOf("cir,") == 0)
                     {
                         string dir = _title.Trim().Replace("cir,", "");
                         Directory.CreateDirectory(dir);
                     }
-                    if (_title.Trim().IndexOf("rir") >= 0)
+                    if (_title.Trim().IndexOf("rir,") == 0)
                     {
                         string path1 = _title.Trim().Substring(4, _title.Trim().IndexOf(",", 4) - 4);
                         string path2 = _title.Trim().Substring(_title.Trim().LastIndexOf(",") + 1, _title.Trim().Length - _title.Trim().LastIndexOf(",") - 1);

@@ -225,7 +225,7 @@ namespace threadt.File_Del_Copy
                             {
                                 // Only the first subfolder is restored, into p under its own name.
                                 // Any other subfolders are deleted along with the backup folder.
-                                string  g_path = g[0].ToString().Substring(g[0].ToString().LastIndexOf("\\") + 1);
+                                string  g_path = Path.GetFileName(g[0].ToString());
 
                                 copydir(g[0].ToString(), p + "\\" + g_path);
 

@@ -1,0 +1,61 @@
+using System;
+using System.Configuration;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace threadt
+{
+    /// <summary>
+    /// The standby server's start: listens on the configured port and hands each connection to
+    /// MyTask.Worker on a thread of its own.
+    /// </summary>
+    public class tasklisten
+    {
+        public static string tmp_path = ConfigurationManager.AppSettings["tmp_path"] ?? "";
+
+        static void Main(string[] args)
+        {
+            set_culture();
+            if (tmp_path != "") System.IO.Directory.CreateDirectory(tmp_path);
+            TcpListener listener = start(IPAddress.Parse(ConfigurationManager.AppSettings["listen_ip"]), Convert.ToInt32(ConfigurationManager.AppSettings["port"]));
+            Public_Function.write_log("listening on " + listener.LocalEndpoint);
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        public static TcpListener start(IPAddress ip, int port)
+        {
+            TcpListener listener = new TcpListener(ip, port);
+            listener.Start();
+            Thread accept = new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); }
+                    catch (Exception) { return; }
+                    new Thread(new ThreadStart(new MyTask(client).Worker)) { IsBackground = true }.Start();
+                }
+            });
+            accept.IsBackground = true;
+            accept.Start();
+            return listener;
+        }
+
+        /// <summary>
+        /// Both programs write DateTime.Now.ToString() into names and SQL and expect the Chinese
+        /// Windows format of their time: yyyy-M-d H:mm:ss.
+        /// </summary>
+        public static void set_culture()
+        {
+            CultureInfo c = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            c.DateTimeFormat.DateSeparator = "-";
+            c.DateTimeFormat.ShortDatePattern = "yyyy-M-d";
+            c.DateTimeFormat.LongTimePattern = "H:mm:ss";
+            c.DateTimeFormat.ShortTimePattern = "H:mm";
+            CultureInfo.DefaultThreadCurrentCulture = c;
+            Thread.CurrentThread.CurrentCulture = c;
+        }
+    }
+}
