@@ -212,5 +212,15 @@ namespace tests
             Wire.Tell("[file_backup][file_backup_restore]/no/such/file");
             Assert.Equal("true", Wire.Ask("[Dir_exist_check]" + Path.GetTempPath()));
         }
+    
+        [Fact]
+        public void Database_state_is_kept_per_database_and_address()
+        {
+            Assert.Equal("ok", Wire.Ask("[set_dbs_remote_state]a,b[*]127.0.0.1"));
+            Assert.Equal("1", Wire.Ask("[get_dbs_remote_state]a,b[*]127.0.0.1"));
+            Assert.Equal("1", Wire.Ask("[get_dbs_remote_state]b[*]127.0.0.1"));
+            Assert.Equal("0", Wire.Ask("[get_dbs_remote_state]a,never[*]127.0.0.1"));
+            Assert.Equal("0", Wire.Ask("[get_dbs_remote_state]a[*]127.0.0.2"));
+        }
     }
 }

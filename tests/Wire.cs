@@ -22,6 +22,7 @@ namespace tests
                     if (port == 0)
                     {
                         threadt.tasklisten.set_culture();
+                        threadt.tasklisten.open_state(System.IO.Path.GetTempFileName());
                         TcpListener l = threadt.tasklisten.start(IPAddress.Loopback, 0);
                         port = ((IPEndPoint)l.LocalEndpoint).Port;
                     }

@@ -19,6 +19,7 @@ namespace threadt
         {
             set_culture();
             if (tmp_path != "") System.IO.Directory.CreateDirectory(tmp_path);
+            open_state(System.Windows.Forms.Application.StartupPath + "\\sys_data.mdb");
             TcpListener listener = start(IPAddress.Parse(ConfigurationManager.AppSettings["listen_ip"]), Convert.ToInt32(ConfigurationManager.AppSettings["port"]));
             Public_Function.write_log("listening on " + listener.LocalEndpoint);
             Thread.Sleep(Timeout.Infinite);
@@ -41,6 +42,14 @@ namespace threadt
             accept.IsBackground = true;
             accept.Start();
             return listener;
+        }
+
+        /// <summary>The standby's own state (which databases are mirrored from where).</summary>
+        public static void open_state(string mdb_file)
+        {
+            sys_data_class.connnn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + mdb_file;
+            try { new sys_data_class().ENQ("create table dbs_state(dbname varchar(255), ip varchar(50), sync_time varchar(50))"); }
+            catch (Exception) { }
         }
 
         /// <summary>
