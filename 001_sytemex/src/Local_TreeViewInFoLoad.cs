@@ -72,8 +72,8 @@ using System.Windows.Forms;
                                 dg2.Rows[index].Cells[2].Value = driveinfo.DriveFormat.ToString();
                                 // Used space is derived as total minus free, e.g. 500 GB total
                                 // with 120 GB free shows 380 GB used.
-                                dg2.Rows[index].Cells[3].Value = public_class._size((driveinfo.TotalSize - driveinfo.TotalFreeSpace).ToString());
-                                dg2.Rows[index].Cells[4].Value = public_class._size(driveinfo.TotalFreeSpace.ToString());
+                                dg2.Rows[index].Cells[3].Value = threadt.MyTask._size((driveinfo.TotalSize - driveinfo.TotalFreeSpace).ToString());
+                                dg2.Rows[index].Cells[4].Value = threadt.MyTask._size(driveinfo.TotalFreeSpace.ToString());
                                 index = index + 1;
 
                                 if (driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("removable") >= 0)

@@ -303,13 +303,13 @@ namespace sytemex
                     }
                     catch
                     { }
-                    ArrayList _delbackArray = DbHelper.read_log_all(System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
+                    ArrayList _delbackArray = threadt.File_Del_Copy.File_Oper_Class.read_log_all(System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
                     for (int j = 0; j < _delbackArray.Count; j++)
                     {
                         if (_delbackArray[j].ToString().IndexOf(remotepath + "\\" + files_list[i].ToString().Substring(  files_list[i].ToString().LastIndexOf("\\") +1)) >= 0)
                         {//如果包含此文件夹
                             DbHelper.insert_m(_delbackArray[j].ToString(), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback_tmp.log");
-                            DbHelper.del(_delbackArray[j].ToString(), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
+                            threadt.File_Del_Copy.File_Oper_Class.del(_delbackArray[j].ToString(), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
                         }
                     }
 
@@ -377,7 +377,7 @@ namespace sytemex
                             files_md5_remote = tran_client.Get_REG(remoteip.Trim(), remoteport.Trim(), "[Get_File_Md5]" + remote_filename);
                             if (files_md5_remote != "false")
                             {//如果不为false，说明监控端发送了md5码，可以进行比对
-                                files_md5_local = DbHelper.Get_FileMD5(f);
+                                files_md5_local = Get_FileMD5(f);
 
                                 if (files_md5_remote.Trim() != files_md5_local.Trim())
                                 {//同时跟现在文件的md5码相比较，如果不相同，就进行文件发送
@@ -492,7 +492,7 @@ namespace sytemex
         {
             // The local path is mapped to its remote form before it is appended, so that it can be
             // matched against remotepath later.
-            DbHelper.write_del_f(replacestr(e.FullPath.ToString().Trim(), files_list, remotepath), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
+            write_del_f(replacestr(e.FullPath.ToString().Trim(), files_list, remotepath), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
         }
         private string replacestr(string f,ArrayList al, string remotepath)
         {

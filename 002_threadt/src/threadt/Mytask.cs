@@ -365,7 +365,7 @@ namespace threadt
         #endregion
 
         #region 容量转化
-        public string _size(String s)
+        public static string _size(String s)
         {
             double db = System.Convert.ToDouble(s);
             double d = 0;

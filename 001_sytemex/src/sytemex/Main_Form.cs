@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace sytemex
+{
+    /// <summary>The main window: a tree of screens on the left, the chosen screen inside on the right.</summary>
+    public class Main_Form : Form
+    {
+        private TreeView tree_menu = new TreeView();
+        private Panel panel_screen = new Panel();
+        private Dictionary<string, Func<Form>> screens = new Dictionary<string, Func<Form>>();
+
+        public Main_Form()
+        {
+            this.Name = "Main_Form";
+            this.Text = "备份与同步 - " + DbHelper._username;
+            this.ClientSize = new System.Drawing.Size(1100, 700);
+            this.StartPosition = FormStartPosition.CenterScreen;
+            tree_menu.Name = "tree_menu";
+            tree_menu.Dock = DockStyle.Left;
+            tree_menu.Width = 180;
+            panel_screen.Name = "panel_screen";
+            panel_screen.Dock = DockStyle.Fill;
+            this.Controls.Add(panel_screen);
+            this.Controls.Add(tree_menu);
+            tree_menu.AfterSelect += delegate (object s, TreeViewEventArgs e)
+            {
+                if (screens.ContainsKey(e.Node.Text)) open_screen(screens[e.Node.Text]());
+            };
+            tree_menu.ExpandAll();
+        }
+
+        private void add_screen(string group, string text, Func<Form> create)
+        {
+            TreeNode parent = null;
+            foreach (TreeNode n in tree_menu.Nodes) if (n.Text == group) parent = n;
+            if (parent == null) parent = tree_menu.Nodes.Add(group);
+            parent.Nodes.Add(text);
+            screens[text] = create;
+        }
+
+        /// <summary>Shows the screen inside the window in place of the one shown before.</summary>
+        public void open_screen(Form screen)
+        {
+            foreach (Control c in panel_screen.Controls) ((Form)c).Close();
+            panel_screen.Controls.Clear();
+            screen.TopLevel = false;
+            screen.FormBorderStyle = FormBorderStyle.None;
+            screen.Dock = DockStyle.Fill;
+            panel_screen.Controls.Add(screen);
+            screen.Show();
+        }
+    }
+}
