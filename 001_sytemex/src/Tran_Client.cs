@@ -29,7 +29,7 @@ public class Tran_Client
         return Encoding.UTF32.GetString(buff, 0, readsize);
     }
 
-    /// <summary>Sends a file as remote_file (path, ack, size, ack, data, ack).</summary>
+    /// <summary>Sends a file as remote_file (path, ack, size, ack, data, ack) and waits for the standby to finish with it.</summary>
     public bool Send_dbs_file(string local_file, string remote_file, string ip, string port, string command)
     {
         try
@@ -50,6 +50,8 @@ public class Tran_Client
                         nc.Client.Send(buff, readsize, SocketFlags.None);
                     if (sss.Read(buff_back, 0, 1) != 1) return false;
                 }
+                // The standby closes the connection once it has done with the file.
+                while (sss.Read(buff_back, 0, 1) > 0) { }
                 return true;
             }
         }

@@ -28,6 +28,8 @@ namespace sytemex
             {
                 if (screens.ContainsKey(e.Node.Text)) open_screen(screens[e.Node.Text]());
             };
+            add_screen("系统设置", "服务器管理", () => new ServerForm());
+            add_screen("任务管理", "文件同步", () => new File_Sync_Work_Form());
             tree_menu.ExpandAll();
         }
 

@@ -23,7 +23,7 @@ namespace threadt.Dabase_Class
         /// Receives one file (name, ack, size, ack, data, ack). flag 1: a full mirror "db.qm",
         /// restored over db with its two logical files moved beside it, left restoring; flag 2: a
         /// differential "dbz.qm", restored over it, left restoring; flags 3 and 4: a backup set,
-        /// only kept.
+        /// only kept. The connection closes (in MyTask) once the restore is done.
         /// </summary>
         public void get_dbs_file(TcpClient nc, NetworkStream sss, int flag, string mdf_name, string ldf_name)
         {
@@ -49,7 +49,6 @@ namespace threadt.Dabase_Class
                     }
                 }
                 if (file_size > 0) nc.Client.Send(buff_back);
-                nc.Close();
             }
             catch (Exception e)
             {
