@@ -3,7 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 
-/// <summary>Uploads and downloads files on a standby's FTP server (port: setting ftp_port, 21).</summary>
+/// <summary>Uploads and downloads files on a standby's FTP server (port: setting ftp_port).</summary>
 public class FtpUpDown
 {
     private string ftp_ip, ftp_user, ftp_psw;

@@ -181,7 +181,7 @@ using System.Windows.Forms;
                     {
                         // Stripping the label and parentheses turns "本地磁盘 (C:)" into "C:" plus the
                         // leading space, which the Trim below removes.
-                        parent_str = step.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/')+ "\\" + parent_str;
+                        parent_str = step.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/')+ (step.Text.EndsWith("/)") ? "/" : "\\") + parent_str;
                     }
                     else
                     {
@@ -209,8 +209,8 @@ using System.Windows.Forms;
             {
                 if (tn.Text.IndexOf("本地磁盘") >= 0 || tn.Text.IndexOf("可移动磁盘") >= 0)
                 {
-                    // A drive node expands straight from its label, e.g. "C:\".
-                    string path = tn.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/') + "\\";
+                    // A drive node expands straight from its label, e.g. "C:\" (or "/" for the root here).
+                    string path = tn.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/') + (tn.Text.EndsWith("/)") ? "/" : "\\");
                     Add_Node_Dir_File(tn, path,tv);
                 }
                 else

@@ -27,7 +27,6 @@ namespace sytemex
             this.ClientSize = new System.Drawing.Size(420, 460);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.combox_ip.SetBounds(10, 10, 400, 24);
-            this.combox_ip.DropDownStyle = ComboBoxStyle.DropDownList;
             this.treeView1.SetBounds(10, 40, 400, 370);
             this.treeView1.Name = "treeView1";
             this.but_ok.SetBounds(240, 420, 80, 28);
