@@ -25,7 +25,7 @@ namespace tests
             Assert.Equal(50, ids.Count);
             Assert.Equal("1", ids[0]);
             Assert.Equal("50", ids[49]);
-            Assert.Equal("/d/f7.txt", q.GetFieldValue("select fileinfo from filetable where id=7", "fileinfo"));
+            Assert.Equal("/d/F7.txt", q.GetFieldValue("select fileinfo from filetable where id=7", "fileinfo"));
             Assert.Equal("0", q.GetFieldValue("select operflag from filetable where id=7", "operflag"));
             q.ExecuteCommand("delete from filetable where id=1");
             Assert.Equal("2", q.GetFieldValueList("SELECT top 50 id  FROM filetable order by id ", "id")[0]);

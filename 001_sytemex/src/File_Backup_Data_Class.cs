@@ -65,8 +65,9 @@ public class File_Backup_Data_Class
         // empty string.
         if (dr.Read() == true)
         {
-            // Lower-casing lets callers compare values without regard to case.
-            Data = dr[Field].ToString().ToLower();
+            // Values come back as stored: the queued paths keep their case, which a
+            // case-sensitive file system needs.
+            Data = dr[Field].ToString();
         }
 
         CN.Close();

@@ -6,6 +6,7 @@ using System.Net;
 /// <summary>Uploads and downloads files on a standby's FTP server (port: setting ftp_port).</summary>
 public class FtpUpDown
 {
+    public static string ftp_port = ConfigurationManager.AppSettings["ftp_port"] ?? "21";
     private string ftp_ip, ftp_user, ftp_psw;
 
     public FtpUpDown(string ip, string user, string psw)
@@ -17,9 +18,8 @@ public class FtpUpDown
 
     private FtpWebRequest request(string ip, string remote_path, string method)
     {
-        string port = ConfigurationManager.AppSettings["ftp_port"] ?? "21";
         string path = remote_path.Replace('\\', '/').Trim('/');
-        FtpWebRequest r = (FtpWebRequest)WebRequest.Create("ftp://" + ip + ":" + port + "/" + path);
+        FtpWebRequest r = (FtpWebRequest)WebRequest.Create("ftp://" + ip + ":" + ftp_port + "/" + path);
         r.Credentials = new NetworkCredential(ftp_user, ftp_psw);
         r.Method = method;
         r.UseBinary = true;

@@ -33,12 +33,18 @@ namespace sytemex
             but_ok.Click += new EventHandler(but_ok_Click);
         }
 
+        /// <summary>The stored user name when the password fits, else "".</summary>
+        public static string check_login(string user, string psw)
+        {
+            return new local().GetFieldValue("select username from user_table where username=@p0 and psw=@p1", "username", user, psw);
+        }
+
         private void but_ok_Click(object sender, EventArgs e)
         {
             string user = "";
             try
             {
-                user = new local().GetFieldValue("select username from user_table where username=@p0 and psw=@p1", "username", txt_user.Text.Trim(), txt_psw.Text);
+                user = check_login(txt_user.Text.Trim(), txt_psw.Text);
             }
             catch (Exception ex)
             {

@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>The main program's login, shared helpers and standby clients.</summary>
+    public class MainProgramTests
+    {
+        public MainProgramTests() { Stack.Sql(); }
+
+        static string port { get { return Wire.Port.ToString(); } }
+
+        public static string FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int p = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return p.ToString();
+        }
+
+        [Fact]
+        public void Login_lets_the_right_password_in_and_refuses_a_wrong_one()
+        {
+            Assert.Equal("admin", sytemex.Login_Form.check_login("admin", "admin"));
+            Assert.Equal("", sytemex.Login_Form.check_login("admin", "wrong"));
+            Assert.Equal("", sytemex.Login_Form.check_login("admin' --", "x"));
+        }
+
+        [Fact]
+        public void Remote_folders_are_browsed_on_the_standby()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "browse_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(d, "a", "deep"));
+            Tran_Client c = new Tran_Client();
+            Assert.Contains(c.Get_List("127.0.0.1", port, "[get_driver]").ToArray(), o => o.ToString().StartsWith("/[type]"));
+            Assert.Equal(new object[] { Path.Combine(d, "a") + "[exists_dir_o]" }, c.Get_List("127.0.0.1", port, "[get_path_dir]" + d).ToArray());
+        }
+
+        [Fact]
+        public void Tran_client_calls_answer_and_say_no_when_nothing_listens()
+        {
+            Tran_Client c = new Tran_Client();
+            string d = Path.Combine(Path.GetTempPath(), "tc_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(d);
+            File.WriteAllText(Path.Combine(d, "f.txt"), "abc");
+            Assert.Equal("ok", c.Send_Test("127.0.0.1", port, "[Send_test]"));
+            Assert.Equal("true", c.Get_REG("127.0.0.1", port, "[File_exist_check]" + d + "/f.txt"));
+            Assert.Equal("ok", c.Send_TXT_Info("127.0.0.1", port, "[set_dbs_remote_state]x[*]127.0.0.9"));
+            Assert.True(c.Send_dbs_file(Path.Combine(d, "f.txt"), d + "/g.txt", "127.0.0.1", port, "[file_sync_oper]noset"));
+            Assert.Equal("abc", File.ReadAllText(Path.Combine(d, "g.txt")));
+
+            string closed = FreePort();
+            Assert.Equal("no", c.Send_Test("127.0.0.1", closed, "[Send_test]"));
+            Assert.Equal("no", c.Send_TXT_Info("127.0.0.1", closed, "[get_dbs_remote_state]x[*]y"));
+            Assert.Equal("false", c.Get_REG("127.0.0.1", closed, "[Get_File_Md5]/x"));
+            Assert.False(c.Send_dbs_file(Path.Combine(d, "f.txt"), "/x", "127.0.0.1", closed, "[oracle_backup]"));
+            Assert.False(c.Send_dbs_file(Path.Combine(d, "missing.txt"), "/x", "127.0.0.1", port, "[oracle_backup]"));
+        }
+
+        [Fact]
+        public void Helpers_read_the_stored_forms()
+        {
+            DbHelper h = new DbHelper();
+            Assert.Equal(new object[] { "C:\\a", "/b" }, h.get_dbs("C:\\a[***]/b[***]").ToArray());
+            Assert.Equal("30000", h.time_result("30秒"));
+            Assert.Equal("600000", h.time_result("10分钟"));
+            Assert.Equal("7200000", h.time_result("2小时"));
+            Assert.Equal("86400000", h.time_result("1天"));
+            Assert.Equal("300000", h.time_result("5"));
+
+            string f = Path.Combine(Path.GetTempPath(), "once_" + Guid.NewGuid().ToString("N"), "backupdir.log");
+            DbHelper.write_addoredit_f(f, "/r/a");
+            DbHelper.write_addoredit_f(f, "/r/b");
+            DbHelper.write_addoredit_f(f, "/r/a");
+            Assert.Equal(new object[] { "/r/a", "/r/b" }, DbHelper.read_all(f).ToArray());
+
+            File_Sync_Client_Class s = new File_Sync_Client_Class();
+            ArrayList roots = new ArrayList { "/data/One", "/data/two" };
+            Assert.Equal("/bak/x/A.txt", s.replace_str_lt("/data/one/x/A.txt", roots, "/bak"));
+            Assert.Equal("/bak/b.txt", s.replace_str_lt("/data/two/b.txt", roots, "/bak"));
+        }
+
+        [Fact]
+        public void Servers_of_ServerT_fill_the_grid_and_tree()
+        {
+            local l = new local();
+            string ip = "127.0.3." + new Random().Next(1, 250);
+            l.ENQ("delete from ServerT where serverip=@p0", ip);
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,@p1,@p2,@p3)", new Random().Next(1000, 100000), ip, "8001", "备机");
+            DataGridView dg = new DataGridView { AllowUserToAddRows = false };
+            dg.Columns.Add("a", "a"); dg.Columns.Add("b", "b"); dg.Columns.Add("c", "c");
+            TreeView tv = new TreeView();
+            new DbHelper().Load_dg_tv1(dg, tv);
+            bool found = false;
+            foreach (DataGridViewRow r in dg.Rows)
+                if (r.Cells[0].Value.ToString() == ip) { found = true; Assert.Equal("8001", r.Cells[1].Value); Assert.Equal("备机", r.Cells[2].Value); }
+            Assert.True(found);
+            Assert.Equal(dg.Rows.Count, tv.Nodes[0].Nodes.Count);
+        }
+
+        [Fact]
+        public void Ftp_check_file_goes_up_and_comes_back()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ftp_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "bak"));
+            FtpUpDown.ftp_port = FreePort();
+            Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + FtpUpDown.ftp_port + " -w -d " + root + " -u u1 -P p1") { UseShellExecute = false, RedirectStandardError = true });
+            try
+            {
+                string local_file = Path.Combine(Path.GetTempPath(), "check_" + Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(local_file, "0");
+                FtpUpDown f = new FtpUpDown("127.0.0.1", "u1", "p1");
+                bool up = false;
+                for (int i = 0; i < 50 && !up; i++) { up = f.Upload(local_file, "\\bak", "127.0.0.1"); if (!up) Thread.Sleep(100); }
+                Assert.True(up);
+                string back = Path.Combine(Path.GetTempPath(), "ftpback_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(back);
+                string status;
+                f.Download(back + "/", "\\bak\\" + Path.GetFileName(local_file), out status);
+                Assert.Equal("下载成功", status);
+                Assert.Equal("0", File.ReadAllText(Path.Combine(back, Path.GetFileName(local_file))));
+                new FtpUpDown("127.0.0.1", "u1", "wrong").Download(back + "/", "\\bak\\x.txt", out status);
+                Assert.NotEqual("下载成功", status);
+            }
+            finally { ftp.Kill(); }
+        }
+    }
+}
