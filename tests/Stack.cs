@@ -30,8 +30,7 @@ namespace tests
                 l.Start();
                 int port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
-                server = Run(exe, "--port " + port + " --data " + Data);
-                AppDomain.CurrentDomain.ProcessExit += delegate { try { server.Kill(); } catch { } };
+                server = Run(exe, "--port " + port + " --data " + Data + " --parent " + Process.GetCurrentProcess().Id);
                 local.conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=sytemex;User ID=sa;Password=sa;Pooling=false";
                 local.master_conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
                 for (int i = 0; i < 100; i++)

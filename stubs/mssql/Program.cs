@@ -2,6 +2,7 @@
 // Usage:
 //   mono mssql.exe --port N --data DIR                       serve TDS on 127.0.0.1:N, databases kept under DIR
 //   mono mssql.exe --data DIR --db NAME --script FILE.sql    run a T-SQL script into NAME (creating it), like sqlcmd
+//   --parent PID (with --port)                                 stop when that process has ended (tests)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,14 @@ namespace MssqlStub
                 return 2;
             }
             Console.OutputEncoding = new UTF8Encoding(false);
+            if (opt.ContainsKey("parent")) new Thread(() => WatchParent(int.Parse(opt["parent"]))) { IsBackground = true }.Start();
             return opt.ContainsKey("script") ? Script(new Engine(data, false), opt["db"], opt["script"]) : Serve(new Engine(data, true), int.Parse(opt["port"]));
+        }
+
+        static void WatchParent(int pid)
+        {
+            while (Directory.Exists("/proc/" + pid)) Thread.Sleep(1000);
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
 
         static int Serve(Engine engine, int port)
