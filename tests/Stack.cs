@@ -25,6 +25,7 @@ namespace tests
                 Data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(Data);
                 string exe = Path.Combine(Repo, "stubs", "mssql", "bin", "Debug", "mssql.exe");
+                if (!File.Exists(exe)) throw new FileNotFoundException("the SQL Server stand-in is not built", exe);
                 Run(exe, "--data " + Data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
                 TcpListener l = new TcpListener(IPAddress.Loopback, 0);
                 l.Start();
