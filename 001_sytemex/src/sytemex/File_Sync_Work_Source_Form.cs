@@ -54,7 +54,7 @@ namespace sytemex
         }
 
         /// <summary>The checked folders, each once: a checked folder stands for all below it.</summary>
-        private static void checked_paths(TreeNodeCollection nodes, ArrayList result)
+        internal static void checked_paths(TreeNodeCollection nodes, ArrayList result)
         {
             foreach (TreeNode n in nodes)
             {

@@ -263,14 +263,14 @@ namespace sytemex
                 // keeps its leading backslash), plus the current time with ':' turned into ';',
                 // because colons are not allowed in Windows folder names. For example, a time part
                 // "12:30:05" becomes "12;30;05".
-                remotepath_time = remotepath + files_list[i].ToString().Substring(files_list[i].ToString().LastIndexOf("\\")) + System.DateTime.Now.ToString().Replace(":", ";");
+                remotepath_time = remotepath + files_list[i].ToString().Substring(files_list[i].ToString().LastIndexOf(Path.DirectorySeparatorChar)) + System.DateTime.Now.ToString().Replace(":", ";");
                 // The flag is reset for each root folder. It turns true only if something from
                 // this root was sent, and only then is the destination recorded.
                 check_write_bo = false;
                 // The parent of the root is passed as the strip prefix, so relative paths keep the
                 // root folder name. For example, "C:\data\docs\a.txt" minus "C:\data" gives
                 // "\docs\a.txt".
-                zlDirSearch(files_list[i].ToString(), files_list[i].ToString().Substring(0, files_list[i].ToString().LastIndexOf("\\")));
+                zlDirSearch(files_list[i].ToString(), files_list[i].ToString().Substring(0, files_list[i].ToString().LastIndexOf(Path.DirectorySeparatorChar)));
                 if (check_write_bo)
                 {
                     string remote_path_str = "";
@@ -306,7 +306,7 @@ namespace sytemex
                     ArrayList _delbackArray = threadt.File_Del_Copy.File_Oper_Class.read_log_all(System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
                     for (int j = 0; j < _delbackArray.Count; j++)
                     {
-                        if (_delbackArray[j].ToString().IndexOf(remotepath + "\\" + files_list[i].ToString().Substring(  files_list[i].ToString().LastIndexOf("\\") +1)) >= 0)
+                        if (_delbackArray[j].ToString().IndexOf(remotepath + "\\" + files_list[i].ToString().Substring(  files_list[i].ToString().LastIndexOf(Path.DirectorySeparatorChar) +1)) >= 0)
                         {//如果包含此文件夹
                             DbHelper.insert_m(_delbackArray[j].ToString(), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback_tmp.log");
                             threadt.File_Del_Copy.File_Oper_Class.del(_delbackArray[j].ToString(), System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\delback.log");
@@ -369,6 +369,7 @@ namespace sytemex
                         {//如果返回false，说明备机不存在此文件允许发送
                             check_write_bo = true;//发送成功
                             file_s_client.send_file_info(f.Trim(), path_file, remoteip.Trim(), remoteport.Trim(), "[file_sync_oper]noset");
+                            record(path_file, 2);
 
                         }
                         else
@@ -383,6 +384,7 @@ namespace sytemex
                                 {//同时跟现在文件的md5码相比较，如果不相同，就进行文件发送
                                     check_write_bo = true;//发送成功
                                     file_s_client.send_file_info(f.Trim(), path_file, remoteip.Trim(), remoteport.Trim(), "[file_sync_oper]noset");
+                                    record(path_file, 2);
                                 }
                             }
                         }
@@ -392,6 +394,7 @@ namespace sytemex
                     {//备机发送文件
                         check_write_bo = true;//发送成功
                         file_s_client.send_file_info(f.Trim(), file, remoteip.Trim(), remoteport.Trim(), "[file_sync_oper]noset");
+                        record(file, 2);
                     }
 
 
@@ -413,12 +416,14 @@ namespace sytemex
                         {//如果返回false，说明备机不存在此路径，允许发送
                             check_write_bo = true;//发送成功
                             file_s_client.send_file_info(d.Trim(), path_d.Trim(), remoteip.Trim(), remoteport.Trim(), "[file_sync_oper]cir," + path_d.Trim());
+                            record(path_d.Trim(), 1);
                         }
                     }
                     else
                     {
                         check_write_bo = true;//发送成功
                         file_s_client.send_file_info(d.Trim(), dir.Trim(), remoteip.Trim(), remoteport.Trim(), "[file_sync_oper]cir," + dir.Trim());
+                        record(dir.Trim(), 1);
                     }
 
                     zlDirSearch(d, path);
@@ -435,6 +440,22 @@ namespace sytemex
         /// <summary>
         /// 检查备机是否存在此文件,存在的话返回存在的路径，不存在返回false
         /// </summary>
+        /// <summary>
+        /// Records a copy sent to the standby in filetable_&lt;task&gt;, by its path below remotepath,
+        /// for the data management screen.
+        /// </summary>
+        private void record(string remote_path, int file_or_dir)
+        {
+            try
+            {
+                work_local.ENQ("insert into [filetable_" + _workname.Replace("]", "]]") + "](fileinfo,FileorDir) values(@p0,@p1)", remote_path.Substring(remotepath.Length), file_or_dir);
+            }
+            catch (Exception e)
+            {
+                DbHelper.write_log(e.Message);
+            }
+        }
+
         private string remote_exist_filepath(string _file, string flag)
         {
             string str = "false";
@@ -504,7 +525,7 @@ namespace sytemex
                 // root matches, "" is returned.
                 if (f.IndexOf(al[i].ToString()) >= 0)
                 { 
-                    str=f.Replace(al[i].ToString(),remotepath+"\\"+al[i].ToString().Substring(  al[i].ToString().LastIndexOf("\\") +1));
+                    str=f.Replace(al[i].ToString(),remotepath+"\\"+al[i].ToString().Substring(  al[i].ToString().LastIndexOf(Path.DirectorySeparatorChar) +1));
                     break; 
                 }
             }

@@ -107,6 +107,7 @@ namespace threadt.File_Backup_Class
                     //------------------------------------
                     string filename = para_file_name;
                     if (File.Exists(filename)) File.Delete(filename);
+                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
                     //新建............................
                     FileStream fs = new FileStream(filename, FileMode.CreateNew, FileAccess.Write);
                     BinaryWriter r = new BinaryWriter(fs);
