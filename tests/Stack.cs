@@ -42,6 +42,56 @@ namespace tests
             }
         }
 
+        /// <summary>Starts a SQL Server stand-in on a free port with a fresh data folder; its port.</summary>
+        public static int NewSqlServer(string data)
+        {
+            Directory.CreateDirectory(data);
+            string exe = Path.Combine(Repo, "stubs", "mssql", "bin", "Debug", "mssql.exe");
+            if (!File.Exists(exe)) throw new FileNotFoundException("the SQL Server stand-in is not built", exe);
+            int port = FreePort();
+            Run(exe, "--port " + port + " --data " + data + " --parent " + Process.GetCurrentProcess().Id);
+            return port;
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static string standby_sql;
+
+        /// <summary>
+        /// A standby of its own, as the README starts one, on 127.0.0.2 with its own SQL Server
+        /// stand-in (so that a mirror does not land on the sender's databases); its connection string.
+        /// </summary>
+        public static string Standby(out int port)
+        {
+            lock (gate)
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "standby2_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_threadt", "bin", "Debug")))
+                    File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+                int sql = NewSqlServer(Path.Combine(dir, "sql"));
+                standby_sql = "Data Source=127.0.0.1," + sql + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
+                port = FreePort();
+                File.WriteAllText(Path.Combine(dir, "threadt.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
+                    + "<add key=\"listen_ip\" value=\"127.0.0.2\"/><add key=\"port\" value=\"" + port + "\"/><add key=\"tmp_path\" value=\"" + Path.Combine(dir, "tmp") + "\"/>"
+                    + "</appSettings><connectionStrings><add name=\"local\" connectionString=\"" + standby_sql + "\"/><add name=\"master\" connectionString=\"" + standby_sql + "\"/></connectionStrings></configuration>");
+                // Bounded in time, as it has no way to see the tests end.
+                ProcessStartInfo start = new ProcessStartInfo("timeout", "600 mono " + Path.Combine(dir, "threadt.exe")) { UseShellExecute = false, WorkingDirectory = dir };
+                start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                Process.Start(start);
+                for (int i = 0; i < 100 && new Tran_Client().Send_Test("127.0.0.2", port.ToString(), "[Send_test]") != "ok"; i++)
+                    System.Threading.Thread.Sleep(100);
+                return standby_sql;
+            }
+        }
+
         public static Process Run(string exe, string args)
         {
             ProcessStartInfo p = new ProcessStartInfo("mono", exe + " " + args);

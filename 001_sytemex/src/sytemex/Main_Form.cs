@@ -31,6 +31,7 @@ namespace sytemex
             add_screen("系统设置", "服务器管理", () => new ServerForm());
             add_screen("任务管理", "文件同步", () => new File_Sync_Work_Form());
             add_screen("任务管理", "文件备份", () => new File_Backup_Work_Form());
+            add_screen("任务管理", "数据库同步", () => new Db_Sync_Work_Form());
             add_screen("数据管理", "文件备份数据", () => new File_Backup_Manage_Form());
             tree_menu.ExpandAll();
         }
