@@ -22,6 +22,7 @@ namespace tests
             lock (gate)
             {
                 if (server != null) return;
+                threadt.tasklisten.set_culture();
                 Data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(Data);
                 string exe = Path.Combine(Repo, "stubs", "mssql", "bin", "Debug", "mssql.exe");

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>A database backup task run by Work_dbs_Backup_Class against a standby with its own SQL Server.</summary>
+    public class DbBackupTests
+    {
+        public DbBackupTests() { Stack.Sql(); }
+
+        static bool WaitFor(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10; i++) { try { if (done()) return true; } catch (Exception) { } Thread.Sleep(100); }
+            return done();
+        }
+
+        [Fact]
+        public void Full_backup_then_the_closing_log_backup_reach_the_standby_and_are_recorded()
+        {
+            int port;
+            Stack.Standby(out port);
+            local l = new local();
+            string db = "bak" + Guid.NewGuid().ToString("N").Substring(0, 6), name = "w" + db;
+            l.ENQCC("create database " + db);
+            l.ENQCC("create table [" + db + "].dbo.t(id int identity(1,1), v varchar(20))");
+            string here = Path.Combine(Path.GetTempPath(), db + "_local"), there = Path.Combine(Path.GetTempPath(), db + "_remote");
+            Directory.CreateDirectory(here);
+            l.ENQ("delete from ServerT where serverip='127.0.0.2'");
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.2',@p1,'备机')", new Random().Next(100000, 900000), port.ToString());
+            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time) values(@p0,@p1,'数据库备份','127.0.0.2',@p2,@p3,'增量','30秒')", name, db + "[***]", here, there);
+            l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '')");
+            // The task starts once the standby has the databases' state, as a sync task leaves it.
+            string ip = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
+            Assert.Equal("ok", new Tran_Client().Send_TXT_Info("127.0.0.2", port.ToString(), "[set_dbs_remote_state]" + db + "[*]" + ip));
+
+            Thread t = new Thread(new sytemex.Work_dbs_Backup_Class(name, db + "[***]").sync_work) { IsBackground = true };
+            t.Start();
+            try
+            {
+                Assert.True(WaitFor(() => l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname") != "", 30));
+                string full = l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname");
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(there, full)), 10));
+                Assert.Equal(db, l.GetFieldValue("select f_mdf from [backtable_" + name + "] where flag=1", "f_mdf"));
+                l.ENQCC("insert into [" + db + "].dbo.t(v) values('later')");
+            }
+            finally { sytemex.Work_dbs_Backup_Class.work_brak_str += name + "[***]"; }
+            new sytemex.Work_dbs_Backup_Class(name, db + "[***]").thread_close();
+            string log = l.GetFieldValue("select backname from [backtable_" + name + "] where flag=2", "backname");
+            Assert.StartsWith(db + "log", log);
+            Assert.True(File.Exists(Path.Combine(there, log)));
+            // The task sees the stop once its current wait of one period is over.
+            Assert.True(t.Join(75000));
+        }
+    }
+}
