@@ -31,7 +31,7 @@ namespace tests
             l.ENQ("delete from ServerT where serverip='127.0.0.2'");
             l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.2',@p1,'备机')", new Random().Next(100000, 900000), port.ToString());
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time) values(@p0,@p1,'数据库备份','127.0.0.2',@p2,@p3,'增量','30秒')", name, db + "[***]", here, there);
-            l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '')");
+            l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
             // The task starts once the standby has the databases' state, as a sync task leaves it.
             string ip = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
             Assert.Equal("ok", new Tran_Client().Send_TXT_Info("127.0.0.2", port.ToString(), "[set_dbs_remote_state]" + db + "[*]" + ip));

@@ -540,6 +540,8 @@ namespace sytemex
 			this.combox_work.Size = new System.Drawing.Size(231, 20);
 			this.combox_work.TabIndex = 5;
 			this.combox_work.TextChanged += new System.EventHandler(this.combox_work_TextChanged);
+			// Mono raises no TextChanged when a drop-down list changes its selection.
+			this.combox_work.SelectedIndexChanged += new System.EventHandler(this.combox_work_TextChanged);
 			// 
 			// label10
 			// 

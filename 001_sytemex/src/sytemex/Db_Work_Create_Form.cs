@@ -126,7 +126,7 @@ namespace sytemex
             {
                 l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,remoteip,local_tmp,remote_tmp,work_memo,backup_type,backup_time,work_type,create_user) values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9)", values);
                 if (backup)
-                    l.ENQ("create table [backtable_" + name.Replace("]", "]]") + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '')");
+                    l.ENQ("create table [backtable_" + name.Replace("]", "]]") + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
                 DbHelper.add_log(work_type, "新建任务" + name);
             }
             else
