@@ -6,7 +6,7 @@
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
-export PATH="$PWD/stubs/bin:$PATH"
+export PATH="$PWD/stubs:$PATH"
 DATA="${SYTEMEX_DATA:-$HOME/.sytemex}"
 mkdir -p "$DATA/ftp"
 dotnet build all.slnx -v q -nologo >/dev/null

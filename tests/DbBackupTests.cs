@@ -21,20 +21,20 @@ namespace tests
         public void Full_backup_then_the_closing_log_backup_reach_the_standby_and_are_recorded()
         {
             int port;
-            Stack.Standby(out port);
+            Stack.Standby("127.0.0.3", out port);
             local l = new local();
             string db = "bak" + Guid.NewGuid().ToString("N").Substring(0, 6), name = "w" + db;
             l.ENQCC("create database " + db);
             l.ENQCC("create table [" + db + "].dbo.t(id int identity(1,1), v varchar(20))");
             string here = Path.Combine(Path.GetTempPath(), db + "_local"), there = Path.Combine(Path.GetTempPath(), db + "_remote");
             Directory.CreateDirectory(here);
-            l.ENQ("delete from ServerT where serverip='127.0.0.2'");
-            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.2',@p1,'备机')", new Random().Next(100000, 900000), port.ToString());
-            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time) values(@p0,@p1,'数据库备份','127.0.0.2',@p2,@p3,'增量','30秒')", name, db + "[***]", here, there);
+            l.ENQ("delete from ServerT where serverip='127.0.0.3'");
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.3',@p1,'备机')", new Random().Next(100000, 900000), port.ToString());
+            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time) values(@p0,@p1,'数据库备份','127.0.0.3',@p2,@p3,'增量','30秒')", name, db + "[***]", here, there);
             l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
             // The task starts once the standby has the databases' state, as a sync task leaves it.
             string ip = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
-            Assert.Equal("ok", new Tran_Client().Send_TXT_Info("127.0.0.2", port.ToString(), "[set_dbs_remote_state]" + db + "[*]" + ip));
+            Assert.Equal("ok", new Tran_Client().Send_TXT_Info("127.0.0.3", port.ToString(), "[set_dbs_remote_state]" + db + "[*]" + ip));
 
             Thread t = new Thread(new sytemex.Work_dbs_Backup_Class(name, db + "[***]").sync_work) { IsBackground = true };
             t.Start();

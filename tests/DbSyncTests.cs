@@ -32,7 +32,7 @@ namespace tests
         public void Mirror_restores_on_the_standby_and_comes_online_with_new_rows_on_stop()
         {
             int port;
-            string standby = Stack.Standby(out port);
+            string standby = Stack.Standby("127.0.0.2", out port);
             local l = new local();
             string db = "sync" + Guid.NewGuid().ToString("N").Substring(0, 6);
             l.ENQCC("create database " + db);

@@ -18,13 +18,21 @@ namespace tests
             return done();
         }
 
+        /// <summary>The in-process standby as 127.0.0.1 in ServerT.</summary>
+        public static void Standby()
+        {
+            local l = new local();
+            if (l.GetFieldValue("select port from ServerT where serverip='127.0.0.1'", "port") == Wire.Port.ToString()) return;
+            l.ENQ("delete from ServerT where serverip='127.0.0.1'");
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.1',@p1,'备机')", new Random().Next(100000, 900000), Wire.Port.ToString());
+        }
+
         /// <summary>A task row, its standby in ServerT and its queue file, as the wizard leaves them.</summary>
         public static string NewTask(string type, string backup_dbs, string remote)
         {
             string name = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
             local l = new local();
-            l.ENQ("delete from ServerT where serverip='127.0.0.1'");
-            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.1',@p1,'备机')", new Random().Next(100000, 900000), Wire.Port.ToString());
+            Standby();
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,remote_tmp,work_memo,create_user) values(@p0,@p1,@p2,'127.0.0.1',@p3,'m','admin')", name, backup_dbs, type, remote);
             Directory.CreateDirectory(Path.Combine(Application.StartupPath, "sy_f_tmp"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sy_f_tmp", "tempf.mdb"), Path.Combine(Application.StartupPath, "sy_f_tmp", "tempf_" + name + ".mdb"), true);

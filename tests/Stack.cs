@@ -66,10 +66,10 @@ namespace tests
         static string standby_sql;
 
         /// <summary>
-        /// A standby of its own, as the README starts one, on 127.0.0.2 with its own SQL Server
+        /// A standby of its own, as the README starts one, on ip (127.0.0.x) with its own SQL Server
         /// stand-in (so that a mirror does not land on the sender's databases); its connection string.
         /// </summary>
-        public static string Standby(out int port)
+        public static string Standby(string ip, out int port)
         {
             lock (gate)
             {
@@ -81,13 +81,13 @@ namespace tests
                 standby_sql = "Data Source=127.0.0.1," + sql + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
                 port = FreePort();
                 File.WriteAllText(Path.Combine(dir, "threadt.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
-                    + "<add key=\"listen_ip\" value=\"127.0.0.2\"/><add key=\"port\" value=\"" + port + "\"/><add key=\"tmp_path\" value=\"" + Path.Combine(dir, "tmp") + "\"/>"
+                    + "<add key=\"listen_ip\" value=\"" + ip + "\"/><add key=\"port\" value=\"" + port + "\"/><add key=\"tmp_path\" value=\"" + Path.Combine(dir, "tmp") + "\"/>"
                     + "</appSettings><connectionStrings><add name=\"local\" connectionString=\"" + standby_sql + "\"/><add name=\"master\" connectionString=\"" + standby_sql + "\"/></connectionStrings></configuration>");
                 // Bounded in time, as it has no way to see the tests end.
                 ProcessStartInfo start = new ProcessStartInfo("timeout", "600 mono " + Path.Combine(dir, "threadt.exe")) { UseShellExecute = false, WorkingDirectory = dir };
                 start.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process.Start(start);
-                for (int i = 0; i < 100 && new Tran_Client().Send_Test("127.0.0.2", port.ToString(), "[Send_test]") != "ok"; i++)
+                for (int i = 0; i < 100 && new Tran_Client().Send_Test(ip, port.ToString(), "[Send_test]") != "ok"; i++)
                     System.Threading.Thread.Sleep(100);
                 return standby_sql;
             }

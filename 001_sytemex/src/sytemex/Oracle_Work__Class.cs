@@ -418,7 +418,7 @@ namespace sytemex
             datestr = today.ToShortDateString();
             // dirstr is the folder of ctl1; every control and redo path is assumed to live in that
             // folder, since Replace swaps that folder for remotepath.
-            dirstr=ctl1.Substring(0, ctl1.LastIndexOf("\\"));
+            dirstr=ctl1.Substring(0, ctl1.LastIndexOf(Path.DirectorySeparatorChar));
             // Asks the server to create the date and slot folder before files are sent into it.
             tran_client.Send_Test(remoteip, remoteport, "[oracle_create_dir]" + remotepath + "\\" + datestr + "\\" + _A_B + "\\test");
 
