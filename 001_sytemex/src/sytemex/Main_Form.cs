@@ -34,6 +34,7 @@ namespace sytemex
             add_screen("任务管理", "数据库同步", () => new Db_Sync_Work_Form());
             add_screen("任务管理", "数据库备份", () => new Db_Backup_Work_Form());
             add_screen("任务管理", "Oracle", () => new Oracle_Work_Form());
+            add_screen("任务管理", "操作系统备份", () => new OS_Backup_Work_Form());
             add_screen("数据管理", "文件备份数据", () => new File_Backup_Manage_Form());
             add_screen("数据管理", "数据库备份数据", () => new Db_Backup_DataManage_Form());
             add_screen("数据管理", "数据库恢复", () => new Db_Backup_Restore_Form());
