@@ -29,6 +29,7 @@ namespace sytemex
                 if (screens.ContainsKey(e.Node.Text)) open_screen(screens[e.Node.Text]());
             };
             add_screen("系统设置", "服务器管理", () => new ServerForm());
+            add_screen("系统设置", "报警设置", () => new System_Bj_Info_Form());
             add_screen("任务管理", "文件同步", () => new File_Sync_Work_Form());
             add_screen("任务管理", "文件备份", () => new File_Backup_Work_Form());
             add_screen("任务管理", "数据库同步", () => new Db_Sync_Work_Form());
