@@ -229,6 +229,8 @@ void Button1Click(object sender, EventArgs e)
 		    {
 		        MessageBox.Show("通信正常!","优备提示");
 		        this.but_ok.Enabled=true;
+		        // With the port answering, this server's FTP entries can be tested, added and deleted.
+		        this.button2.Enabled=this.txt_FTP_user_name.Enabled=this.txt_Ftp_path.Enabled=this.txt_Ftp_psw.Enabled=this.txt_Ftp_username.Enabled=this.list_FTP.Enabled=this.but_del_ftp.Enabled=true;
 		    }
 		    if (returnvalue=="no")
 		    {    
