@@ -44,6 +44,7 @@ namespace tests
             l.ENQCC("backup database [" + db + "] to disk='" + bak + "'");
             l.ENQCC("update [" + db + "].dbo.t set v='changed'");
             l.ENQCC("RESTORE DATABASE [" + copy + "] FROM DISK='" + bak + "' WITH MOVE '" + mdf + "' TO '" + Stack.Data + "\\" + copy + ".mdf', MOVE '" + ldf + "' TO '" + Stack.Data + "\\" + copy + "_log.ldf', NORECOVERY, REPLACE");
+            Assert.True(File.Exists(Path.Combine(Stack.Data, copy + ".mdf")));
             SqlException refused = Assert.Throws<SqlException>(() => l.GetMasterFieldValue("select top 1 v from [" + copy + "].dbo.t", "v"));
             Assert.Contains("restore", refused.Message);
             l.ENQCC("RESTORE DATABASE [" + copy + "] WITH RECOVERY");

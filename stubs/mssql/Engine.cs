@@ -797,6 +797,16 @@ namespace MssqlStub
                 d.State = norecovery ? "RESTORING" : "ONLINE"; d.Recovery = set.Recovery;
                 d.Mdf = files.Where(f => f[0] == "1").Select(f => f[2]).FirstOrDefault() ?? ""; d.Ldf = files.Where(f => f[0] != "1").Select(f => f[2]).FirstOrDefault() ?? "";
                 Engine.SaveDb(Master, d);
+                // As SQL Server does, the restored database's data and log files appear at their
+                // paths (the data itself stays in the stand-in's data folder).
+                if (set.Type == "full")
+                    foreach (var f in files)
+                        try
+                        {
+                            string p = Engine.DiskPath(f[2]);
+                            if (Directory.Exists(Path.GetDirectoryName(p)) && !File.Exists(p)) File.WriteAllText(p, "file " + f[1] + " of database " + d.Name + "\n");
+                        }
+                        catch (Exception) { }
                 var res = new Result(); long pages = set.Data.Length / 8192 + 1;
                 foreach (var f in files) res.Infos.Add("Processed " + pages + " pages for database '" + d.Name + "', file '" + f[1] + "' on file " + fileNo + ".");
                 res.Infos.Add(what + " successfully processed " + pages + " pages in 0.010 seconds (" + (pages * 8 / 1024.0 / 0.01).ToString("0.000", CultureInfo.InvariantCulture) + " MB/sec).");
