@@ -54,5 +54,28 @@ namespace tests
             // The task sees the stop once its current wait of one period is over.
             Assert.True(t.Join(75000));
         }
+    
+        [Fact]
+        public void Full_backups_beyond_the_keep_count_are_removed_from_the_standby()
+        {
+            FileSyncTests.Standby();
+            local l = new local();
+            string db = "keep" + Guid.NewGuid().ToString("N").Substring(0, 6), name = "w" + db;
+            string here = Path.Combine(Path.GetTempPath(), db + "_local"), there = Path.Combine(Path.GetTempPath(), db + "_remote");
+            Directory.CreateDirectory(here);
+            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time,xx1) values(@p0,@p1,'数据库备份','127.0.0.1',@p2,@p3,'全备','1小时','2')", name, db + "[***]", here, there);
+            l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
+            string[] fulls = { db + "1.qm", db + "2.qm", db + "3.qm" };
+            foreach (string f in fulls)
+            {
+                File.WriteAllText(Path.Combine(here, f), f);
+                Assert.True(new Tran_Client().Send_dbs_file(Path.Combine(here, f), there + "\\" + f, "127.0.0.1", Wire.Port.ToString(), "[get_full_mssql_backup_db]"));
+                l.ENQ("insert into [backtable_" + name + "](backname,flag) values(@p0,1)", f);
+            }
+            new sytemex.Work_dbs_Backup_Class(name, db + "[***]").auto_clear_data();
+            Assert.False(File.Exists(Path.Combine(there, fulls[0])));
+            Assert.True(File.Exists(Path.Combine(there, fulls[1])));
+            Assert.True(File.Exists(Path.Combine(there, fulls[2])));
+        }
     }
 }
