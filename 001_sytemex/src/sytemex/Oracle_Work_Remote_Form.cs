@@ -95,11 +95,7 @@ namespace sytemex
 
         private void but_look_Click(object sender, EventArgs e)
         {
-            Remote_Dir_Form frm = new Remote_Dir_Form();
-            frm.combox_ip.Text = combox_ip.Text;
-            frm._port = new local().GetFieldValue("select port from ServerT where serverip=@p0", "port", combox_ip.Text).Trim();
-            frm.Show();
-            frm._txbox = txt_remote;
+            Remote_Dir_Form.browse(combox_ip.Text, txt_remote);
         }
 
         private void but_ok_Click(object sender, EventArgs e)

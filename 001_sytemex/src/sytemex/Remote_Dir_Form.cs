@@ -41,6 +41,16 @@ namespace sytemex
             this.but_cancel.Click += delegate { this.Close(); };
         }
 
+        /// <summary>Browses the folders of the standby at ip (its port from ServerT) into target.</summary>
+        public static void browse(string ip, TextBox target)
+        {
+            Remote_Dir_Form frm = new Remote_Dir_Form();
+            frm.combox_ip.Text = ip;
+            frm._port = new local().GetFieldValue("select port from ServerT where serverip=@p0", "port", ip).Trim();
+            frm.Show();
+            frm._txbox = target;
+        }
+
         private void Remote_Dir_Form_Load(object sender, EventArgs e)
         {
             string ip = combox_ip.Text.Trim();
