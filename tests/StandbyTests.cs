@@ -139,7 +139,7 @@ namespace tests
             Directory.CreateDirectory(Path.Combine(d, "folder", "inner"));
             File.WriteAllText(Path.Combine(d, "folder", "inner", "f.txt"), "f");
 
-            Wire.Tell("[file_copy_info]" + d + "\\keep.txt[dest_path]" + d + "\\out\\deep\\keep.txt[keep_backup]1");
+            Wire.Tell("[file_copy_info]" + d + "\\keep.txt[dest_path]" + d + "/out/deep/keep.txt[keep_backup]1");
             Wire.Tell("[file_copy_info]" + d + "\\move.txt[dest_path]" + d + "\\out\\move.txt[keep_backup]2");
             Wire.Tell("[file_copy_info]" + d + "\\folder[dest_path]" + d + "\\out\\folder[keep_backup]1");
             Assert.True(File.Exists(Path.Combine(d, "keep.txt")));

@@ -132,6 +132,8 @@ namespace threadt.File_Del_Copy
         //创建目录
         private void createdir(string dir)
         {
+            // Paths written with "/" are cut at the same places.
+            dir = dir.Replace('/', '\\');
             // Each backslash position ends one prefix to create. For "D:\b\c\f.txt" it tries "D:",
             // "D:\b" and "D:\b\c". Setting i to the backslash lets the next pass search beyond it.
             for (int i = 0; i < dir.Length; i++)
