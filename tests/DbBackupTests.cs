@@ -11,11 +11,6 @@ namespace tests
     {
         public DbBackupTests() { Stack.Sql(); }
 
-        static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10; i++) { try { if (done()) return true; } catch (Exception) { } Thread.Sleep(100); }
-            return done();
-        }
 
         [Fact]
         public void Full_backup_then_the_closing_log_backup_reach_the_standby_and_are_recorded()
@@ -40,9 +35,9 @@ namespace tests
             t.Start();
             try
             {
-                Assert.True(WaitFor(() => l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname") != "", 30));
+                Assert.True(Stack.WaitFor(() => l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname") != "", 30));
                 string full = l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname");
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(there, full)), 10));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(there, full)), 10));
                 Assert.Equal(db, l.GetFieldValue("select f_mdf from [backtable_" + name + "] where flag=1", "f_mdf"));
                 l.ENQCC("insert into [" + db + "].dbo.t(v) values('later')");
             }

@@ -12,11 +12,6 @@ namespace tests
     {
         public DbSyncTests() { Stack.Sql(); }
 
-        static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10; i++) { try { if (done()) return true; } catch (Exception) { } Thread.Sleep(100); }
-            return done();
-        }
 
         static string Ask(string conn, string sql)
         {
@@ -50,7 +45,7 @@ namespace tests
             t.Start();
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(there, db + "z.qm")), 30));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(there, db + "z.qm")), 30));
                 Assert.Throws<SqlException>(() => Ask(standby, "select count(*) from [" + db + "].dbo.t"));
                 l.ENQCC("insert into [" + db + "].dbo.t(v) values('after')");
                 Thread.Sleep(5000);

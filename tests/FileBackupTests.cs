@@ -12,11 +12,6 @@ namespace tests
     {
         public FileBackupTests() { Stack.Sql(); }
 
-        static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10; i++) { if (done()) return true; Thread.Sleep(100); }
-            return done();
-        }
 
         [Fact]
         public void Changed_files_land_in_a_dated_folder_and_expired_ones_merge_back()
@@ -36,12 +31,12 @@ namespace tests
             t.Start();
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(remote, "data", "z.txt")), 20));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "data", "z.txt")), 20));
                 Thread.Sleep(1000);
                 File.WriteAllText(Path.Combine(src, "x.txt"), "x2");
                 File.Delete(Path.Combine(src, "y.txt"));
                 Func<string> dated = () => Directory.GetDirectories(remote).FirstOrDefault(d => Path.GetFileName(d).StartsWith("data2"));
-                Assert.True(WaitFor(() => dated() != null && File.Exists(Path.Combine(dated(), "delback_tmp.log")), 30));
+                Assert.True(Stack.WaitFor(() => dated() != null && File.Exists(Path.Combine(dated(), "delback_tmp.log")), 30));
                 Assert.Equal("x2", File.ReadAllText(Path.Combine(dated(), "data", "x.txt")));
                 Assert.False(File.Exists(Path.Combine(dated(), "data", "z.txt")));
                 Assert.Contains("y.txt", File.ReadAllText(Path.Combine(dated(), "delback_tmp.log")));
@@ -54,7 +49,7 @@ namespace tests
                 l.ENQ("update sql_backup_sync_t set xx4='保留0天' where workname=@p0", name);
                 t = new Thread(new sytemex.Work_File_Backup_Class(name, src + "[***]").sync_work) { IsBackground = true };
                 t.Start();
-                Assert.True(WaitFor(() => !Directory.Exists(folder), 30));
+                Assert.True(Stack.WaitFor(() => !Directory.Exists(folder), 30));
                 Assert.Equal("x2", File.ReadAllText(Path.Combine(remote, "data", "x.txt")));
                 Assert.False(File.Exists(Path.Combine(remote, "data", "y.txt")));
             }

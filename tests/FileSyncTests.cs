@@ -12,11 +12,6 @@ namespace tests
     {
         public FileSyncTests() { Stack.Sql(); }
 
-        static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10; i++) { if (done()) return true; Thread.Sleep(100); }
-            return done();
-        }
 
         /// <summary>The in-process standby as 127.0.0.1 in ServerT.</summary>
         public static void Standby()
@@ -59,16 +54,16 @@ namespace tests
             t.Start();
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(remote, "sub", "one.txt")) && File.Exists(Path.Combine(remote, "two.txt")), 20));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "sub", "one.txt")) && File.Exists(Path.Combine(remote, "two.txt")), 20));
                 File.WriteAllText(Path.Combine(a, "new.txt"), "n");
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(remote, "new.txt")), 20));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "new.txt")), 20));
                 File.AppendAllText(Path.Combine(b, "two.txt"), "+");
-                Assert.True(WaitFor(() => File.ReadAllText(Path.Combine(remote, "two.txt")) == "2+", 20));
+                Assert.True(Stack.WaitFor(() => File.ReadAllText(Path.Combine(remote, "two.txt")) == "2+", 20));
                 File.Move(Path.Combine(a, "new.txt"), Path.Combine(a, "renamed.txt"));
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(remote, "renamed.txt")) && !File.Exists(Path.Combine(remote, "new.txt")), 20));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "renamed.txt")) && !File.Exists(Path.Combine(remote, "new.txt")), 20));
                 File.Delete(Path.Combine(a, "sub", "one.txt"));
                 Directory.CreateDirectory(Path.Combine(b, "made"));
-                Assert.True(WaitFor(() => !File.Exists(Path.Combine(remote, "sub", "one.txt")) && Directory.Exists(Path.Combine(remote, "made")), 20));
+                Assert.True(Stack.WaitFor(() => !File.Exists(Path.Combine(remote, "sub", "one.txt")) && Directory.Exists(Path.Combine(remote, "made")), 20));
             }
             finally
             {
@@ -93,7 +88,7 @@ namespace tests
             Thread timer = new Thread(() => type.GetMethod("timer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, null)) { IsBackground = true };
             timer.Start();
             System.Collections.ArrayList reli = (System.Collections.ArrayList)type.GetField("reli", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
-            Assert.True(WaitFor(() => reli.Count == 0, 10));
+            Assert.True(Stack.WaitFor(() => reli.Count == 0, 10));
             sytemex.Work_File_Sync_Class.work_brak_str += name + "[***]";
             Assert.True(timer.Join(5000));
             File_Backup_Data_Class q = new File_Backup_Data_Class("Provider=Microsoft.Jet.OleDb.4.0;Data Source=" + Path.Combine(Application.StartupPath, "sy_f_tmp", "tempf_" + name + ".mdb"));

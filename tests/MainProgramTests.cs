@@ -17,14 +17,6 @@ namespace tests
 
         static string port { get { return Wire.Port.ToString(); } }
 
-        public static string FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int p = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return p.ToString();
-        }
 
         [Fact]
         public void Login_lets_the_right_password_in_and_refuses_a_wrong_one()
@@ -57,7 +49,7 @@ namespace tests
             Assert.True(c.Send_dbs_file(Path.Combine(d, "f.txt"), d + "/g.txt", "127.0.0.1", port, "[file_sync_oper]noset"));
             Assert.Equal("abc", File.ReadAllText(Path.Combine(d, "g.txt")));
 
-            string closed = FreePort();
+            string closed = Stack.FreePort().ToString();
             Assert.Equal("no", c.Send_Test("127.0.0.1", closed, "[Send_test]"));
             Assert.Equal("no", c.Send_TXT_Info("127.0.0.1", closed, "[get_dbs_remote_state]x[*]y"));
             Assert.Equal("false", c.Get_REG("127.0.0.1", closed, "[Get_File_Md5]/x"));
@@ -111,7 +103,7 @@ namespace tests
         {
             string root = Path.Combine(Path.GetTempPath(), "ftp_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "bak"));
-            FtpUpDown.ftp_port = FreePort();
+            FtpUpDown.ftp_port = Stack.FreePort().ToString();
             Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + FtpUpDown.ftp_port + " -w -d " + root + " -u u1 -P p1") { UseShellExecute = false, RedirectStandardError = true });
             try
             {

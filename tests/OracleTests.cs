@@ -11,11 +11,6 @@ namespace tests
     {
         public OracleTests() { Stack.Sql(); }
 
-        static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10; i++) { try { if (done()) return true; } catch (Exception) { } Thread.Sleep(100); }
-            return done();
-        }
 
         [Fact]
         public void Pieces_control_and_redo_files_and_the_time_span_reach_the_standby()
@@ -44,7 +39,7 @@ namespace tests
             string slot = Path.Combine(remote, DateTime.Today.ToShortDateString(), "a");
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(slot, "redo03.log")) && File.Exists(Path.Combine(remote, "o_end")), 40));
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(slot, "redo03.log")) && File.Exists(Path.Combine(remote, "o_end")), 40));
                 Assert.Equal("control01.ctl", File.ReadAllText(Path.Combine(slot, "control01.ctl")));
                 Assert.Equal("a", File.ReadAllText(Path.Combine(remote, DateTime.Today.ToShortDateString(), "flag")));
                 Assert.Equal("init.ora", File.ReadAllText(Path.Combine(files, "init.ora")));

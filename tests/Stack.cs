@@ -13,7 +13,7 @@ namespace tests
     public static class Stack
     {
         static readonly object gate = new object();
-        static Process server;
+        static bool server;
         public static string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
         public static string Data;
 
@@ -21,25 +21,16 @@ namespace tests
         {
             lock (gate)
             {
-                if (server != null) return;
+                if (server) return;
                 threadt.tasklisten.set_culture();
                 Data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(Data);
-                string exe = Path.Combine(Repo, "stubs", "mssql", "bin", "Debug", "mssql.exe");
-                if (!File.Exists(exe)) throw new FileNotFoundException("the SQL Server stand-in is not built", exe);
-                Run(exe, "--data " + Data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                server = Run(exe, "--port " + port + " --data " + Data + " --parent " + Process.GetCurrentProcess().Id);
+                Run(Exe(), "--data " + Data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
+                int port = NewSqlServer(Data);
+                server = true;
                 local.conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=sytemex;User ID=sa;Password=sa;Pooling=false";
                 local.master_conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
-                for (int i = 0; i < 100; i++)
-                {
-                    try { new local().GetFieldValue("select count(*) as n from sys_table", "n"); return; }
-                    catch (Exception) { System.Threading.Thread.Sleep(100); }
-                }
+                WaitFor(() => new local().GetFieldValue("select count(*) as n from sys_table", "n") != "", 10);
             }
         }
 
@@ -47,11 +38,22 @@ namespace tests
         public static int NewSqlServer(string data)
         {
             Directory.CreateDirectory(data);
+            int port = FreePort();
+            Run(Exe(), "--port " + port + " --data " + data + " --parent " + Process.GetCurrentProcess().Id);
+            return port;
+        }
+
+        static string Exe()
+        {
             string exe = Path.Combine(Repo, "stubs", "mssql", "bin", "Debug", "mssql.exe");
             if (!File.Exists(exe)) throw new FileNotFoundException("the SQL Server stand-in is not built", exe);
-            int port = FreePort();
-            Run(exe, "--port " + port + " --data " + data + " --parent " + Process.GetCurrentProcess().Id);
-            return port;
+            return exe;
+        }
+
+        public static bool WaitFor(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10; i++) { try { if (done()) return true; } catch (Exception) { } System.Threading.Thread.Sleep(100); }
+            return done();
         }
 
         public static int FreePort()
@@ -62,8 +64,6 @@ namespace tests
             l.Stop();
             return port;
         }
-
-        static string standby_sql;
 
         /// <summary>
         /// A standby of its own, as the README starts one, on ip (127.0.0.x) with its own SQL Server
@@ -78,7 +78,7 @@ namespace tests
                 foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_threadt", "bin", "Debug")))
                     File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
                 int sql = NewSqlServer(Path.Combine(dir, "sql"));
-                standby_sql = "Data Source=127.0.0.1," + sql + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
+                string standby_sql = "Data Source=127.0.0.1," + sql + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
                 port = FreePort();
                 File.WriteAllText(Path.Combine(dir, "threadt.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
                     + "<add key=\"listen_ip\" value=\"" + ip + "\"/><add key=\"port\" value=\"" + port + "\"/><add key=\"tmp_path\" value=\"" + Path.Combine(dir, "tmp") + "\"/>"
@@ -87,8 +87,8 @@ namespace tests
                 ProcessStartInfo start = new ProcessStartInfo("timeout", "600 mono " + Path.Combine(dir, "threadt.exe")) { UseShellExecute = false, WorkingDirectory = dir };
                 start.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process.Start(start);
-                for (int i = 0; i < 100 && new Tran_Client().Send_Test(ip, port.ToString(), "[Send_test]") != "ok"; i++)
-                    System.Threading.Thread.Sleep(100);
+                int standby_port = port;
+                WaitFor(() => new Tran_Client().Send_Test(ip, standby_port.ToString(), "[Send_test]") == "ok", 10);
                 return standby_sql;
             }
         }

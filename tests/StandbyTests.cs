@@ -30,10 +30,6 @@ namespace tests
             }
         }
 
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50);
-        }
 
         [Fact]
         public void Get_driver_lists_the_root_with_its_space()
@@ -165,7 +161,7 @@ namespace tests
             Assert.True(Directory.Exists(Path.Combine(d, "2026", "A")));
             SendFile("[oracle_backup]" + d + "\\2026\\A", d + "\\2026\\A\\redo01.log", Encoding.UTF8.GetBytes("redo"));
             Assert.Equal("redo", File.ReadAllText(Path.Combine(d, "2026", "A", "redo01.log")));
-            WaitFor(() => File.Exists(Path.Combine(d, "2026", "flag")));
+            Stack.WaitFor(() => File.Exists(Path.Combine(d, "2026", "flag")), 5);
             Assert.Equal("A", File.ReadAllText(Path.Combine(d, "2026", "flag")));
         }
 

@@ -85,13 +85,10 @@ public class DbHelper
         }
     }
 
-    /// <summary>Splits a stored list such as "C:\a[***]D:\b[***]".</summary>
+    /// <summary>Splits a stored list such as "C:\a[***]D:\b[***]", as the restore screen does.</summary>
     public ArrayList get_dbs(string dbs_str)
     {
-        ArrayList list = new ArrayList();
-        foreach (string s in (dbs_str ?? "").Split(new string[] { "[***]" }, StringSplitOptions.None))
-            if (s.Trim() != "") list.Add(s);
-        return list;
+        return sytemex.Db_Backup_Restore_Form.get_dbs(dbs_str ?? "");
     }
 
     /// <summary>
@@ -108,11 +105,23 @@ public class DbHelper
         return (Convert.ToInt64(number == "" ? "0" : number) * unit).ToString();
     }
 
+    /// <summary>A column of a task's row in sql_backup_sync_t ("" when there is none).</summary>
+    public static string work_field(string workname, string field)
+    {
+        return new local().GetFieldValue("select " + field + " from sql_backup_sync_t where workname=@p0", field, workname);
+    }
+
+    /// <summary>The standbys of ServerT: every server but this machine.</summary>
+    public static ArrayList standby_list()
+    {
+        return new local().GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip");
+    }
+
     /// <summary>The standby address of a task and its port from ServerT.</summary>
     public void get_serverip_port(string workname, out string serverip, out string port)
     {
         local l = new local();
-        serverip = l.GetFieldValue("select remoteip from sql_backup_sync_t where workname=@p0", "remoteip", workname).Trim();
+        serverip = work_field(workname, "remoteip").Trim();
         port = l.GetFieldValue("select port from ServerT where serverip=@p0", "port", serverip).Trim();
     }
 

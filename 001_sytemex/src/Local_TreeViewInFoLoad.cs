@@ -10,7 +10,6 @@ using System.Windows.Forms;
     public class Local_TreeViewInFoLoad
     {
         Tran_Client send = new Tran_Client();
-        DbHelper public_class = new DbHelper();
         /// <summary>
         /// Scratch buffer filled by get_parent; it holds the path above a node and must be reset
         /// before each use because get_parent only prepends to it.

@@ -83,18 +83,16 @@ public class Tran_Client
     /// <summary>A command the standby answers: its reply, or "no" when unreachable.</summary>
     public string Send_TXT_Info(string ip, string port, string command)
     {
-        try
-        {
-            using (TcpClient nc = open(ip, port, command)) return read(nc);
-        }
-        catch (Exception)
-        {
-            return "no";
-        }
+        return answer(ip, port, command, "no");
     }
 
     /// <summary>A check the standby answers: its reply, or "false" when unreachable.</summary>
     public string Get_REG(string ip, string port, string command)
+    {
+        return answer(ip, port, command, "false");
+    }
+
+    private string answer(string ip, string port, string command, string unreachable)
     {
         try
         {
@@ -102,7 +100,7 @@ public class Tran_Client
         }
         catch (Exception)
         {
-            return "false";
+            return unreachable;
         }
     }
 

@@ -514,7 +514,7 @@ namespace sytemex
         /// b, "a[***]b" gives only a, and "" gives an empty list. A "*" inside a name also splits
         /// it.
         /// </summary>
-        private ArrayList get_dbs(string dbs_str)
+        internal static ArrayList get_dbs(string dbs_str)
         {
             ArrayList _list = new ArrayList();
 

@@ -22,7 +22,7 @@ namespace sytemex
         protected override void stop_work(string workname)
         {
             Work_dbs_Backup_Class.work_brak_str += workname + "[***]";
-            string dbs = new local().GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", workname);
+            string dbs = DbHelper.work_field(workname, "backup_dbs");
             new Thread(new Work_dbs_Backup_Class(workname, dbs).thread_close) { IsBackground = true }.Start();
         }
 

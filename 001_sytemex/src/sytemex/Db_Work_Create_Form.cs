@@ -65,8 +65,7 @@ namespace sytemex
                 string n = o.ToString();
                 if (n != "master" && n != "tempdb" && n != "model" && n != "msdb") list_dbs.Items.Add(n);
             }
-            foreach (object o in l.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip"))
-                combox_ip.Items.Add(o.ToString());
+            combox_ip.Items.AddRange(DbHelper.standby_list().ToArray());
             combox_type.SelectedIndex = 0;
             combox_period.Text = "1小时";
             if (edit_name == "")
@@ -76,17 +75,17 @@ namespace sytemex
             }
             txt_work.Text = edit_name;
             txt_work.ReadOnly = true;
-            foreach (object db in new DbHelper().get_dbs(l.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", edit_name)))
+            foreach (object db in new DbHelper().get_dbs(DbHelper.work_field(edit_name, "backup_dbs")))
             {
                 int i = list_dbs.Items.IndexOf(db.ToString());
                 if (i >= 0) list_dbs.SetItemChecked(i, true);
             }
-            combox_ip.SelectedItem = l.GetFieldValue("select remoteip from sql_backup_sync_t where workname=@p0", "remoteip", edit_name);
-            txt_local.Text = l.GetFieldValue("select local_tmp from sql_backup_sync_t where workname=@p0", "local_tmp", edit_name);
-            txt_remote.Text = l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname=@p0", "remote_tmp", edit_name);
-            combox_type.SelectedItem = l.GetFieldValue("select backup_type from sql_backup_sync_t where workname=@p0", "backup_type", edit_name);
-            combox_period.Text = l.GetFieldValue("select backup_time from sql_backup_sync_t where workname=@p0", "backup_time", edit_name);
-            txt_memo.Text = l.GetFieldValue("select work_memo from sql_backup_sync_t where workname=@p0", "work_memo", edit_name);
+            combox_ip.SelectedItem = DbHelper.work_field(edit_name, "remoteip");
+            txt_local.Text = DbHelper.work_field(edit_name, "local_tmp");
+            txt_remote.Text = DbHelper.work_field(edit_name, "remote_tmp");
+            combox_type.SelectedItem = DbHelper.work_field(edit_name, "backup_type");
+            combox_period.Text = DbHelper.work_field(edit_name, "backup_time");
+            txt_memo.Text = DbHelper.work_field(edit_name, "work_memo");
         }
 
         private void but_look_Click(object sender, EventArgs e)
@@ -110,7 +109,7 @@ namespace sytemex
                 return;
             }
             local l = new local();
-            if (edit_name == "" && l.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", name) != "")
+            if (edit_name == "" && DbHelper.work_field(name, "workname") != "")
             {
                 MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
                 return;

@@ -97,9 +97,7 @@ namespace sytemex
 
         private void File_Backup_Create_Form_Load(object sender, EventArgs e)
         {
-            local l = new local();
-            foreach (object o in l.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip"))
-                combox_ip.Items.Add(o.ToString());
+            combox_ip.Items.AddRange(DbHelper.standby_list().ToArray());
             radio_period.Checked = true;
             combox_period.Text = "30分钟";
             combox_keep.SelectedIndex = 0;
@@ -107,15 +105,15 @@ namespace sytemex
             {
                 txt_work.Text = edit_name;
                 txt_work.ReadOnly = true;
-                DbHelper.edit_work_source_path = l.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", edit_name);
-                combox_ip.SelectedItem = l.GetFieldValue("select remoteip from sql_backup_sync_t where workname=@p0", "remoteip", edit_name);
-                txt_path.Text = l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname=@p0", "remote_tmp", edit_name);
-                radio_daily.Checked = l.GetFieldValue("select xx3 from sql_backup_sync_t where workname=@p0", "xx3", edit_name) == "2";
-                combox_period.Text = l.GetFieldValue("select backup_time from sql_backup_sync_t where workname=@p0", "backup_time", edit_name);
+                DbHelper.edit_work_source_path = DbHelper.work_field(edit_name, "backup_dbs");
+                combox_ip.SelectedItem = DbHelper.work_field(edit_name, "remoteip");
+                txt_path.Text = DbHelper.work_field(edit_name, "remote_tmp");
+                radio_daily.Checked = DbHelper.work_field(edit_name, "xx3") == "2";
+                combox_period.Text = DbHelper.work_field(edit_name, "backup_time");
                 DateTime daily;
-                if (DateTime.TryParse(l.GetFieldValue("select xx2 from sql_backup_sync_t where workname=@p0", "xx2", edit_name), out daily)) time_daily.Value = daily;
-                combox_keep.SelectedItem = l.GetFieldValue("select xx4 from sql_backup_sync_t where workname=@p0", "xx4", edit_name);
-                txt_memo.Text = l.GetFieldValue("select work_memo from sql_backup_sync_t where workname=@p0", "work_memo", edit_name);
+                if (DateTime.TryParse(DbHelper.work_field(edit_name, "xx2"), out daily)) time_daily.Value = daily;
+                combox_keep.SelectedItem = DbHelper.work_field(edit_name, "xx4");
+                txt_memo.Text = DbHelper.work_field(edit_name, "work_memo");
             }
             else if (combox_ip.Items.Count > 0) combox_ip.SelectedIndex = 0;
             tree_load.Form_Load(treeView1, dataGridView2);
@@ -145,7 +143,7 @@ namespace sytemex
                 return;
             }
             local l = new local();
-            if (name != edit_name && l.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", name) != "")
+            if (name != edit_name && DbHelper.work_field(name, "workname") != "")
             {
                 MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
                 return;

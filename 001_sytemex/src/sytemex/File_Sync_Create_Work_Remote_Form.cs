@@ -47,13 +47,11 @@ namespace sytemex
 
         private void File_Sync_Create_Work_Remote_Form_Load(object sender, EventArgs e)
         {
-            local l = new local();
-            foreach (object o in l.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip"))
-                combox_ip.Items.Add(o.ToString());
+            combox_ip.Items.AddRange(DbHelper.standby_list().ToArray());
             if (DbHelper.edit_work_name != "")
             {
-                combox_ip.SelectedItem = l.GetFieldValue("select remoteip from sql_backup_sync_t where workname=@p0", "remoteip", DbHelper.edit_work_name);
-                txt_path.Text = l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname=@p0", "remote_tmp", DbHelper.edit_work_name);
+                combox_ip.SelectedItem = DbHelper.work_field(DbHelper.edit_work_name, "remoteip");
+                txt_path.Text = DbHelper.work_field(DbHelper.edit_work_name, "remote_tmp");
             }
             else if (combox_ip.Items.Count > 0) combox_ip.SelectedIndex = 0;
         }

@@ -16,7 +16,7 @@ namespace sytemex
 
         protected override void edit_work(string workname)
         {
-            DbHelper.edit_work_source_path = new local().GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", workname);
+            DbHelper.edit_work_source_path = DbHelper.work_field(workname, "backup_dbs");
             create_work();
         }
 

@@ -68,14 +68,13 @@ namespace sytemex
             this.Load += delegate
             {
                 if (edit_name == "") return;
-                local l = new local();
                 txt_work.Text = edit_name;
                 txt_work.ReadOnly = true;
-                txt_source.Text = l.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", edit_name).Replace("[***]", "");
-                txt_dest.Text = l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname=@p0", "remote_tmp", edit_name);
-                combox_period.Text = l.GetFieldValue("select backup_time from sql_backup_sync_t where workname=@p0", "backup_time", edit_name);
-                combox_keep.SelectedItem = l.GetFieldValue("select xx1 from sql_backup_sync_t where workname=@p0", "xx1", edit_name);
-                txt_memo.Text = l.GetFieldValue("select work_memo from sql_backup_sync_t where workname=@p0", "work_memo", edit_name);
+                txt_source.Text = DbHelper.work_field(edit_name, "backup_dbs").Replace("[***]", "");
+                txt_dest.Text = DbHelper.work_field(edit_name, "remote_tmp");
+                combox_period.Text = DbHelper.work_field(edit_name, "backup_time");
+                combox_keep.SelectedItem = DbHelper.work_field(edit_name, "xx1");
+                txt_memo.Text = DbHelper.work_field(edit_name, "work_memo");
             };
         }
 
@@ -88,7 +87,7 @@ namespace sytemex
                 return;
             }
             local l = new local();
-            if (edit_name == "" && l.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", name) != "")
+            if (edit_name == "" && DbHelper.work_field(name, "workname") != "")
             {
                 MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
                 return;

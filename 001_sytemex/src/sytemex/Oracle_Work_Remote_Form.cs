@@ -72,9 +72,7 @@ namespace sytemex
 
         private void Oracle_Work_Remote_Form_Load(object sender, EventArgs e)
         {
-            local l = new local();
-            foreach (object o in l.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip"))
-                combox_ip.Items.Add(o.ToString());
+            combox_ip.Items.AddRange(DbHelper.standby_list().ToArray());
             combox_type.SelectedIndex = 0;
             combox_period.Text = "10分钟";
             string name = DbHelper.edit_work_name;
@@ -85,12 +83,12 @@ namespace sytemex
             }
             txt_work.Text = name;
             txt_work.ReadOnly = true;
-            combox_ip.SelectedItem = l.GetFieldValue("select remoteip from sql_backup_sync_t where workname=@p0", "remoteip", name);
-            txt_local.Text = l.GetFieldValue("select local_tmp from sql_backup_sync_t where workname=@p0", "local_tmp", name);
-            txt_remote.Text = l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname=@p0", "remote_tmp", name);
-            combox_type.SelectedItem = l.GetFieldValue("select work_type from sql_backup_sync_t where workname=@p0", "work_type", name);
-            combox_period.Text = l.GetFieldValue("select backup_time from sql_backup_sync_t where workname=@p0", "backup_time", name);
-            txt_memo.Text = l.GetFieldValue("select work_memo from sql_backup_sync_t where workname=@p0", "work_memo", name);
+            combox_ip.SelectedItem = DbHelper.work_field(name, "remoteip");
+            txt_local.Text = DbHelper.work_field(name, "local_tmp");
+            txt_remote.Text = DbHelper.work_field(name, "remote_tmp");
+            combox_type.SelectedItem = DbHelper.work_field(name, "work_type");
+            combox_period.Text = DbHelper.work_field(name, "backup_time");
+            txt_memo.Text = DbHelper.work_field(name, "work_memo");
         }
 
         private void but_look_Click(object sender, EventArgs e)
@@ -106,7 +104,7 @@ namespace sytemex
                 MessageBox.Show("对不起,请填写任务名称、备机及本机和备机目录!", "优备提示");
                 return;
             }
-            if (DbHelper.edit_work_name == "" && new local().GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", name) != "")
+            if (DbHelper.edit_work_name == "" && DbHelper.work_field(name, "workname") != "")
             {
                 MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
                 return;

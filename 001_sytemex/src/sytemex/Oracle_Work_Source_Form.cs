@@ -63,7 +63,7 @@ namespace sytemex
         private void Oracle_Work_Source_Form_Load(object sender, EventArgs e)
         {
             if (DbHelper.edit_work_name == "") return;
-            string dbs = new local().GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", DbHelper.edit_work_name);
+            string dbs = DbHelper.work_field(DbHelper.edit_work_name, "backup_dbs");
             txt_db.Text = part(dbs, "[数据库]", "[参数]");
             for (int i = 0; i < markers.Length; i++)
                 txt_files[i].Text = part(dbs, markers[i], i + 1 < markers.Length ? markers[i + 1] : "[db_psw]");

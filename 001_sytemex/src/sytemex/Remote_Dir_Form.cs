@@ -56,8 +56,7 @@ namespace sytemex
             string ip = combox_ip.Text.Trim();
             try
             {
-                foreach (object o in new local().GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip"))
-                    combox_ip.Items.Add(o.ToString());
+                combox_ip.Items.AddRange(DbHelper.standby_list().ToArray());
             }
             catch (Exception ex) { DbHelper.write_log(ex.Message); }
             if (ip != "" && !combox_ip.Items.Contains(ip)) combox_ip.Items.Add(ip);

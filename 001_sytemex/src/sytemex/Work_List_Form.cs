@@ -80,7 +80,7 @@ namespace sytemex
             foreach (object o in l.GetFieldValueList("select workname from sql_backup_sync_t where work_type=@p0 order by id", "workname", work_type))
             {
                 string name = o.ToString();
-                string dbs = l.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", name);
+                string dbs = DbHelper.work_field(name, "backup_dbs");
                 dataGridView1.Rows.Add("false", name, show_source(dbs), work_type, is_running(name) ? "运行中" : "无", "无");
             }
         }
@@ -123,11 +123,10 @@ namespace sytemex
 
         private void start_click(object sender, EventArgs e)
         {
-            local l = new local();
             foreach (string name in checked_works())
             {
                 if (is_running(name)) continue;
-                string dbs = l.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname=@p0", "backup_dbs", name);
+                string dbs = DbHelper.work_field(name, "backup_dbs");
                 Thread t = new Thread(work(name, dbs));
                 t.IsBackground = true;
                 lock (running) running[name] = t;
