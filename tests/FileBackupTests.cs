@@ -42,8 +42,14 @@ namespace tests
                 Assert.Contains("y.txt", File.ReadAllText(Path.Combine(dated(), "delback_tmp.log")));
                 Assert.Contains("/data/x.txt", l.GetFieldValueList("select fileinfo from [filetable_" + name + "]", "fileinfo").ToArray());
 
-                // Kept no days: a pass of the restarted task clears the dated folder into the base copy.
+                // A later period compares with the newest copy, so x.txt is not sent again.
                 string folder = dated();
+                File.WriteAllText(Path.Combine(src, "w.txt"), "w");
+                Func<string> later = () => Directory.GetDirectories(remote).FirstOrDefault(d => d != folder && File.Exists(Path.Combine(d, "data", "w.txt")));
+                Assert.True(Stack.WaitFor(() => later() != null, 30));
+                Assert.False(File.Exists(Path.Combine(later(), "data", "x.txt")));
+
+                // Kept no days: a pass of the restarted task clears the dated folders into the base copy.
                 sytemex.Work_File_Backup_Class.work_brak_str += name + "[***]";
                 Assert.True(t.Join(20000));
                 l.ENQ("update sql_backup_sync_t set xx4='保留0天' where workname=@p0", name);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,6 +71,27 @@ namespace tests
                 sytemex.Work_File_Sync_Class.work_brak_str += name + "[***]";
             }
             Assert.True(t.Join(20000));
+        }
+
+        [Fact]
+        public void Edited_task_ticks_its_own_folders_and_not_those_above()
+        {
+            string top = Dir("edit"), src = Path.Combine(top, "src1");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(Path.Combine(top, "src2"));
+            DbHelper.edit_work_source_path = src + "[***]";
+            TreeView tv = new TreeView();
+            TreeNode node = tv.Nodes.Add("127.0.0.1").Nodes.Add("本地磁盘 (/)");
+            Local_TreeViewInFoLoad load = new Local_TreeViewInFoLoad();
+            foreach (string part in top.Trim('/').Split('/'))
+            {
+                load.tv_BeforeExpand(node, tv);
+                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Trim('/') == part);
+            }
+            load.tv_BeforeExpand(node, tv);
+            System.Collections.ArrayList ticked = new System.Collections.ArrayList();
+            typeof(sytemex.File_Sync_Work_Source_Form).GetMethod("checked_paths", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tv.Nodes, ticked });
+            Assert.Equal(new object[] { src }, ticked.ToArray());
         }
 
         [Fact]

@@ -146,6 +146,9 @@ namespace tests
 
             Wire.Tell("[file_copy_info_import]" + d + "\\out\\folder[dest_path]" + d + "\\back\\folder");
             Assert.True(File.Exists(Path.Combine(d, "back", "folder", "inner", "f.txt")));
+            Wire.Tell("[file_copy_info]" + d + "\\back\\folder[dest_path]" + d + "\\moved\\folder[keep_backup]2");
+            Assert.True(File.Exists(Path.Combine(d, "moved", "folder", "inner", "f.txt")));
+            Assert.False(Directory.Exists(Path.Combine(d, "back", "folder")));
 
             Wire.Tell("[file_del_info]" + d + "\\keep.txt");
             Wire.Tell("[file_del_info]" + d + "\\folder");

@@ -140,9 +140,9 @@ using System.Windows.Forms;
                         }
 
                         // Folders already present in the edited job's source path list come back
-                        // checked; this is a substring test, so a shorter path that is a prefix of
-                        // a stored one also matches.
-                        if (DbHelper.edit_work_source_path.IndexOf(s.Trim()) >= 0)
+                        // checked; each stored entry ends in "[***]", so only a whole entry matches,
+                        // written as the wizard writes a ticked folder.
+                        if (("[***]" + DbHelper.edit_work_source_path).IndexOf("[***]" + sytemex.File_Sync_Work_Source_Form.node_path(tv1.SelectedNode.LastNode) + "[***]") >= 0)
                         {
                             tv1.SelectedNode.LastNode.Checked = true;
                         }

@@ -44,7 +44,7 @@ namespace sytemex
         }
 
         /// <summary>The folder of a node below a drive node such as "本地磁盘 (C:)" or "本地磁盘 (/)".</summary>
-        private static string node_path(TreeNode node)
+        internal static string node_path(TreeNode node)
         {
             string path = "";
             for (; node.Parent != null && node.Parent.Parent != null; node = node.Parent)

@@ -440,6 +440,25 @@ namespace sytemex
         /// <summary>
         /// 检查备机是否存在此文件,存在的话返回存在的路径，不存在返回false
         /// </summary>
+        private string remote_exist_filepath(string _file, string flag)
+        {
+            string str = "false";
+
+            // backupdir.log lists every remote destination written so far, oldest first. Entries are
+            // probed newest first and the first hit is returned, so the newest copy answers.
+            ArrayList backupdirA = DbHelper.read_all(System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\backupdir.log");//发送全路径到远程地址
+            for (int i = backupdirA.Count - 1; i >= 0; i--)
+            {
+                string rtn = tran_client.Get_REG(remoteip.Trim(), remoteport.Trim(), flag + backupdirA[i].ToString().Trim() + _file);
+                if (rtn != "false")
+                {
+                    str = backupdirA[i].ToString().Trim() + _file;
+                    break;
+                }
+            }
+
+            return str;
+        }
         /// <summary>
         /// Records a copy sent to the standby in filetable_&lt;task&gt;, by its path below remotepath,
         /// for the data management screen.
@@ -456,26 +475,6 @@ namespace sytemex
             }
         }
 
-        private string remote_exist_filepath(string _file, string flag)
-        {
-            string str = "false";
-
-            // backupdir.log lists every remote destination written so far. Each entry is probed in
-            // file order and the first hit is returned, so an older folder can answer before a
-            // newer one.
-            ArrayList backupdirA = DbHelper.read_all(System.Windows.Forms.Application.StartupPath + "\\" + _workname + "\\backupdir.log");//发送全路径到远程地址
-            for (int i = 0; i < backupdirA.Count; i++)
-            {
-                string rtn = tran_client.Get_REG(remoteip.Trim(), remoteport.Trim(), flag + backupdirA[i].ToString().Trim() + _file);
-                if (rtn != "false")
-                {
-                    str = backupdirA[i].ToString().Trim() + _file;
-                    break;
-                }
-            }
-
-            return str;
-        }
         /// <summary>
         /// 文件监控
         /// </summary>

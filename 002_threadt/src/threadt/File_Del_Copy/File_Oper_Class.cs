@@ -86,9 +86,9 @@ namespace threadt.File_Del_Copy
             {
                 try
                 {
-                    // createdir only creates the folders before the last backslash. Adding "\test"
-                    // therefore makes d_path itself exist, and no "test" folder is ever created.
-                    createdir(d_path + "\\" + "test");
+                    // createdir only creates the folders before the last backslash. For a copy,
+                    // adding "\test" makes d_path itself exist; a move needs d_path not to exist.
+                    createdir(keep_backup.Trim() == "2" ? d_path : d_path + "\\" + "test");
                     //备份方式为2需要删除旧文件
                     if (keep_backup.Trim() == "2")
                     {
