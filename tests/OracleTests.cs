@@ -30,7 +30,13 @@ namespace tests
             sytemex.Oracle_Work_Remote_Form.remote_ip = "127.0.0.1";
             string name = "o" + Guid.NewGuid().ToString("N").Substring(0, 8);
             FileSyncTests.Standby();
+            sytemex.Oracle_Work_Form list = new sytemex.Oracle_Work_Form();
+            Assert.NotEqual(IntPtr.Zero, list.Handle);
             sytemex.Oracle_Work_Remote_Form.save_work(name, local_dir, remote, "30秒", "m", false);
+            DbHelper.load_all_work_list();
+            Application.DoEvents();
+            Assert.Equal(name, ((DataGridView)list.Controls["dataGridView1"]).Rows[0].Cells[1].Value);
+            list.Dispose();
             Assert.StartsWith("#!", File.ReadAllText(Path.Combine(Application.StartupPath, "redo_" + name, "a.bat")));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Stack.Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
 

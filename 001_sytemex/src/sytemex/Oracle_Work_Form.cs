@@ -468,6 +468,10 @@ namespace sytemex
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			// The list reloads whenever a task is saved or deleted (DbHelper.load_all_work_list).
+			EventHandler reload = delegate { if (this.IsHandleCreated) this.BeginInvoke(new MethodInvoker(load_work_list)); };
+			DbHelper.work_list_changed += reload;
+			this.FormClosed += delegate { DbHelper.work_list_changed -= reload; };
 		}
 
 
@@ -513,8 +517,22 @@ namespace sytemex
 			// stretch only horizontally.
 			this.dataGridView2.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left | AnchorStyles.Right;
 			this.dataGridView1.Anchor = this.pictureBox1.Anchor = this.pictureBox2.Anchor = (AnchorStyles.Top|AnchorStyles.Left|AnchorStyles.Right);
+			load_work_list();
 
+			//加载任务属性
+			string[] sign1={"任务名称","主服务器IP","源数据库","备用服务器IP","目标数据库","任务创建者","任务创建时间","传输方式","传输状态","传输类型","输周期"};
+			// Exactly 11 property rows, one per label. The cell-click handler writes rows 0 to 10
+			// and depends on them existing.
+			for(int i=0;i<11;i++)
+			{
+				this.dataGridView2.Rows.Add();
+				this.dataGridView2.Rows[i].Cells[0].Value=sign1[i].ToString();
+			}
+		}
 
+		/// <summary>Fills the task list with the Oracle tasks.</summary>
+		private void load_work_list()
+		{
 			local oper = new local();
 			DataGridView d = this.dataGridView1;
 			int tp_row=d.Rows.Count;
@@ -553,21 +571,6 @@ namespace sytemex
 			}
 
 
-
-
-
-
-
-
-			//加载任务属性
-			string[] sign1={"任务名称","主服务器IP","源数据库","备用服务器IP","目标数据库","任务创建者","任务创建时间","传输方式","传输状态","传输类型","输周期"};
-			// Exactly 11 property rows, one per label. The cell-click handler writes rows 0 to 10
-			// and depends on them existing.
-			for(int i=0;i<11;i++)
-			{
-				this.dataGridView2.Rows.Add();
-				this.dataGridView2.Rows[i].Cells[0].Value=sign1[i].ToString();
-			}
 
 		}
 
