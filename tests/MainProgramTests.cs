@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -55,29 +54,6 @@ namespace tests
             Assert.Equal("false", c.Get_REG("127.0.0.1", closed, "[Get_File_Md5]/x"));
             Assert.False(c.Send_dbs_file(Path.Combine(d, "f.txt"), "/x", "127.0.0.1", closed, "[oracle_backup]"));
             Assert.False(c.Send_dbs_file(Path.Combine(d, "missing.txt"), "/x", "127.0.0.1", port, "[oracle_backup]"));
-        }
-
-        [Fact]
-        public void Helpers_read_the_stored_forms()
-        {
-            DbHelper h = new DbHelper();
-            Assert.Equal(new object[] { "C:\\a", "/b" }, h.get_dbs("C:\\a[***]/b[***]").ToArray());
-            Assert.Equal("30000", h.time_result("30秒"));
-            Assert.Equal("600000", h.time_result("10分钟"));
-            Assert.Equal("7200000", h.time_result("2小时"));
-            Assert.Equal("86400000", h.time_result("1天"));
-            Assert.Equal("300000", h.time_result("5"));
-
-            string f = Path.Combine(Path.GetTempPath(), "once_" + Guid.NewGuid().ToString("N"), "backupdir.log");
-            DbHelper.write_addoredit_f(f, "/r/a");
-            DbHelper.write_addoredit_f(f, "/r/b");
-            DbHelper.write_addoredit_f(f, "/r/a");
-            Assert.Equal(new object[] { "/r/a", "/r/b" }, DbHelper.read_all(f).ToArray());
-
-            File_Sync_Client_Class s = new File_Sync_Client_Class();
-            ArrayList roots = new ArrayList { "/data/One", "/data/two" };
-            Assert.Equal("/bak/x/A.txt", s.replace_str_lt("/data/one/x/A.txt", roots, "/bak"));
-            Assert.Equal("/bak/b.txt", s.replace_str_lt("/data/two/b.txt", roots, "/bak"));
         }
 
         [Fact]

@@ -15,7 +15,6 @@ namespace tests
         static readonly object gate = new object();
         static bool server;
         public static string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
-        public static string Data;
 
         public static void Sql()
         {
@@ -23,10 +22,10 @@ namespace tests
             {
                 if (server) return;
                 threadt.tasklisten.set_culture();
-                Data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(Data);
-                Run(Exe(), "--data " + Data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
-                int port = NewSqlServer(Data);
+                string data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(data);
+                Run(Exe(), "--data " + data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
+                int port = NewSqlServer(data);
                 server = true;
                 local.conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=sytemex;User ID=sa;Password=sa;Pooling=false";
                 local.master_conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";

@@ -164,8 +164,7 @@ namespace tests
             Assert.True(Directory.Exists(Path.Combine(d, "2026", "A")));
             SendFile("[oracle_backup]" + d + "\\2026\\A", d + "\\2026\\A\\redo01.log", Encoding.UTF8.GetBytes("redo"));
             Assert.Equal("redo", File.ReadAllText(Path.Combine(d, "2026", "A", "redo01.log")));
-            Stack.WaitFor(() => File.Exists(Path.Combine(d, "2026", "flag")), 5);
-            Assert.Equal("A", File.ReadAllText(Path.Combine(d, "2026", "flag")));
+            Assert.True(Stack.WaitFor(() => File.ReadAllText(Path.Combine(d, "2026", "flag")) == "A", 5));
         }
 
         [Fact]
