@@ -204,6 +204,36 @@ namespace tests
         }
 
         [Fact]
+        public void Dir_clear_restores_into_a_missing_base_and_keeps_a_folder_it_cannot_restore()
+        {
+            string d = NewDir();
+            Directory.CreateDirectory(Path.Combine(d, "data2026-1-5 3;04;05", "data"));
+            File.WriteAllText(Path.Combine(d, "data2026-1-5 3;04;05", "data", "a.txt"), "a");
+            Directory.CreateDirectory(Path.Combine(d, "other2026-1-6 3;04;05", "other", "sub"));
+            File.WriteAllText(Path.Combine(d, "other2026-1-6 3;04;05", "other", "sub", "b.txt"), "b");
+            Directory.CreateDirectory(Path.Combine(d, "other"));
+            File.WriteAllText(Path.Combine(d, "other", "sub"), "a file where the backup has a folder");
+
+            Wire.Tell("[dir_clear_info]" + d + "[***]0");
+            Assert.Equal("a", File.ReadAllText(Path.Combine(d, "data", "a.txt")));
+            Assert.False(Directory.Exists(Path.Combine(d, "data2026-1-5 3;04;05")));
+            Assert.True(File.Exists(Path.Combine(d, "other2026-1-6 3;04;05", "other", "sub", "b.txt")));
+        }
+
+        [Fact]
+        public void A_client_from_an_address_not_allowed_is_closed_unheard()
+        {
+            using (TcpClient c = new TcpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.9"), 0)))
+            {
+                c.Connect(System.Net.IPAddress.Loopback, Wire.Port);
+                Wire.Send(c, "[Dir_exist_check]" + Path.GetTempPath());
+                c.ReceiveTimeout = 5000;
+                Assert.Equal("", Wire.Read(c));
+            }
+            Assert.Equal("true", Wire.Ask("[Dir_exist_check]" + Path.GetTempPath()));
+        }
+
+        [Fact]
         public void Wrong_format_request_is_dropped_and_the_server_goes_on()
         {
             Wire.Tell("[file_copy_info]no destination given");

@@ -338,8 +338,8 @@ namespace threadt
                 #endregion
 
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            { Public_Function.write_log(ex.Message); }
             nc.Close();
         }
 
@@ -370,7 +370,7 @@ namespace threadt
             double db = System.Convert.ToDouble(s);
             double d = 0;
             d = db / 1024;
-            String lvalue = d.ToString("0.0") + "B";
+            String lvalue = db.ToString("0.0") + "B";
             if (d >= 1 && d < 1024)
                 lvalue = d.ToString("0.0") + "K";
             d = db / 1024 / 1024;

@@ -8,12 +8,14 @@ using System.Threading;
 namespace threadt
 {
     /// <summary>
-    /// The standby server's start: listens on the configured port and hands each connection to
-    /// MyTask.Worker on a thread of its own.
+    /// The standby server's start: listens on the configured port and hands each connection from
+    /// an allowed address to MyTask.Worker on a thread of its own.
     /// </summary>
     public class tasklisten
     {
         public static string tmp_path = ConfigurationManager.AppSettings["tmp_path"] ?? "";
+        /// <summary>The addresses of the main programs it serves (setting allow_ip, a comma list); others are closed unheard.</summary>
+        public static string[] allow_ip = (ConfigurationManager.AppSettings["allow_ip"] ?? "127.0.0.1").Replace(" ", "").Split(',');
 
         static void Main(string[] args)
         {
@@ -36,6 +38,12 @@ namespace threadt
                     TcpClient client;
                     try { client = listener.AcceptTcpClient(); }
                     catch (Exception) { return; }
+                    if (Array.IndexOf(allow_ip, ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString()) < 0)
+                    {
+                        Public_Function.write_log("refused " + client.Client.RemoteEndPoint);
+                        client.Close();
+                        continue;
+                    }
                     new Thread(new ThreadStart(new MyTask(client).Worker)) { IsBackground = true }.Start();
                 }
             });

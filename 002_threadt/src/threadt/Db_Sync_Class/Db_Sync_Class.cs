@@ -20,6 +20,7 @@ namespace threadt.Db_Sync_Class
         {
             for (int i = 0; i < DataBase_list.Count; i++)
             {
+                FileStream fs = null;
                 try
                 {
                     #region 备份数据库
@@ -35,7 +36,6 @@ namespace threadt.Db_Sync_Class
                     string source_dir = tasklisten.tmp_path + "\\" + DataBase_list[i].ToString().Trim() + ".bk";
                     string r_path = source_dir.ToLower().Trim().Replace(source_new.ToLower().Trim(), _des);
                     //--------------------传送数据库文件---------------------
-                    FileStream fs;
                     BinaryReader r;
                     fs = new FileStream(source_dir, FileMode.Open, FileAccess.Read);
                     r = new BinaryReader(fs);
@@ -90,6 +90,7 @@ namespace threadt.Db_Sync_Class
                 catch (Exception e)
                 {
                     threadt.Dabase_Class.Dabase_Class.write_log("ES010:" + e.Message.ToString());
+                    if (fs != null) fs.Close();
                 }
             }
             if (nc.Client.Connected == true)

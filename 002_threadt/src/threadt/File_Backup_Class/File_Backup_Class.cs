@@ -14,10 +14,11 @@ namespace threadt.File_Backup_Class
 
         public void filebackup_restorefile(string _title, TcpClient nc, NetworkStream sss)
         {
+            FileStream fs = null;
             try
             {
                 byte[] buff = new byte[buff_size];
-                FileStream fs = new FileStream(_title, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(_title, FileMode.Open, FileAccess.Read);
                 BinaryReader r = new BinaryReader(fs);
                 r.BaseStream.Seek(0, SeekOrigin.Begin);//将discfile的数据流的当前位置设置为从第i个元素开始
                 long file_count = fs.Length;//文件稳定大小，纯数据......................
@@ -54,12 +55,15 @@ namespace threadt.File_Backup_Class
             catch (System.Exception e)
             {
                 Dabase_Class.Dabase_Class.write_log("ES011:" + e.Message.ToString());
+                if (fs != null) fs.Close();
+                nc.Close();
             }
 
         }
 
         public void filebackup_oper(string _title, TcpClient nc, NetworkStream sss)
         {
+            FileStream fs = null;
             try
             {
                 //对端命令操作进行过滤................
@@ -75,7 +79,7 @@ namespace threadt.File_Backup_Class
                             {
                                 File.Copy(from_path, to_path.Trim());
                             }
-                            catch { }
+                            catch (Exception e) { Dabase_Class.Dabase_Class.write_log("ES012:" + e.Message.ToString()); }
                         }
                     }
                     if (_title.Trim().IndexOf("cir,") == 0)
@@ -109,7 +113,7 @@ namespace threadt.File_Backup_Class
                     if (File.Exists(filename)) File.Delete(filename);
                     Directory.CreateDirectory(Path.GetDirectoryName(filename));
                     //新建............................
-                    FileStream fs = new FileStream(filename, FileMode.CreateNew, FileAccess.Write);
+                    fs = new FileStream(filename, FileMode.CreateNew, FileAccess.Write);
                     BinaryWriter r = new BinaryWriter(fs);
                     //--------------------------------------------
                     int buff_len = buff_size;
@@ -144,6 +148,8 @@ namespace threadt.File_Backup_Class
             catch (System.Exception e)
             {
                 Dabase_Class.Dabase_Class.write_log("ES012:" + e.Message.ToString());
+                if (fs != null) fs.Close();
+                nc.Close();
             }
         }
 

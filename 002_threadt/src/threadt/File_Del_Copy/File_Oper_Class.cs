@@ -173,7 +173,7 @@ namespace threadt.File_Del_Copy
             
 
                 }
-                catch { }
+                catch (Exception ex) { Dabase_Class.Dabase_Class.write_log("ES016:" + ex.Message.ToString()); }
             }
 
             //该文件是目录
@@ -226,10 +226,11 @@ namespace threadt.File_Del_Copy
                             if (g.Length>0)
                             {
                                 // Only the first subfolder is restored, into p under its own name.
-                                // Any other subfolders are deleted along with the backup folder.
+                                // Any other subfolders are deleted along with the backup folder. A
+                                // backup folder whose restore failed is kept.
                                 string  g_path = Path.GetFileName(g[0].ToString());
 
-                                copydir(g[0].ToString(), p + "\\" + g_path);
+                                if (!copydir(g[0].ToString(), p + "\\" + g_path)) continue;
 
                             }
                             // delback_tmp.log lists one path per line. Each listed file or folder
@@ -270,11 +271,12 @@ namespace threadt.File_Del_Copy
 
         }
         //复制备份情况进行转存
-        public void copydir(string dir1, string dir2)
+        public bool copydir(string dir1, string dir2)
         {
-            DirSearch(dir1, dir1, dir2);
+            Directory.CreateDirectory(dir2);
+            return DirSearch(dir1, dir1, dir2);
         }
-        private void DirSearch(string p, string dir1, string dir2)
+        private bool DirSearch(string p, string dir1, string dir2)
         {
             try
             {
@@ -296,12 +298,14 @@ namespace threadt.File_Del_Copy
                     // create folders.
                     if (!Directory.Exists(fString.Replace(dir1, dir2)))
                         Directory.CreateDirectory(fString.Replace(dir1, dir2));
-                    DirSearch(fString, dir1, dir2);
+                    if (!DirSearch(fString, dir1, dir2)) return false;
                 }
+                return true;
             }
-            catch
+            catch (Exception ex)
             {
-
+                Dabase_Class.Dabase_Class.write_log("ES018:" + ex.Message.ToString());
+                return false;
             }
         }
         //移除备份记录
@@ -312,7 +316,7 @@ namespace threadt.File_Del_Copy
             {
                 // The kept lines are gathered in a temporary file in the application folder. That
                 // file is then copied over the record and deleted.
-                StreamWriter objws = File.AppendText(Application.StartupPath + "\\log_tmp.log");
+                StreamWriter objws = File.CreateText(Application.StartupPath + "\\log_tmp.log");
                 try
                 {
                     StreamReader objSr1 = File.OpenText(filename.Trim());

@@ -29,16 +29,20 @@ namespace threadt.Oracle_Class
                 cmd.StartInfo.RedirectStandardError = true;//重定向错误输出 
                 cmd.StartInfo.CreateNoWindow = true;//不显示窗口
                 cmd.Start();
+                cmd.BeginOutputReadLine();
+                cmd.BeginErrorReadLine();
                 cmd.WaitForExit(); //等待程序执行完退出进程
                 cmd.Close();
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Dabase_Class.Dabase_Class.write_log("ES019:" + e.Message.ToString());
             }
         }
 
         public void get_dbs_file(TcpClient dbs_nc, NetworkStream dbs_sss, string flag)
         {
+            FileStream fs = null;
             try
             {
                 //比内存大的文件进行读取................
@@ -49,7 +53,7 @@ namespace threadt.Oracle_Class
                 //------------------------------------------删除重名的文件............................
                 if (File.Exists(para_file_name)) File.Delete(para_file_name);
                 //---------------------------------------------新建文件............................
-                FileStream fs = new FileStream(para_file_name, FileMode.CreateNew, FileAccess.Write);
+                fs = new FileStream(para_file_name, FileMode.CreateNew, FileAccess.Write);
                 BinaryWriter r = new BinaryWriter(fs);
                 //---------------------------------------------获取文件大小-------------------------
                 string file_size = buff_process.get_NS_str(dbs_sss, buff_size);
@@ -88,6 +92,8 @@ namespace threadt.Oracle_Class
             catch (System.Exception e)
             {
                 Dabase_Class.Dabase_Class.write_log("ES017:" + e.Message.ToString());
+                if (fs != null) fs.Close();
+                dbs_nc.Close();
             }
 
         }
