@@ -114,6 +114,8 @@ namespace tests
             Wire.Tell("[file_backup]rir," + d + "\\x," + d + "\\z");
             Assert.True(Directory.Exists(Path.Combine(d, "x", "y")));
             Assert.True(Directory.Exists(Path.Combine(d, "z", "y")));
+            Wire.Tell("[file_backup]cir," + d + "\\parent");
+            Assert.True(Directory.Exists(Path.Combine(d, "parent")));
 
             using (TcpClient c = Wire.Open("[file_backup][file_backup_restore]" + d + "\\b.txt"))
             {
