@@ -104,5 +104,93 @@ namespace tests
             Assert.Equal(new object[] { "", "1", "1", "" }, l.GetFieldValueList("select f_enable from [backtable_" + name + "] order by id", "f_enable").ToArray());
             Assert.Equal(new[] { "d1.qm", "d2.qm" }, Directory.GetFiles(export, "*.qm").Select(Path.GetFileName).OrderBy(f => f).ToArray());
         }
+
+        /// <summary>A database with a table t holding the given values; its name.</summary>
+        static string NewDb(params string[] values)
+        {
+            local l = new local();
+            string db = "rs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            l.ENQCC("create database " + db);
+            l.ENQCC("create table [" + db + "].dbo.t(id int identity(1,1), v varchar(20))");
+            foreach (string v in values) l.ENQCC("insert into [" + db + "].dbo.t(v) values('" + v + "')");
+            return db;
+        }
+
+        /// <summary>Backs db up into the task's folder and records it as the task does (flag 1 full, 2 log).</summary>
+        static void Backup(string name, string db, string remote, int flag, string file, DateTime when)
+        {
+            local l = new local();
+            l.ENQCC("backup " + (flag == 1 ? "database" : "log") + " [" + db + "] to disk='" + remote + "\\" + file + "'");
+            l.ENQ("insert into [backtable_" + name + "](backname,flag,f_mdf,f_ldf,m_date) values(@p0,@p1,@p2,@p3,@p4)", file, flag, db, db + "_log", when);
+        }
+
+        static string[] Values(string db)
+        {
+            return new local().GetMasterFieldValueList("select v from [" + db + "].dbo.t order by id", "v").Cast<string>().ToArray();
+        }
+
+        /// <summary>Restores the databases, ticked in this order, to the given time, as the admin does on the restore screen.</summary>
+        static void Restore(string name, string time, int dbs, params string[] ticked)
+        {
+            sytemex.Db_Backup_Restore_Form form = new sytemex.Db_Backup_Restore_Form();
+            form.Show();
+            try
+            {
+                Set(form, "combox_work", "Text", name);
+                TreeView tv = (TreeView)form.GetType().GetField("treeView1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                foreach (string db in ticked)
+                    tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == db).Checked = true;
+                Set(form, "textBox1", "Text", Dir("dml"));
+                Set(form, "txt_time", "Text", time);
+                FieldInfo msg = form.GetType().GetField("msg", BindingFlags.NonPublic | BindingFlags.Instance);
+                using (Answerer a = new Answerer("需要更换"))
+                {
+                    Click(form, "but_restore_Click");
+                    Stack.WaitFor(() => (string)msg.GetValue(form) == "数据恢复失败..." || a.Shown.Count(s => s == "数据恢复成功!") == dbs, 20);
+                    Assert.Equal("数据恢复成功!", (string)msg.GetValue(form));
+                }
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void Full_backup_restore_restores_every_ticked_database()
+        {
+            string remote = Dir("dmr");
+            string a = NewDb("a1"), b = NewDb("b1");
+            string name = NewTask("全备", a + "[***]" + b + "[***]", remote);
+            Backup(name, a, remote, 1, a + "1.qm", DateTime.Now.AddHours(-1));
+            Backup(name, b, remote, 1, b + "1.qm", DateTime.Now.AddHours(-1));
+            new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
+            Restore(name, DateTime.Now.ToString(), 2, a, b);
+            Assert.Equal(new[] { "a1" }, Values(a));
+            Assert.Equal(new[] { "b1" }, Values(b));
+        }
+
+        [Fact]
+        public void Log_restore_takes_each_database_to_the_chosen_time_even_one_without_logs()
+        {
+            string remote = Dir("dmr");
+            DateTime now = DateTime.Now;
+            string time = now.ToString();
+            // a has a full backup and no log yet; b has logs before and after the chosen time.
+            string a = NewDb("a1"), b = NewDb("b1");
+            string name = NewTask("增量", a + "[***]" + b + "[***]", remote);
+            Backup(name, a, remote, 1, a + "1.qm", now.AddHours(-4));
+            new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
+            Backup(name, b, remote, 1, b + "1.qm", now.AddHours(-4));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
+            Backup(name, b, remote, 2, b + "log1", now.AddHours(-2));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b3')");
+            Backup(name, b, remote, 2, b + "log2", now.AddHours(1));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b4')");
+            Restore(name, time, 2, a, b);
+            Assert.Equal(new[] { "a1" }, Values(a));
+            // The log holding the chosen time is the last one applied, stopped at that time.
+            string stopped = new local().GetFieldValue("select HFdate from [backtable_" + name + "] where backname=@p0", "HFdate", b + "log2");
+            Assert.Equal(time, stopped == "" ? "" : DateTime.Parse(stopped).ToString());
+            Assert.Equal(new[] { "b1", "b2", "b3" }, Values(b));
+        }
     }
 }

@@ -724,6 +724,7 @@ namespace sytemex
                 errorstr = "";
                 msg = "准备数据恢复...";
                 local local = new local();
+                string hf_start = HFdatatime;
                 int i = 0;
                 while (i < db_list.Count)
                 {
@@ -732,6 +733,9 @@ namespace sytemex
                     string ldf = "";
                     msg = "数据正在恢复...";
                     string strsql = "";
+                    // Each database starts from the chosen time; the steps below move it for
+                    // that database only.
+                    HFdatatime = hf_start;
                     // Base of the chain: the newest full backup (flag=1) taken before the restore
                     // time, skipping rows with f_enable='1'. The like filter matches backup names
                     // that start with the database name.
@@ -840,9 +844,9 @@ namespace sytemex
                                 local.ENQCC(strsql);
                                 msg = "数据恢复成功!";
                                 MessageBox.Show(msg);
-                                break;
                             }
-                            break;
+                            i++;
+                            continue;
                         }
                         string hf_time = local.GetFieldValue(string.Concat(new string[]
 						{
@@ -931,9 +935,9 @@ namespace sytemex
                             local.ENQCC(strsql);
                             msg = "数据恢复成功!";
                             MessageBox.Show(msg);
-                            break;
                         }
-                        break;
+                        i++;
+                        continue;
                     }
                     text = local.GetFieldValue(string.Concat(new string[]
 					{
@@ -1015,16 +1019,7 @@ namespace sytemex
 							sql_text(db_list[i].ToString().Trim()),
 							"%'"
 						}), "id");
-                        string hf_time2 = local.GetFieldValue(string.Concat(new string[]
-						{
-							"select m_date from ",
-							sql_name("backtable_" + work_name),
-							" where id=",
-							m_date_id,
-							" and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%' and f_enable<>'1'"
-						}), "m_date");
+                        string hf_time2 = local.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and backname like @p1 and f_enable<>'1'", "m_date", m_date_id, db_list[i].ToString().Trim() + "%");
                         HFdatatime = hf_time2;
                     }
                     if (text.Trim() != "")
