@@ -24,6 +24,7 @@ namespace sytemex
         string local_path = "";
         File_Backup_Restore_Class restorefile = new File_Backup_Restore_Class();
         string backup_type = "";
+        System.Threading.Thread restore_thread;
         /// <summary>
         /// 必需的设计器变量。
         /// </summary>
@@ -625,7 +626,7 @@ namespace sytemex
                             // Creates the helper that kills every session on a database, because
                             // RESTORE needs exclusive access. Creating it fails once the procedure
                             // exists, and that error is swallowed so later restores reuse it.
-                            local.ENQCC(@"CREATE PROC killspid(@dbname varchar(20))
+                            local.ENQCC(@"CREATE PROC killspid(@dbname varchar(128))
                     AS
                     BEGIN     
                     DECLARE     @sql     nvarchar(500),     @temp     varchar(1000)     
@@ -664,8 +665,9 @@ namespace sytemex
                         // from the link, in the current culture's format.
                         HFdatatime = txt_time.Text.Trim();
                         backup_type = local.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "backup_type").Trim();
-                        System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(datarestoreWork));
-                        thread.Start();
+                        msg = "";
+                        restore_thread = new System.Threading.Thread(new System.Threading.ThreadStart(datarestoreWork));
+                        restore_thread.Start();
                         timer1.Enabled = true;
                         DbHelper.add_log("数据库备份", "恢复数据" + combox_work.Text.Trim());
                     }
@@ -1210,9 +1212,10 @@ namespace sytemex
         }
         private void timer1_Tick(object sender, EventArgs e)
         {
+            bool running = restore_thread != null && restore_thread.IsAlive;
             label4.Text = msg.Trim();
-            // The success and failure messages both contain this text, and it stops the polling.
-            if (msg.Trim().IndexOf("数据恢复") >= 0)
+            // Polling stops once the worker has ended, so its last message stays shown.
+            if (!running)
             {
                 timer1.Enabled = false;
             }
