@@ -39,15 +39,17 @@ public class File_Backup_Data_Class
         OleDbConnection cccc = new OleDbConnection(connnn);
         cccc.Close();
         cccc.Open();
-
-        cmd = new OleDbCommand(sql, cccc);
-        // Zero means no timeout, so a long backup statement can block this call indefinitely.
-        cmd.CommandTimeout = 0;
-        int ia = cmd.ExecuteNonQuery();
-
-        cccc.Close();
-
-        return ia;
+        try
+        {
+            cmd = new OleDbCommand(sql, cccc);
+            // Zero means no timeout, so a long backup statement can block this call indefinitely.
+            cmd.CommandTimeout = 0;
+            return cmd.ExecuteNonQuery();
+        }
+        finally
+        {
+            cccc.Close();
+        }
     }
 
     public string GetFieldValue(string Sql, string Field)
@@ -58,19 +60,24 @@ public class File_Backup_Data_Class
         CN.Open();
 
         String Data = "";
-        System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
-        System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
-
-        // Returns an empty string when the query yields no rows; a database null also becomes an
-        // empty string.
-        if (dr.Read() == true)
+        try
         {
-            // Values come back as stored: the queued paths keep their case, which a
-            // case-sensitive file system needs.
-            Data = dr[Field].ToString();
-        }
+            System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
+            System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
 
-        CN.Close();
+            // Returns an empty string when the query yields no rows; a database null also becomes an
+            // empty string.
+            if (dr.Read() == true)
+            {
+                // Values come back as stored: the queued paths keep their case, which a
+                // case-sensitive file system needs.
+                Data = dr[Field].ToString();
+            }
+        }
+        finally
+        {
+            CN.Close();
+        }
 
         return Data;
     }
@@ -82,17 +89,21 @@ public class File_Backup_Data_Class
         CN.Open();
 
         ArrayList Data = new ArrayList();
-
-        System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
-        System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
-
-        // An empty result gives an empty list, never null.
-        while (dr.Read() == true)
+        try
         {
-            Data.Add(dr[Field].ToString().ToLower());
-        }
+            System.Data.OleDb.OleDbCommand cmd = new System.Data.OleDb.OleDbCommand(Sql, CN);
+            System.Data.OleDb.OleDbDataReader dr = cmd.ExecuteReader();
 
-        CN.Close();
+            // An empty result gives an empty list, never null.
+            while (dr.Read() == true)
+            {
+                Data.Add(dr[Field].ToString().ToLower());
+            }
+        }
+        finally
+        {
+            CN.Close();
+        }
 
         return Data;
     }
