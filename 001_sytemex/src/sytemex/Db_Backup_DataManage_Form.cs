@@ -1255,6 +1255,7 @@ namespace sytemex
 		//start clear
 		private void but_start_clear_Click(object sender, System.EventArgs e)
 		{
+			LogFilter jdd=null;
 				try
 				{
 					DialogResult result=MessageBox.Show("确定要进行数据清理吗?","系统提示",MessageBoxButtons.OKCancel);
@@ -1297,7 +1298,7 @@ namespace sytemex
 						// The range is half-open: ids from id_start up to but not including
 						// id_end. The row at id_end is kept.
 						ArrayList arr=l.GetFieldValueList("select id from "+backtable(combox_work.Text.Trim())+" where id>='"+sql_text(id_start.Trim())+"' and  id<'"+sql_text(id_end.Trim())+"' order by id","id");
-						LogFilter jdd=new LogFilter();
+						jdd=new LogFilter();
 						jdd.Show();
 						// Expects the LogFilter form just shown to be registered under the name
 						// "jd" with a "progressBar1" control.
@@ -1329,11 +1330,15 @@ namespace sytemex
 				catch(Exception ee)
 				{
 					DbHelper.write_log(ee.Message.ToString());
+					if(jdd!=null && !jdd.IsDisposed) jdd.Close();
+					MessageBox.Show("清理数据失败!"+ee.Message,"系统提示");
 				}
 		}
 
 		private void but_export_Click(object sender, System.EventArgs e)
 		{
+			StreamWriter objWriter=null;
+			LogFilter jdd=null;
 			try
 			{
 				DialogResult result=MessageBox.Show("确定要进行数据导出吗?","系统提示",MessageBoxButtons.OKCancel);
@@ -1398,9 +1403,9 @@ namespace sytemex
 				  {
 
 				  }
-				  StreamWriter objWriter=System.IO.File.AppendText(System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex");
+				  objWriter=System.IO.File.AppendText(System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex");
 				  
-				 LogFilter jdd=new LogFilter();
+				 jdd=new LogFilter();
 				 jdd.Show();
 				 ProgressBar bar=(ProgressBar)System.Windows.Forms.Application.OpenForms["jd"].Controls["progressBar1"];
 				 bar.Minimum=0;
@@ -1435,11 +1440,15 @@ namespace sytemex
 			catch(Exception ee)
 			{
 				DbHelper.write_log(ee.Message.ToString());
+				if(objWriter!=null) objWriter.Close();
+				if(jdd!=null && !jdd.IsDisposed) jdd.Close();
+				MessageBox.Show("数据导出失败!"+ee.Message,"系统提示");
 			}
 		}
 
 		private void but_import_Click(object sender, System.EventArgs e)
 		{
+			StreamReader objReader=null;
 			try
 			{
 				DialogResult result=MessageBox.Show("确定要进行数据导入吗?建议先检查空间情况!","系统提示",MessageBoxButtons.OKCancel);
@@ -1479,7 +1488,7 @@ namespace sytemex
 
 					  }
 					f2.restorefile("[file_backup][file_backup_restore]"+my_export_path+"\\"+my_workname+".sytemex",System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex",remoteip,remoteport);
-					 StreamReader objReader=System.IO.File.OpenText(System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex");
+					 objReader=System.IO.File.OpenText(System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex");
 					 string sInputLine=null;
 					 string my_filename;
 					 this.label4.Text="正在导入...";
@@ -1506,6 +1515,7 @@ namespace sytemex
 			catch(Exception ee)
 			{
 				DbHelper.write_log(ee.Message.ToString());
+				if(objReader!=null) objReader.Close();
 			}
 		}
 

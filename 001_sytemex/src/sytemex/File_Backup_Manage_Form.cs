@@ -2600,6 +2600,10 @@ namespace sytemex
 
         {
 
+            System.IO.StreamWriter sw=null;
+
+            LogFilter jd1=null;
+
             try
 
             {
@@ -2696,11 +2700,11 @@ namespace sytemex
 
                     }
 
-                    System.IO.StreamWriter sw =System.IO.File.AppendText(Application.StartupPath+"\\"+workname1+".sytemex");
+                    sw =System.IO.File.AppendText(Application.StartupPath+"\\"+workname1+".sytemex");
 
                    
 
-                    LogFilter jd1=new LogFilter();
+                    jd1=new LogFilter();
 
                     jd1.Show();
 
@@ -2822,6 +2826,12 @@ namespace sytemex
 
                 DbHelper.write_log(err.Message.ToString());
 
+                if(sw!=null) sw.Close();
+
+                if(jd1!=null && !jd1.IsDisposed) jd1.Close();
+
+                MessageBox.Show("数据导出失败!"+err.Message,"优备提示");
+
             }
 
         }
@@ -2829,6 +2839,8 @@ namespace sytemex
         void but_import_Click(object sender, System.EventArgs e)
 
         {
+
+            System.IO.StreamReader objReader=null;
 
             try
 
@@ -2904,7 +2916,7 @@ namespace sytemex
 
                     
 
-                    System.IO.StreamReader objReader = System.IO.File.OpenText(Application.StartupPath+"\\"+workname1+".sytemex");
+                    objReader = System.IO.File.OpenText(Application.StartupPath+"\\"+workname1+".sytemex");
 
                     //目标路径
 
@@ -3005,6 +3017,8 @@ namespace sytemex
             {
 
                 DbHelper.write_log(err.Message.ToString());
+
+                if(objReader!=null) objReader.Close();
 
             }
 
