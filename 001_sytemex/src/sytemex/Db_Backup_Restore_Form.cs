@@ -24,6 +24,7 @@ namespace sytemex
         string local_path = "";
         File_Backup_Restore_Class restorefile = new File_Backup_Restore_Class();
         string backup_type = "";
+        System.Threading.Thread restore_thread;
         /// <summary>
         /// 必需的设计器变量。
         /// </summary>
@@ -625,7 +626,7 @@ namespace sytemex
                             // Creates the helper that kills every session on a database, because
                             // RESTORE needs exclusive access. Creating it fails once the procedure
                             // exists, and that error is swallowed so later restores reuse it.
-                            local.ENQCC(@"CREATE PROC killspid(@dbname varchar(20))
+                            local.ENQCC(@"CREATE PROC killspid(@dbname varchar(128))
                     AS
                     BEGIN     
                     DECLARE     @sql     nvarchar(500),     @temp     varchar(1000)     
@@ -664,8 +665,9 @@ namespace sytemex
                         // from the link, in the current culture's format.
                         HFdatatime = txt_time.Text.Trim();
                         backup_type = local.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "backup_type").Trim();
-                        System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(datarestoreWork));
-                        thread.Start();
+                        msg = "";
+                        restore_thread = new System.Threading.Thread(new System.Threading.ThreadStart(datarestoreWork));
+                        restore_thread.Start();
                         timer1.Enabled = true;
                         DbHelper.add_log("数据库备份", "恢复数据" + combox_work.Text.Trim());
                     }
@@ -724,6 +726,7 @@ namespace sytemex
                 errorstr = "";
                 msg = "准备数据恢复...";
                 local local = new local();
+                string hf_start = HFdatatime;
                 int i = 0;
                 while (i < db_list.Count)
                 {
@@ -732,6 +735,9 @@ namespace sytemex
                     string ldf = "";
                     msg = "数据正在恢复...";
                     string strsql = "";
+                    // Each database starts from the chosen time; the steps below move it for
+                    // that database only.
+                    HFdatatime = hf_start;
                     // Base of the chain: the newest full backup (flag=1) taken before the restore
                     // time, skipping rows with f_enable='1'. The like filter matches backup names
                     // that start with the database name.
@@ -840,9 +846,9 @@ namespace sytemex
                                 local.ENQCC(strsql);
                                 msg = "数据恢复成功!";
                                 MessageBox.Show(msg);
-                                break;
                             }
-                            break;
+                            i++;
+                            continue;
                         }
                         string hf_time = local.GetFieldValue(string.Concat(new string[]
 						{
@@ -931,9 +937,9 @@ namespace sytemex
                             local.ENQCC(strsql);
                             msg = "数据恢复成功!";
                             MessageBox.Show(msg);
-                            break;
                         }
-                        break;
+                        i++;
+                        continue;
                     }
                     text = local.GetFieldValue(string.Concat(new string[]
 					{
@@ -1015,16 +1021,7 @@ namespace sytemex
 							sql_text(db_list[i].ToString().Trim()),
 							"%'"
 						}), "id");
-                        string hf_time2 = local.GetFieldValue(string.Concat(new string[]
-						{
-							"select m_date from ",
-							sql_name("backtable_" + work_name),
-							" where id=",
-							m_date_id,
-							" and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%' and f_enable<>'1'"
-						}), "m_date");
+                        string hf_time2 = local.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and backname like @p1 and f_enable<>'1'", "m_date", m_date_id, db_list[i].ToString().Trim() + "%");
                         HFdatatime = hf_time2;
                     }
                     if (text.Trim() != "")
@@ -1215,9 +1212,10 @@ namespace sytemex
         }
         private void timer1_Tick(object sender, EventArgs e)
         {
+            bool running = restore_thread != null && restore_thread.IsAlive;
             label4.Text = msg.Trim();
-            // The success and failure messages both contain this text, and it stops the polling.
-            if (msg.Trim().IndexOf("数据恢复") >= 0)
+            // Polling stops once the worker has ended, so its last message stays shown.
+            if (!running)
             {
                 timer1.Enabled = false;
             }

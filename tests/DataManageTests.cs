@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>A database backup task's stored data: export of the management screen and the restore screen's worker.</summary>
+    public class DataManageTests
+    {
+        public DataManageTests() { Stack.Sql(); }
+
+        /// <summary>Answers each message box as it opens, from any thread: Cancel where its text holds one of cancel, else OK.</summary>
+        sealed class Answerer : IDisposable
+        {
+            public readonly List<string> Shown = new List<string>();
+            volatile bool stop;
+
+            public Answerer(params string[] cancel)
+            {
+                FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                HashSet<Form> done = new HashSet<Form>();
+                new Thread(() =>
+                {
+                    while (!stop)
+                    {
+                        try
+                        {
+                            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                                if (f.GetType() == text.DeclaringType && f.IsHandleCreated && done.Add(f))
+                                {
+                                    string s = (string)text.GetValue(f);
+                                    lock (Shown) Shown.Add(s);
+                                    f.Invoke(new MethodInvoker(() => f.DialogResult = cancel.Any(c => s.Contains(c)) ? DialogResult.Cancel : DialogResult.OK));
+                                }
+                        }
+                        catch (Exception) { }
+                        Thread.Sleep(100);
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() { stop = true; }
+        }
+
+        static void Set(object form, string control, string property, object value)
+        {
+            object c = form.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            c.GetType().GetProperty(property).SetValue(c, value, null);
+        }
+
+        static void Click(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        static string Dir(string tag)
+        {
+            string d = Path.Combine(Path.GetTempPath(), tag + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        /// <summary>A database backup task on the in-process standby, with its backup table.</summary>
+        static string NewTask(string backup_type, string dbs, string remote)
+        {
+            FileSyncTests.Standby();
+            string name = "dm" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            local l = new local();
+            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time) values(@p0,@p1,'数据库备份','127.0.0.1',@p2,@p2,@p3,'1小时')", name, dbs, remote, backup_type);
+            l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
+            return name;
+        }
+
+        [Fact]
+        public void Export_starts_at_the_last_full_backup_before_the_chosen_start()
+        {
+            string remote = Dir("dmr"), export = Dir("dme");
+            string name = NewTask("全备", "d[***]", remote);
+            local l = new local();
+            DateTime now = DateTime.Now;
+            DateTime[] when = { now.AddDays(-20), now.AddDays(-10), now, now.AddDays(10) };
+            for (int i = 0; i < when.Length; i++)
+            {
+                File.WriteAllText(Path.Combine(remote, "d" + i + ".qm"), "full " + i);
+                l.ENQ("insert into [backtable_" + name + "](backname,flag,m_date) values(@p0,1,@p1)", "d" + i + ".qm", when[i]);
+            }
+            sytemex.Db_Backup_DataManage_Form form = new sytemex.Db_Backup_DataManage_Form();
+            form.Show();
+            try
+            {
+                Set(form, "combox_work_Export", "Text", name);
+                Set(form, "txt_export_path", "Text", export);
+                Set(form, "export_date", "Value", now.AddDays(-5));
+                Set(form, "export_date1", "Value", now.AddDays(5));
+                using (Answerer a = new Answerer()) Click(form, "but_export_Click");
+            }
+            finally { form.Close(); }
+            // From the full backup that holds the start up to the first one after the end.
+            Assert.Equal(new object[] { "", "1", "1", "" }, l.GetFieldValueList("select f_enable from [backtable_" + name + "] order by id", "f_enable").ToArray());
+            Assert.Equal(new[] { "d1.qm", "d2.qm" }, Directory.GetFiles(export, "*.qm").Select(Path.GetFileName).OrderBy(f => f).ToArray());
+        }
+
+        /// <summary>A database with a table t holding the given values; its name.</summary>
+        static string NewDb(params string[] values)
+        {
+            local l = new local();
+            string db = "rs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            l.ENQCC("create database " + db);
+            l.ENQCC("create table [" + db + "].dbo.t(id int identity(1,1), v varchar(20))");
+            foreach (string v in values) l.ENQCC("insert into [" + db + "].dbo.t(v) values('" + v + "')");
+            return db;
+        }
+
+        /// <summary>Backs db up into the task's folder and records it as the task does (flag 1 full, 2 log).</summary>
+        static void Backup(string name, string db, string remote, int flag, string file, DateTime when)
+        {
+            local l = new local();
+            l.ENQCC("backup " + (flag == 1 ? "database" : "log") + " [" + db + "] to disk='" + remote + "\\" + file + "'");
+            l.ENQ("insert into [backtable_" + name + "](backname,flag,f_mdf,f_ldf,m_date) values(@p0,@p1,@p2,@p3,@p4)", file, flag, db, db + "_log", when);
+        }
+
+        static string[] Values(string db)
+        {
+            return new local().GetMasterFieldValueList("select v from [" + db + "].dbo.t order by id", "v").Cast<string>().ToArray();
+        }
+
+        /// <summary>Restores the databases, ticked in this order, to the given time, as the admin does on the restore screen.</summary>
+        static void Restore(string name, string time, int dbs, params string[] ticked)
+        {
+            sytemex.Db_Backup_Restore_Form form = new sytemex.Db_Backup_Restore_Form();
+            form.Show();
+            try
+            {
+                Set(form, "combox_work", "Text", name);
+                TreeView tv = (TreeView)form.GetType().GetField("treeView1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                foreach (string db in ticked)
+                    tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == db).Checked = true;
+                Set(form, "textBox1", "Text", Dir("dml"));
+                Set(form, "txt_time", "Text", time);
+                FieldInfo msg = form.GetType().GetField("msg", BindingFlags.NonPublic | BindingFlags.Instance);
+                using (Answerer a = new Answerer("需要更换"))
+                {
+                    Click(form, "but_restore_Click");
+                    Stack.WaitFor(() => (string)msg.GetValue(form) == "数据恢复失败..." || a.Shown.Count(s => s == "数据恢复成功!") == dbs, 20);
+                    Assert.Equal("数据恢复成功!", (string)msg.GetValue(form));
+                }
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void Full_backup_restore_restores_every_ticked_database()
+        {
+            string remote = Dir("dmr");
+            string a = NewDb("a1"), b = NewDb("b1");
+            string name = NewTask("全备", a + "[***]" + b + "[***]", remote);
+            Backup(name, a, remote, 1, a + "1.qm", DateTime.Now.AddHours(-1));
+            Backup(name, b, remote, 1, b + "1.qm", DateTime.Now.AddHours(-1));
+            new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
+            Restore(name, DateTime.Now.ToString(), 2, a, b);
+            Assert.Equal(new[] { "a1" }, Values(a));
+            Assert.Equal(new[] { "b1" }, Values(b));
+        }
+
+        [Fact]
+        public void Log_restore_takes_each_database_to_the_chosen_time_even_one_without_logs()
+        {
+            string remote = Dir("dmr");
+            DateTime now = DateTime.Now;
+            string time = now.ToString();
+            // a has a full backup and no log yet; b has logs before and after the chosen time.
+            string a = NewDb("a1"), b = NewDb("b1");
+            string name = NewTask("增量", a + "[***]" + b + "[***]", remote);
+            Backup(name, a, remote, 1, a + "1.qm", now.AddHours(-4));
+            new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
+            Backup(name, b, remote, 1, b + "1.qm", now.AddHours(-4));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
+            Backup(name, b, remote, 2, b + "log1", now.AddHours(-2));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b3')");
+            Backup(name, b, remote, 2, b + "log2", now.AddHours(1));
+            new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b4')");
+            Restore(name, time, 2, a, b);
+            Assert.Equal(new[] { "a1" }, Values(a));
+            // The log holding the chosen time is the last one applied, stopped at that time.
+            string stopped = new local().GetFieldValue("select HFdate from [backtable_" + name + "] where backname=@p0", "HFdate", b + "log2");
+            Assert.Equal(time, stopped == "" ? "" : DateTime.Parse(stopped).ToString());
+            Assert.Equal(new[] { "b1", "b2", "b3" }, Values(b));
+        }
+    }
+}
