@@ -35,6 +35,32 @@ namespace tests
             return name;
         }
 
+        /// <summary>
+        /// Runs a task on a worker with its list open; whether the list showed the status and a
+        /// start time for the task before stop ended it, each change made on the list's thread.
+        /// </summary>
+        public static bool Shows(sytemex.Work_List_Form list, string name, ThreadStart work, string status, Action stop)
+        {
+            list.Show();
+            DataGridView dg = (DataGridView)list.Controls["dataGridView1"];
+            Thread ui = Thread.CurrentThread;
+            bool elsewhere = false;
+            dg.CellValueChanged += delegate { if (Thread.CurrentThread != ui) elsewhere = true; };
+            Thread t = new Thread(work) { IsBackground = true };
+            t.Start();
+            bool seen = Pump(() => dg.Rows.Cast<DataGridViewRow>().Any(r => name.Equals(r.Cells[1].Value) && status.Equals(r.Cells[4].Value) && !new[] { "无", "" }.Contains(r.Cells[5].Value)), 30);
+            stop();
+            Pump(() => !t.IsAlive, 30);
+            list.Close();
+            return seen && !elsewhere && !t.IsAlive;
+        }
+
+        static bool Pump(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++) { Application.DoEvents(); Thread.Sleep(100); }
+            return done();
+        }
+
         static string Dir(string tag)
         {
             string d = Path.Combine(Path.GetTempPath(), tag + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -58,6 +84,8 @@ namespace tests
                 Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "sub", "one.txt")) && File.Exists(Path.Combine(remote, "two.txt")), 20));
                 File.WriteAllText(Path.Combine(a, "new.txt"), "n");
                 Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "new.txt")), 20));
+                File.WriteAllText(Path.Combine(a, "it's.txt"), "q");
+                Assert.True(Stack.WaitFor(() => File.Exists(Path.Combine(remote, "it's.txt")), 20));
                 File.AppendAllText(Path.Combine(b, "two.txt"), "+");
                 Assert.True(Stack.WaitFor(() => File.ReadAllText(Path.Combine(remote, "two.txt")) == "2+", 20));
                 File.Move(Path.Combine(a, "new.txt"), Path.Combine(a, "renamed.txt"));
@@ -95,7 +123,33 @@ namespace tests
         }
 
         [Fact]
-        public void Second_change_of_a_queued_file_is_dropped()
+        public void A_running_task_shows_its_status_in_the_list()
+        {
+            string a = Dir("srcS");
+            string name = NewTask("文件同步", a + "[***]", Dir("dstS"));
+            Assert.True(Shows(new sytemex.File_Sync_Work_Form(), name, new sytemex.Work_File_Sync_Class(name, a + "[***]").sync_work, "文件任务运行中...",
+                () => sytemex.Work_File_Sync_Class.work_brak_str += name + "[***]"));
+        }
+
+        [Fact]
+        public void Events_from_several_watcher_threads_are_all_queued()
+        {
+            string a = Dir("srcT");
+            string name = NewTask("文件同步", a + "[***]", Dir("dstT"));
+            sytemex.Work_File_Sync_Class w = new sytemex.Work_File_Sync_Class(name, a + "[***]");
+            Type type = typeof(sytemex.Work_File_Sync_Class);
+            MethodInfo deleted = type.GetMethod("fileWatcher1_Deleted", BindingFlags.NonPublic | BindingFlags.Instance);
+            Thread[] watchers = Enumerable.Range(0, 4).Select(n => new Thread(() =>
+            {
+                for (int i = 0; i < 20000; i++) deleted.Invoke(w, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Deleted, a, n + "_" + i + ".txt") });
+            })).ToArray();
+            foreach (Thread t in watchers) t.Start();
+            foreach (Thread t in watchers) t.Join();
+            Assert.Equal(80000, ((System.Collections.ArrayList)type.GetField("reli", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w)).Count);
+        }
+
+        [Fact]
+        public void Second_change_of_a_queued_file_is_dropped_but_not_its_delete_or_rename()
         {
             string a = Dir("srcQ");
             File.WriteAllText(Path.Combine(a, "f.txt"), "x");
@@ -107,14 +161,19 @@ namespace tests
             changed.Invoke(w, new object[] { null, e });
             changed.Invoke(w, new object[] { null, e });
             changed.Invoke(w, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, a, "f.txt") });
+            // A path with the digit 4 in it: its delete and its rename are kept.
+            File.WriteAllText(Path.Combine(a, "f4.txt"), "x");
+            changed.Invoke(w, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, a, "f4.txt") });
+            type.GetMethod("fileWatcher1_Deleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Deleted, a, "f4.txt") });
+            type.GetMethod("fileWatcher1_Renamed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, new RenamedEventArgs(WatcherChangeTypes.Renamed, a, "g4.txt", "f.txt") });
             Thread timer = new Thread(() => type.GetMethod("timer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, null)) { IsBackground = true };
             timer.Start();
             System.Collections.ArrayList reli = (System.Collections.ArrayList)type.GetField("reli", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
-            Assert.True(Stack.WaitFor(() => reli.Count == 0, 10));
+            Assert.True(Stack.WaitFor(() => reli.Count == 0, 20));
             sytemex.Work_File_Sync_Class.work_brak_str += name + "[***]";
             Assert.True(timer.Join(5000));
             File_Backup_Data_Class q = new File_Backup_Data_Class("Provider=Microsoft.Jet.OleDb.4.0;Data Source=" + Path.Combine(Application.StartupPath, "sy_f_tmp", "tempf_" + name + ".mdb"));
-            Assert.Single(q.GetFieldValueList("select id from filetable", "id"));
+            Assert.Equal(new object[] { "4", "4", "2", "3" }, q.GetFieldValueList("select flag from filetable order by id", "flag").ToArray());
         }
     }
 }

@@ -196,18 +196,22 @@ namespace sytemex
             }
             catch (Exception er)
             {
+                // The watchers are released and the stop marker ends the timer thread.
+                File_Watcher(false, files_list);
+                work_brak_str += _workname + "[***]";
                 DbHelper.write_log(er.Message.ToString());
             }
         }
          
         /// <summary>
-        /// Runs change on the calling thread; MethodInvoker is called directly, not marshalled to
-        /// the UI thread.
+        /// Runs change on the thread of the task list that owns the grid.
         /// </summary>
         private void thread_sync_change()
         {
             MethodInvoker d = new MethodInvoker(change);
-            d();
+            Form f = Application.OpenForms["File_Sync_Work_Form"];
+            try { if (f != null && f.InvokeRequired) f.Invoke(d); else d(); }
+            catch { }
         }
         //直接操作GUI
         private void change()
@@ -347,8 +351,8 @@ namespace sytemex
             }
         }
         /// <summary>
-        /// Filled by the watcher callbacks and drained by timer on another thread; ArrayList has no
-        /// locking of its own.
+        /// Filled by the watcher callbacks and drained by timer on another thread; each access
+        /// holds its lock.
         /// </summary>
         ArrayList reli = new ArrayList();
         void fileWatcher1_Created(object sender, System.IO.FileSystemEventArgs e)
@@ -357,37 +361,37 @@ namespace sytemex
             {
                 // Events become SQL text here. FileorDir 1 is a directory and 2 a file; flag 1
                 // create, 2 delete, 3 rename, 4 change, matching the codes read back in sync_work.
-                // Quotes are removed from the path, so such a path is stored altered.
-                reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',1,1)");
+                // Single quotes in the path are doubled so it stays inside the SQL literal.
+                lock (reli) reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',1,1)");
             }
             else
             {
-                reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',2,1)");
+                lock (reli) reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',2,1)");
             }
         }
         void fileWatcher1_Deleted(object sender, System.IO.FileSystemEventArgs e)
         {
             // A deleted path no longer exists and cannot be tested, so every delete is recorded as
             // a file; sync_work acts on deletes only when FileorDir is 2.
-            reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',2,2)");
+            lock (reli) reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',2,2)");
         }
         void fileWatcher1_Changed(object sender, System.IO.FileSystemEventArgs e)
         {
             // Changed also fires for directories; only existing files are queued.
             if (File.Exists(e.FullPath.ToString().Trim()))
             {
-                reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',2,4)");
+                lock (reli) reli.Add("insert into filetable(fileinfo,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',2,4)");
             }
         }
         void fileWatcher1_Renamed(object sender, RenamedEventArgs e)
         {
             if (Directory.Exists(e.FullPath.ToString().Trim()))
             {
-                reli.Add("insert into filetable(fileinfo,oldfile,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "','" + e.OldFullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',1,3)");
+                lock (reli) reli.Add("insert into filetable(fileinfo,oldfile,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "','" + e.OldFullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',1,3)");
             }
             else
             {
-                reli.Add("insert into filetable(fileinfo,oldfile,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "','" + e.OldFullPath.ToString().Trim().Replace("'", "").Replace("\"", "") + "',2,3)");
+                lock (reli) reli.Add("insert into filetable(fileinfo,oldfile,FileorDir,flag)values('" + e.FullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "','" + e.OldFullPath.ToString().Trim().Replace("'", "''").Replace("\"", "") + "',2,3)");
             }
         }
         /// <summary>
@@ -402,22 +406,20 @@ namespace sytemex
                 {
                     return;
                 }
-                if (reli.Count > 0)
+                lock (reli) if (reli.Count > 0)
                 {
                     try
                     {
                         string sql = reli[0].ToString().Trim();
-                        // A queued string counts as a change-event insert when both "2" and "4"
-                        // occur after its first character; this is a character search over the
-                        // whole SQL text, so the path itself can satisfy or miss it. Such an
-                        // insert is dropped when the newest row for the same path is already a
-                        // pending file create or change, so a burst of Changed events for one file
-                        // becomes one row.
-                        if (sql.IndexOf("2") > 0 && sql.IndexOf("4") > 0)
+                        // A queued string is a file change-event insert when it ends with the codes
+                        // 2,4. Such an insert is dropped when the newest row for the same path is
+                        // already a pending file create or change, so a burst of Changed events
+                        // for one file becomes one row.
+                        if (sql.EndsWith("',2,4)"))
                         {
                             // Takes the text between the first and last single quote, which is the
-                            // path, since the handlers strip quotes from paths before building the
-                            // insert. Example: values('C:\a\b.txt',2,4) gives C:\a\b.txt.
+                            // path as the handler wrote it into the insert, quotes doubled.
+                            // Example: values('C:\a\b.txt',2,4) gives C:\a\b.txt.
                             string _fileinfo = sql.Substring(sql.IndexOf("'") + 1, sql.LastIndexOf("'") - sql.IndexOf("'") - 1);
                             string frid = file_data.GetFieldValue("select id  from filetable where fileinfo='" + _fileinfo + "' and FileorDir=2 and (flag=4 or flag=1 ) and id=(select top 1 id from filetable where fileinfo='" + _fileinfo + "' order by id desc)", "id").Trim();
                             if (frid.Trim() == "")
