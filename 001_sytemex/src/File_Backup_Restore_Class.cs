@@ -28,11 +28,13 @@ public class File_Backup_Restore_Class
     public void restorefile(string sourcefileinfo, string fileinfo,string remoteip,string port)
     {
         string fileName = sourcefileinfo;
+        TcpClient clientSocket = new TcpClient();
+        FileStream fs = null;
+        BinaryWriter w = null;
 
         try //connect with other host
         {
 
-            TcpClient clientSocket = new TcpClient();
             clientSocket.Client.Connect(remoteip, Convert.ToInt32(Convert.ToInt32(port)));
             NetworkStream serverStream = clientSocket.GetStream();
             if (clientSocket.Client.Connected)
@@ -60,8 +62,6 @@ public class File_Backup_Restore_Class
                 }
             }
             //make a backupfile with name fileinfo		
-            FileStream fs;
-            BinaryWriter w;
             int intRead = buff_size;
 
             // CreateNew throws if the old file could not be deleted above; the outer catch then
@@ -107,6 +107,13 @@ public class File_Backup_Restore_Class
         catch (Exception eeee)
         {
             DbHelper.write_log(eeee.Message.ToString());
+        }
+        finally
+        {
+            // A failed transfer still releases the partial file and the connection.
+            if (w != null) w.Close();
+            if (fs != null) fs.Close();
+            clientSocket.Close();
         }
 
     }

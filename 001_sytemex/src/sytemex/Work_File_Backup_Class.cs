@@ -18,11 +18,14 @@ namespace sytemex
         /// </summary>
         public static string work_brak_str = "";
         /// <summary>
-        /// This field is static, so every job instance shares it. "1" means a full copy into
-        /// remotepath and "2" means changed files go into a dated folder. Jobs running at the same
-        /// time see each other's value.
+        /// Held around each change of work_brak_str, which several threads append to.
         /// </summary>
-        public static string sync_source_flag = "1";
+        public static readonly object work_brak_lock = new object();
+        /// <summary>
+        /// The mode of this job. "1" means a full copy into remotepath and "2" means changed files
+        /// go into a dated folder.
+        /// </summary>
+        public string sync_source_flag = "1";
         string msg = "";
         string start_time = "";
         string backup_time_flag = "";
@@ -86,11 +89,10 @@ namespace sytemex
             {
                 // The job clears its own stop marker so that a marker left from an earlier run
                 // does not end this run at once.
-                Work_File_Backup_Class.work_brak_str = Work_File_Backup_Class.work_brak_str.Replace(_workname + "[***]", "");
+                lock (work_brak_lock) Work_File_Backup_Class.work_brak_str = Work_File_Backup_Class.work_brak_str.Replace(_workname + "[***]", "");
                 work_start_time = System.DateTime.Now.ToString();
                 msg = "文件备份任务启动中...";
-                // thread_sync_change calls change directly on the calling thread;
-                // MethodInvoker.Invoke does not switch to the UI thread.
+                // thread_sync_change runs change on the thread of the task list that owns the grid.
                 thread_sync_change();
                 // Deletion and destination logs left from a previous run are removed so that this
                 // run starts with empty tracking state.
@@ -218,6 +220,7 @@ namespace sytemex
             }
             catch (Exception ex)
             {
+                File_Watcher(false, files_list);
                 DbHelper.write_log(ex.Message.ToString());
                 DbHelper.add_log("文件备份", ex.Message.ToString());
             }
@@ -226,7 +229,9 @@ namespace sytemex
         private void thread_sync_change()
         {
             MethodInvoker mi = new MethodInvoker(change);
-            mi.Invoke();
+            Form f = System.Windows.Forms.Application.OpenForms["File_Backup_Work_Form"];
+            try { if (f != null && f.InvokeRequired) f.Invoke(mi); else mi.Invoke(); }
+            catch { }
         }
         /// <summary>
         /// 状态改变
