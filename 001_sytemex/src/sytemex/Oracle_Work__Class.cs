@@ -28,7 +28,7 @@ namespace sytemex
         string backup_time = "";
         string work_type = "";
         ArrayList dbs_list = new ArrayList();
-        ArrayList tran_dbsset_list = new ArrayList();
+        ArrayList tran_dbsset_list = ArrayList.Synchronized(new ArrayList());
         Tran_Client tran_client = new Tran_Client();
   
         private string para_file = "";
@@ -46,6 +46,11 @@ namespace sytemex
         /// it.
         /// </summary>
         public static string work_brak_str = "";
+        /// <summary>
+        /// Held around every read-modify-write of work_brak_str, so concurrent appends and
+        /// removals do not overwrite each other.
+        /// </summary>
+        public static readonly object work_brak_lock = new object();
         /// <summary>
         /// Rotating subfolder tag; tran_ctrl_redo advances it d→a→b→c→d, so the first upload uses
         /// "a" and each date folder holds up to four rotating slots.
@@ -126,7 +131,7 @@ namespace sytemex
                     tran_dbsset_list.Clear();
                     // Clears any stale stop request for this job so an earlier stop does not end
                     // the new run at once.
-                    work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
+                    lock (work_brak_lock) work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
                     start_time = DateTime.Now.ToString();
                     // Starts watching the local staging folder so the files the scripts create are
                     // queued for upload.
@@ -144,6 +149,7 @@ namespace sytemex
                         {
                             msg = "任务停止.";
                             thread_sync_change();
+                            File_Watcher(false, local_path);
                             break;
                         }
                         #endregion
@@ -187,7 +193,7 @@ namespace sytemex
 
                         #region 检测网络正常状态
                         // Blocks until the server answers "ok", retrying every second, so the full
-                        // backup only starts once the link is up.
+                        // backup only starts once the link is up; a stop while waiting ends the job.
                         while (true)
                         {
 
@@ -199,7 +205,7 @@ namespace sytemex
                                 msg = "任务停止.";
                                 thread_sync_change();
                                 File_Watcher(false, local_path);
-                                break;
+                                return;
                             }
                             #endregion
 
@@ -287,7 +293,7 @@ namespace sytemex
                                     msg = "任务停止.";
                                     thread_sync_change();
                                     File_Watcher(false, local_path);
-                                    break;
+                                    return;
                                 }
                                 #endregion
                                 string cha2 = tran_client.Send_Test(remoteip, remoteport, "[Send_test]");
@@ -454,12 +460,22 @@ namespace sytemex
 
         #region 监控其他部分数据文件
         /// <summary>
-        /// Each call creates a new watcher, so passing false does not stop one made earlier; the
-        /// watcher is also not kept in a field.
+        /// true starts watching the folder; false stops and releases the watcher started before.
         /// </summary>
+        private System.IO.FileSystemWatcher fileWatcher1;
         private void File_Watcher(bool true_false, string Watcher_filename)
         {
-            System.IO.FileSystemWatcher fileWatcher1 = new System.IO.FileSystemWatcher();
+            if (!true_false)
+            {
+                if (fileWatcher1 != null)
+                {
+                    fileWatcher1.EnableRaisingEvents = false;
+                    fileWatcher1.Dispose();
+                    fileWatcher1 = null;
+                }
+                return;
+            }
+            fileWatcher1 = new System.IO.FileSystemWatcher();
             fileWatcher1.Path = Watcher_filename.Trim();
             fileWatcher1.IncludeSubdirectories = true;
             fileWatcher1.Filter = "*.*";
@@ -475,7 +491,8 @@ namespace sytemex
         #region 文件监控返回代理
         /// <summary>
         /// Only files whose path contains "redofull" (flag 1) or "redoincr" (flag 2) are recorded
-        /// and queued. This runs on a watcher thread while the job loop drains the same list.
+        /// and queued. This runs on a watcher thread while the job loop drains the same list, which
+        /// is synchronized for that.
         /// </summary>
         private void fileWatcher1_Created(object sender, System.IO.FileSystemEventArgs e)
         {
@@ -500,12 +517,14 @@ namespace sytemex
 
         #region 通知界面改变
         /// <summary>
-        /// Invokes change on the calling thread rather than marshalling to the UI thread.
+        /// Runs change on the thread of the form that owns the grid.
         /// </summary>
         private void thread_sync_change()
         {
             System.Windows.Forms.MethodInvoker mii = new MethodInvoker(change);
-            mii.Invoke();
+            Form f = Application.OpenForms["Oracle_Work_Form"];
+            try { if (f != null && f.InvokeRequired) f.Invoke(mii); else mii.Invoke(); }
+            catch { }
         }
         #endregion
         #region 改变界面显示
@@ -537,8 +556,8 @@ namespace sytemex
 
         #region 运行系统命令
         /// <summary>
-        /// Runs a batch file hidden and waits for it to finish. Output is redirected but never
-        /// read, so a script that writes a lot can block. Start errors go into msg.
+        /// Runs a batch file hidden and waits for it to finish. Its output and errors are read as
+        /// they come, so a script that writes a lot does not block. Start errors go into msg.
         /// </summary>
         private void Bc(string path_file_bat)
         {
@@ -553,6 +572,8 @@ namespace sytemex
             try
             {
                 P.Start();
+                P.BeginOutputReadLine();
+                P.BeginErrorReadLine();
                 P.WaitForExit();
                 P.Close();
             }
