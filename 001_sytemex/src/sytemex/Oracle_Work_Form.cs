@@ -51,6 +51,8 @@ namespace sytemex
 		/// resize only adds the change since the previous one.
 		/// </summary>
 		private int current_frm_Width = 0;
+		/// <summary>The job thread of each task started from this screen, by task name.</summary>
+		private static Hashtable work_threads = new Hashtable();
 
 
 
@@ -495,6 +497,17 @@ namespace sytemex
 
 		}
 
+		//任务是否运行中
+		private static bool is_running(object workname)
+		{
+			// A task runs while the job thread this screen started for it is alive.
+			lock(work_threads)
+			{
+				Thread t=(Thread)work_threads[workname.ToString().Trim()];
+				return t!=null&&t.IsAlive;
+			}
+		}
+
 		//SQL字符串转义
 		private static string sql_text(string value)
 		{
@@ -562,9 +575,8 @@ namespace sytemex
 					// "db1[***]db2[***]" is shown as "db1db2".
 					d.Rows[i].Cells[2].Value=remoteip.Replace("[***]","");
 					d.Rows[i].Cells[3].Value=work_type;
-					// The start, close, edit and delete handlers treat a row as running only when
-					// this cell contains "数据库". Load always writes "无", and no other code in this
-					// form changes it.
+					// The job writes its status here while it runs. The start, close, edit and
+					// delete handlers go by the job's thread, not by this cell.
 					d.Rows[i].Cells[4].Value="无";
 					d.Rows[i].Cells[5].Value=work_start;
 				}
@@ -587,18 +599,19 @@ namespace sytemex
 			{
 				for(int j=0;j<column;j++)
 				{
-					this.dataGridView1.Columns[j].Width=this.dataGridView1.Columns[j].Width+_scale;
+					this.dataGridView1.Columns[j].Width=Math.Max(this.dataGridView1.Columns[j].MinimumWidth,this.dataGridView1.Columns[j].Width+_scale);
 				}
 
 
 				column=1;
 				// With a width going from 680 to 740, scale is 60: each of the six grid1 columns
 				// gains 10 and grid2's value column gains 60. Integer division drops the
-				// remainder, so a change of 65 still adds only 10 per column.
+				// remainder, so a change of 65 still adds only 10 per column. A column never
+				// shrinks below its minimum width.
 				scale=this.Width-(680+current_frm_Width);
 				_scale=scale/column;
 
-				this.dataGridView2.Columns[1].Width=this.dataGridView2.Columns[1].Width+_scale;
+				this.dataGridView2.Columns[1].Width=Math.Max(this.dataGridView2.Columns[1].MinimumWidth,this.dataGridView2.Columns[1].Width+_scale);
 				current_frm_Width=this.Width-680;
 			}
 
@@ -675,7 +688,7 @@ namespace sytemex
 				{
 					check=true;
 					total_count=total_count+1;
-					if(this.dataGridView1.Rows[i].Cells[4].Value.ToString().IndexOf("数据库")>=0)
+					if(is_running(this.dataGridView1.Rows[i].Cells[1].Value))
 					{
 						total_oksel=total_oksel+1;
 					}
@@ -713,9 +726,7 @@ namespace sytemex
 						if(this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower()=="true")
 						{
 							string workname=this.dataGridView1.Rows[i].Cells[1].Value.ToString();
-							string Stats=this.dataGridView1.Rows[i].Cells[4].Value.ToString();
-
-							if(Stats.IndexOf("数据库")<0)
+							if(!is_running(workname))
 							{
 								Oracle_Work__Class mm=new Oracle_Work__Class(workname);
 								ThreadStart mms=new ThreadStart(mm.sync_work);
@@ -723,6 +734,7 @@ namespace sytemex
 								// Threads are foreground by default, so a running sync keeps the
 								// process alive after the form closes.
 								mmt.Start();
+								lock(work_threads) work_threads[workname.Trim()]=mmt;
 								DbHelper.add_log("Oracle同步备份","启动任务"+workname.Trim());
 							}
 
@@ -745,7 +757,7 @@ namespace sytemex
 				{
 					check=true;
 					total_count=total_count+1;
-					if(this.dataGridView1.Rows[i].Cells[4].Value.ToString().IndexOf("数据库")<0)
+					if(!is_running(this.dataGridView1.Rows[i].Cells[1].Value))
 					{
 						total_oksel=total_oksel+1;
 					}
@@ -787,7 +799,7 @@ namespace sytemex
 							// The name and its "[***]" separator are appended before the thread
 							// starts, so the shared string already holds the name when
 							// thread_close runs. Closing the same task twice appends it twice.
-							Oracle_Work__Class.work_brak_str+=workname+"[***]";
+							lock(Oracle_Work__Class.work_brak_lock) Oracle_Work__Class.work_brak_str+=workname+"[***]";
 							Oracle_Work__Class mm=new Oracle_Work__Class(workname);
 							ThreadStart mms=new ThreadStart(mm.thread_close);
 							Thread mmt=new Thread(mms);
@@ -812,7 +824,7 @@ namespace sytemex
 				{
 					check=true;
 					total_count=total_count+1;
-					if(this.dataGridView1.Rows[i].Cells[4].Value.ToString().IndexOf("数据库")>=0)
+					if(is_running(this.dataGridView1.Rows[i].Cells[1].Value))
 					{
 						total_oksel=total_oksel+1;
 					}
@@ -859,8 +871,7 @@ namespace sytemex
 				{
 					string workname=this.dataGridView1.Rows[m].Cells[1].Value.ToString();
 					string localdb=oper.GetFieldValue("select backup_dbs from sql_backup_sync_t where workname='"+sql_text(workname.Trim())+"'","backup_dbs").Trim();
-					string Stats=this.dataGridView1.Rows[m].Cells[4].Value.ToString();
-					if(Stats.IndexOf("数据库")<0)
+					if(!is_running(workname))
 					{
 						DbHelper.edit_work_name=workname.Trim();
 						Oracle_Work_Source_Form filework=new Oracle_Work_Source_Form();
@@ -886,7 +897,7 @@ namespace sytemex
 				{
 					check=true;
 					total_count=total_count+1;
-					if(this.dataGridView1.Rows[i].Cells[4].Value.ToString().IndexOf("数据库")>=0)
+					if(is_running(this.dataGridView1.Rows[i].Cells[1].Value))
 					{
 						total_oksel=total_oksel+1;
 					}
@@ -924,8 +935,7 @@ namespace sytemex
 					{
 						if(this.dataGridView1.Rows[i].Cells[0].Value.ToString().ToLower()=="true")
 						{
-							string Stats=this.dataGridView1.Rows[i].Cells[4].Value.ToString();
-							if(Stats.IndexOf("数据库")<0)
+							if(!is_running(this.dataGridView1.Rows[i].Cells[1].Value))
 							{
 								oper.ENQ("delete from sql_backup_sync_t where workname='"+sql_text(this.dataGridView1.Rows[i].Cells[1].Value.ToString())+"'");
 							
@@ -950,7 +960,10 @@ namespace sytemex
 					// deleted tasks.
 					DbHelper.load_all_work_list();
 				}
-				catch{}
+				catch(Exception ex)
+				{
+					MessageBox.Show(ex.Message,"优备提示");
+				}
 			}
 			
 
