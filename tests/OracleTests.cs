@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -56,6 +58,106 @@ namespace tests
             }
             finally { sytemex.Oracle_Work__Class.work_brak_str += name + "[***]"; }
             Assert.True(t.Join(75000));
+        }
+
+        /// <summary>Waits for done while the test thread handles the forms' messages (the workers' status updates).</summary>
+        internal static bool Pump(Func<bool> done, int seconds)
+        {
+            return Stack.WaitFor(() => { Application.DoEvents(); return done(); }, seconds);
+        }
+
+        /// <summary>Clicks a handler of a form, answering OK to each message box it shows.</summary>
+        internal static void Click(Form form, string handler)
+        {
+            System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer { Interval = 200 };
+            ok.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "MessageBoxForm") { f.DialogResult = DialogResult.OK; f.Close(); break; }
+            };
+            ok.Start();
+            try { form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null }); }
+            finally { ok.Stop(); ok.Dispose(); }
+        }
+
+        /// <summary>An Oracle task with its Oracle files as the wizard saves it, its standby at ip; its name.</summary>
+        static string NewTask(string ip, out string local_dir)
+        {
+            string top = Path.Combine(Path.GetTempPath(), "ora" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string files = Path.Combine(top, "oradata");
+            local_dir = Path.Combine(top, "local");
+            Directory.CreateDirectory(files);
+            sytemex.Oracle_Work_Source_Form.check_db_list.Clear();
+            foreach (string f in new[] { "init.ora", "pwd.ora", "spfile.ora", "sncf.ora", "control01.ctl", "control02.ctl", "control03.ctl", "redo01.log", "redo02.log", "redo03.log" })
+            {
+                File.WriteAllText(Path.Combine(files, f), f);
+                sytemex.Oracle_Work_Source_Form.check_db_list.Add(Path.Combine(files, f));
+            }
+            sytemex.Oracle_Work_Source_Form.db_name = "orcl";
+            sytemex.Oracle_Work_Source_Form.db_psw = "secret";
+            sytemex.Oracle_Work_Remote_Form.backup_type = "Oracle备份";
+            sytemex.Oracle_Work_Remote_Form.remote_ip = ip;
+            string name = "o" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            sytemex.Oracle_Work_Remote_Form.save_work(name, local_dir, Path.Combine(top, "remote"), "30秒", "m", false);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stack.Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return name;
+        }
+
+        [Fact]
+        public void Task_stopped_from_the_list_while_the_standby_is_unreachable_ends_without_backing_up()
+        {
+            local l = new local();
+            l.ENQ("delete from ServerT where serverip='127.0.0.9'");
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.9',@p1,'备机')", new Random().Next(100000, 900000), Stack.FreePort().ToString());
+            string local_dir;
+            string name = NewTask("127.0.0.9", out local_dir);
+            sytemex.Oracle_Work_Form list = new sytemex.Oracle_Work_Form();
+            list.Show();
+            DataGridView grid = (DataGridView)list.Controls["dataGridView1"];
+            Thread ui = Thread.CurrentThread;
+            bool other_thread = false;
+            grid.CellValueChanged += delegate { if (Thread.CurrentThread != ui) other_thread = true; };
+            try
+            {
+                Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells[1].Value == name);
+                Assert.True(Pump(() => row() != null, 10));
+                row().Cells[0].Value = "true";
+                Click(list, "link_start_LinkClicked");
+                // The job's status reaches the list, written on the list's own thread.
+                Assert.True(Pump(() => (string)row().Cells[4].Value == "网络中断...", 20));
+                Assert.False(other_thread);
+                row().Cells[0].Value = "true";
+                Click(list, "link_close_LinkClicked");
+                Assert.True(Pump(() => (string)row().Cells[4].Value == "任务停止.", 10));
+                // No full backup is taken after the stop, and the folder is no longer watched.
+                File.WriteAllText(Path.Combine(local_dir, "redoincr_after_stop"), "x");
+                Assert.False(Pump(() => Directory.GetFiles(local_dir, "redofull*").Length > 0
+                    || l.GetFieldValue("select count(*) as n from [backtable_" + name + "]", "n") != "0", 5));
+            }
+            finally
+            {
+                sytemex.Oracle_Work__Class.work_brak_str += name + "[***]";
+                list.Dispose();
+            }
+        }
+
+        [Fact]
+        public void A_backup_script_that_writes_much_output_runs_to_its_end()
+        {
+            FileSyncTests.Standby();
+            string local_dir;
+            string name = NewTask("127.0.0.1", out local_dir);
+            string a = Path.Combine(Application.StartupPath, "redo_" + name, "a.bat");
+            File.WriteAllText(a, File.ReadAllText(a).Replace("#!/bin/sh\n", "#!/bin/sh\nseq 1 100000\nseq 1 100000 >&2\n"));
+            Thread t = new Thread(new sytemex.Oracle_Work__Class(name).sync_work) { IsBackground = true };
+            t.Start();
+            try
+            {
+                local l = new local();
+                Assert.True(Stack.WaitFor(() => l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname").Contains("redofull"), 30));
+            }
+            finally { sytemex.Oracle_Work__Class.work_brak_str += name + "[***]"; }
+            Assert.True(t.Join(30000));
         }
     }
 }
