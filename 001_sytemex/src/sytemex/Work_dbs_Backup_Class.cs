@@ -21,6 +21,7 @@ namespace sytemex
       private string backup_time = "";
       private ArrayList dbs_list = new ArrayList();
       private Tran_Client tran_client = new Tran_Client();
+      private System.Threading.Thread set_remote_state_pro = null;
 
       /// <summary>
       /// Settings are read from sql_backup_sync_t by work name. If reading fails, the error is only
@@ -117,8 +118,8 @@ namespace sytemex
                   {
                       #region 同步处理
                       // Only '-', ':' and spaces are removed, so the stamp format follows the
-                      // current culture's DateTime.ToString(). This stamp is also used for sync
-                      // copies taken inside the incremental loop.
+                      // current culture's DateTime.ToString(). Sync copies taken inside the
+                      // incremental loop use that pass's own stamp.
                       string backup_time1 = DateTime.Now.ToString().Replace("-", "").Replace(":", "").Replace(" ", "").Trim();
                       if (work_brak_str.IndexOf(_workname + "[***]") >= 0)
                       {
@@ -128,9 +129,13 @@ namespace sytemex
                           break;
                       }
                       // This thread keeps reporting this machine's database list to the standby
-                      // every 30 s until the stop marker appears.
-                      System.Threading.Thread set_remote_state_pro = new System.Threading.Thread(new System.Threading.ThreadStart(set_dbs_remote_state_proess));
-                      set_remote_state_pro.Start();
+                      // every 30 s until the stop marker appears; one is started per job run.
+                      if (set_remote_state_pro == null || !set_remote_state_pro.IsAlive)
+                      {
+                          set_remote_state_pro = new System.Threading.Thread(new System.Threading.ThreadStart(set_dbs_remote_state_proess));
+                          set_remote_state_pro.IsBackground = true;
+                          set_remote_state_pro.Start();
+                      }
                       for (int i = 0; i < dbs_list.Count; i++)
                       {
                           if (backup_type.Trim() == "全备")
@@ -288,13 +293,13 @@ namespace sytemex
                                                   catch (Exception) { }
                                                   System.Threading.Thread.Sleep(2000);
                                               }
-                                              System.IO.File.Copy(sync_local_path + "\\" + dbs_list[i].ToString().Trim() + ".qm", local_path + "\\" + dbs_list[i].ToString() + backup_time1 + ".qm");
+                                              System.IO.File.Copy(sync_local_path + "\\" + dbs_list[i].ToString().Trim() + ".qm", local_path + "\\" + dbs_list[i].ToString() + backup_time2 + ".qm");
                                               System.IO.File.Delete(sync_local_path + "\\" + dbs_list[i].ToString().Trim() + ".qm");
-                                              work_local.ENQ("insert into backtable_" + _workname + "(backname,flag,f_mdf,f_ldf)values('" + sql_str(dbs_list[i].ToString().Trim() + backup_time1 + ".qm") + "',1,'" + sql_str(f_mdf.Trim()) + "','" + sql_str(f_ldf.Trim()) + "')");
+                                              work_local.ENQ("insert into backtable_" + _workname + "(backname,flag,f_mdf,f_ldf)values('" + sql_str(dbs_list[i].ToString().Trim() + backup_time2 + ".qm") + "',1,'" + sql_str(f_mdf.Trim()) + "','" + sql_str(f_ldf.Trim()) + "')");
                                               bool retvalue;
                                               for (int n = 0; n < 10; n++)
                                               {
-                                                  retvalue = tran_client.Send_dbs_file(local_path + "\\" + dbs_list[i].ToString() + backup_time1 + ".qm", remotepath + "\\" + dbs_list[i].ToString() + backup_time1 + ".qm", remoteip, remoteport, "[get_full_mssql_backup_db]");
+                                                  retvalue = tran_client.Send_dbs_file(local_path + "\\" + dbs_list[i].ToString() + backup_time2 + ".qm", remotepath + "\\" + dbs_list[i].ToString() + backup_time2 + ".qm", remoteip, remoteport, "[get_full_mssql_backup_db]");
                                                   if (retvalue)
                                                   {
                                                       msg = "数据库正常镜像中...";
@@ -312,7 +317,7 @@ namespace sytemex
                                               }
                                               try
                                               {
-                                                  System.IO.File.Delete(local_path + "\\" + dbs_list[i].ToString() + backup_time1 + ".qm");
+                                                  System.IO.File.Delete(local_path + "\\" + dbs_list[i].ToString() + backup_time2 + ".qm");
                                               }
                                               catch { }
                                           }
@@ -439,21 +444,25 @@ namespace sytemex
                   File_Backup_Client_Class file_client = new File_Backup_Client_Class();
                   for (int i = 0; i < dbs_list.Count; i++)
                   {
+                      // A database's full backups are named <db><stamp>.qm and its log backups
+                      // <db>log<stamp>, the stamp made of digits, so these patterns leave out the
+                      // files of another database whose name goes on from this one with a letter.
+                      string full_like = sql_str(dbs_list[i].ToString().Trim()) + "[0-9]%";
+                      string log_like = sql_str(dbs_list[i].ToString().Trim()) + "log[0-9]%";
                       // The count reaches xx1 only when at least that many full backups exist.
                       // With fewer, nothing is deleted.
-                      string m_count = work_local.GetFieldValue("SELECT COUNT(*) AS m_count FROM (SELECT TOP " + clear_maxnumber.Trim() + " id  FROM backtable_" + _workname.Trim() + " WHERE (flag = 1) and backname like '" + sql_str(dbs_list[i].ToString().Trim()) + "%' ORDER BY id DESC) DERIVEDTBL", "m_count");
+                      string m_count = work_local.GetFieldValue("SELECT COUNT(*) AS m_count FROM (SELECT TOP " + clear_maxnumber.Trim() + " id  FROM backtable_" + _workname.Trim() + " WHERE (flag = 1) and backname like '" + full_like + "' ORDER BY id DESC) DERIVEDTBL", "m_count");
                       if (Convert.ToInt32(m_count) == Convert.ToInt32(clear_maxnumber.Trim()))
                       {
                           // The oldest id among the newest xx1 full backups is the cutoff. Example
                           // with xx1 = 3 and full ids 5, 9, 14, 20: the top three are 20, 14 and
                           // 9, so the cutoff is 9.
-                          string m_last_id = work_local.GetFieldValue("SELECT MIN(id) AS id FROM backtable_" + _workname.Trim() + " WHERE (id IN (SELECT TOP " + clear_maxnumber + " id FROM backtable_" + _workname.Trim() + " WHERE(flag = 1) and backname like '" + sql_str(dbs_list[i].ToString().Trim()) + "%' ORDER BY id DESC))", "id");
+                          string m_last_id = work_local.GetFieldValue("SELECT MIN(id) AS id FROM backtable_" + _workname.Trim() + " WHERE (id IN (SELECT TOP " + clear_maxnumber + " id FROM backtable_" + _workname.Trim() + " WHERE(flag = 1) and backname like '" + full_like + "' ORDER BY id DESC))", "id");
                           if (m_last_id.Trim() != "")
                           {
-                              // Every row below the cutoff, full or log, whose name starts with
-                              // the database name is chosen. In the example those are the rows
-                              // with id < 9.
-                              ArrayList id_list = work_local.GetFieldValueList("select id from backtable_" + _workname.Trim() + " where id<" + m_last_id + " and backname like '" + sql_str(dbs_list[i].ToString().Trim()) + "%' order by id", "id");
+                              // Every row of this database below the cutoff, full or log, is
+                              // chosen. In the example those are the rows with id < 9.
+                              ArrayList id_list = work_local.GetFieldValueList("select id from backtable_" + _workname.Trim() + " where id<" + m_last_id + " and ((flag = 1 and backname like '" + full_like + "') or (flag = 2 and backname like '" + log_like + "')) order by id", "id");
                               for (int m = 0; m < id_list.Count; m++)
                               {
                                   string file_name = work_local.GetFieldValue("select backname from backtable_" + _workname.Trim() + " where id='" + sql_str(id_list[m].ToString()) + "'", "backname");
@@ -503,13 +512,14 @@ namespace sytemex
       }
 
       /// <summary>
-      /// MethodInvoker.Invoke runs change() at once on the calling thread, which is the backup
-      /// thread and not the form's thread.
+      /// Runs change() on the thread of the form that owns the grid.
       /// </summary>
       private void thread_sync_change()
       {
           MethodInvoker mi = new MethodInvoker(change);
-          mi.Invoke();
+          Form f = Application.OpenForms["Db_Backup_Work_Form"];
+          try { if (f != null && f.InvokeRequired) f.Invoke(mi); else mi.Invoke(); }
+          catch { }
       }
       /// <summary>
       /// The row whose column 1 equals the work name (ignoring case) gets the status in column 4
