@@ -37,6 +37,8 @@ namespace sytemex
 
         private Tran_Client tran_client = new Tran_Client();//发送客户端
 
+        private Thread thread_set_state = null;//备机状态线程
+
         /// <summary>
         /// Shared stop flags for all tasks. A task is stopped by appending its name followed by
         /// "[***]" to this string, and every loop below checks for that marker.
@@ -135,10 +137,14 @@ namespace sytemex
 
                         #region 设置备机状态
                         //在备机上为这批数据库设置同步状态
-                        Thread thread_set_state = new Thread(new ThreadStart(this.set_dbs_remote_state_proess));
-                        // Starts a separate thread on each pass that tells the standby every 20
+                        // Starts one background thread per run that tells the standby every 20
                         // seconds which databases are syncing.
-                        thread_set_state.Start();
+                        if (thread_set_state == null || !thread_set_state.IsAlive)
+                        {
+                            thread_set_state = new Thread(new ThreadStart(this.set_dbs_remote_state_proess));
+                            thread_set_state.IsBackground = true;
+                            thread_set_state.Start();
+                        }
                         #endregion
 
                         #region 初始化数据库
@@ -440,12 +446,14 @@ namespace sytemex
 
         #region 线程同步改变界面函数
         /// <summary>
-        /// The MethodInvoker is called directly, so change() runs on whichever thread calls this.
+        /// Runs change() on the thread of the form that owns the grid.
         /// </summary>
         private void thread_sync_change()
         {
             MethodInvoker m = new MethodInvoker(this.change);
-            m.Invoke();
+            Form f = Application.OpenForms["Db_Sync_Work_Form"];
+            try { if (f != null && f.InvokeRequired) f.Invoke(m); else m.Invoke(); }
+            catch { }
         }
 
         private void change()
