@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace tests
@@ -56,6 +57,39 @@ namespace tests
             Assert.Equal("after", Ask(standby, "select top 1 v from [" + db + "].dbo.t order by id desc"));
             string ip = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
             Assert.Equal("1", new Tran_Client().Send_TXT_Info("127.0.0.2", port.ToString(), "[get_dbs_remote_state]" + db + "[*]" + ip));
+        }
+
+        [Fact]
+        public void Status_reaches_the_task_list_on_its_own_thread()
+        {
+            local l = new local();
+            string db = "st" + Guid.NewGuid().ToString("N").Substring(0, 6), name = "w" + db;
+            l.ENQCC("create database " + db);
+            string here = Path.Combine(Path.GetTempPath(), db + "_local");
+            Directory.CreateDirectory(here);
+            // The standby does not answer, so the task keeps reporting that in its status.
+            l.ENQ("delete from ServerT where serverip='127.0.0.10'");
+            l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.10',@p1,'备机')", new Random().Next(100000, 900000), Stack.FreePort().ToString());
+            l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp) values(@p0,@p1,'数据库同步','127.0.0.10',@p2,@p2)", name, db + "[***]", here);
+            sytemex.Db_Sync_Work_Form list = new sytemex.Db_Sync_Work_Form();
+            list.Show();
+            DataGridView grid = (DataGridView)list.Controls["dataGridView1"];
+            Thread ui = Thread.CurrentThread;
+            bool other_thread = false;
+            string status = "";
+            grid.CellValueChanged += (s, e) =>
+            {
+                if (Thread.CurrentThread != ui) other_thread = true;
+                if (e.ColumnIndex == 4 && (string)grid.Rows[e.RowIndex].Cells[1].Value == name) status += grid.Rows[e.RowIndex].Cells[4].Value + ";";
+            };
+            Thread t = new Thread(new sytemex.Work_Sync_Class(name, db + "[***]").sync_work) { IsBackground = true };
+            t.Start();
+            try { Assert.True(OracleTests.Pump(() => status.Contains("数据库镜像网络中断中...;"), 20)); }
+            finally { sytemex.Work_Sync_Class.work_brak_str += name + "[***]"; }
+            Assert.True(OracleTests.Pump(() => !t.IsAlive, 30));
+            list.Dispose();
+            Assert.Contains("任务停止.;", status);
+            Assert.False(other_thread);
         }
     }
 }
