@@ -159,5 +159,18 @@ namespace tests
             finally { sytemex.Oracle_Work__Class.work_brak_str += name + "[***]"; }
             Assert.True(t.Join(30000));
         }
+
+        [Fact]
+        public void The_list_can_be_shrunk_well_below_its_designed_width()
+        {
+            sytemex.Oracle_Work_Form list = new sytemex.Oracle_Work_Form();
+            list.Show();
+            try
+            {
+                list.Width = 200;
+                Assert.All(((DataGridView)list.Controls["dataGridView1"]).Columns.Cast<DataGridViewColumn>(), c => Assert.True(c.Width >= c.MinimumWidth));
+            }
+            finally { list.Dispose(); }
+        }
     }
 }
