@@ -44,6 +44,8 @@ namespace sytemex
         /// "[***]" to this string, and every loop below checks for that marker.
         /// </summary>
         public static string work_brak_str = "";//任务中断
+        /// <summary>Held around every read-modify-write of work_brak_str.</summary>
+        public static readonly object work_brak_lock = new object();
 
         #endregion
 
@@ -107,7 +109,7 @@ namespace sytemex
                     //添加运行中的同步数据库名称
                     this.add_cnn_run_sync_db_list(DbHelper.run_sync_data_list, this.dbs_list);
                     //同步工作开始
-                    work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
+                    lock (work_brak_lock) work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
                     start_time = System.DateTime.Now.ToString();
 
                     for (int i = 0; i < dbs_list.Count; i++)

@@ -10,6 +10,8 @@ namespace sytemex
       private string _workname = null;
       local work_local = new local();
       public static string work_brak_str = "";
+      /// <summary>Held around every read-modify-write of work_brak_str.</summary>
+      public static readonly object work_brak_lock = new object();
       private string msg = "";
       private string start_time ="";
       private string remoteip = "";
@@ -61,7 +63,7 @@ namespace sytemex
                   // work_brak_str is static and shared by all jobs. A job stops when
                   // "<workname>[***]" appears in it, so an old marker is removed here before the
                   // job starts.
-                  work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
+                  lock (work_brak_lock) work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
                   start_time = DateTime.Now.ToString();
                   for (int i = 0; i < dbs_list.Count; i++)
                   {
