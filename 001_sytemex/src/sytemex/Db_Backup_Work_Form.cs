@@ -21,7 +21,7 @@ namespace sytemex
         /// <summary>Stops the task, then thread_close takes the last log backup of an incremental task.</summary>
         protected override void stop_work(string workname)
         {
-            Work_dbs_Backup_Class.work_brak_str += workname + "[***]";
+            lock (Work_dbs_Backup_Class.work_brak_lock) Work_dbs_Backup_Class.work_brak_str += workname + "[***]";
             string dbs = DbHelper.work_field(workname, "backup_dbs");
             new Thread(new Work_dbs_Backup_Class(workname, dbs).thread_close) { IsBackground = true }.Start();
         }

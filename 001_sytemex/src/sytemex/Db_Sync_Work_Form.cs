@@ -19,7 +19,7 @@ namespace sytemex
 
         protected override void stop_work(string workname)
         {
-            Work_Sync_Class.work_brak_str += workname + "[***]";
+            lock (Work_Sync_Class.work_brak_lock) Work_Sync_Class.work_brak_str += workname + "[***]";
         }
     }
 }
