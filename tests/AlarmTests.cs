@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace tests
@@ -28,6 +32,71 @@ namespace tests
             string[] lines = File.ReadAllLines(outbox);
             Assert.Single(lines);
             Assert.EndsWith("\t13800000000\t备机网络中断", lines[0]);
+        }
+
+        /// <summary>
+        /// The alarm screen set to watch the addresses, with a ping.exe first on the PATH that
+        /// answers and records each address it is asked for in log.
+        /// </summary>
+        static sytemex.System_Bj_Info_Form Screen(string log, params string[] ips)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fakeping_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "ping.exe"), "#!/bin/sh\necho \"$3\" >> " + log + "\necho '(0% loss)'\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "ping.exe")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            File.WriteAllText(log, "");
+            sytemex.System_Bj_Info_Form f = new sytemex.System_Bj_Info_Form();
+            foreach (string ip in ips) Field<CheckedListBox>(f, "checkedListBox1").Items.Add(ip, true);
+            Field<ListBox>(f, "listBox1").Items.Add("13800000000");
+            Field<RichTextBox>(f, "richTextBox1").Text = "备机网络中断";
+            return f;
+        }
+
+        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+        static void Click(object o, string name) { o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty }); }
+        static int Pings(string log) { return File.ReadAllLines(log).Length; }
+
+        [Fact]
+        public void Each_checked_standby_gets_one_watcher_and_a_restart_leaves_no_old_one()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH"), log = Path.GetTempFileName();
+            sytemex.System_Bj_Info_Form f = Screen(log, "127.0.0.21", "127.0.0.22", "127.0.0.23");
+            try
+            {
+                // Workers that start late, as on a busy machine: each waits 100 ms before its first step.
+                AsyncLocal<int> slow = new AsyncLocal<int>(a => { if (a.ThreadContextChanged && a.CurrentValue == 1) Thread.Sleep(100); });
+                slow.Value = 1;
+                Click(f, "button5_Click");
+                slow.Value = 0;
+                Assert.True(Stack.WaitFor(() => File.ReadAllLines(log).Distinct().Count() == 3, 5));
+                Click(f, "button6_Click");
+                Click(f, "button5_Click");
+                // Past the first workers' sleep: one watcher per standby pings each about every 2 s.
+                Thread.Sleep(2500);
+                int before = Pings(log);
+                Thread.Sleep(4100);
+                Assert.InRange(Pings(log) - before, 6, 9);
+            }
+            finally { Click(f, "button6_Click"); Environment.SetEnvironmentVariable("PATH", path); }
+        }
+
+        [Fact]
+        public void Closing_the_screen_ends_its_watchers()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH"), log = Path.GetTempFileName();
+            sytemex.System_Bj_Info_Form f = Screen(log, "127.0.0.24");
+            try
+            {
+                Click(f, "button5_Click");
+                Assert.True(Stack.WaitFor(() => Pings(log) > 0, 5));
+                f.Close();
+                Thread.Sleep(2500);
+                int before = Pings(log);
+                Thread.Sleep(2500);
+                Assert.Equal(before, Pings(log));
+            }
+            finally { Click(f, "button6_Click"); Environment.SetEnvironmentVariable("PATH", path); }
         }
     }
 }

@@ -182,21 +182,23 @@ namespace sytemex
                 }
                 else
                 {
-                    // Cleared before the threads start, or a previous stop would end the new
-                    // workers at once.
-                    this.break_bj = "";
+                    // Each start gets its own run mark, handed to its workers. A stop, or a later
+                    // start, changes break_bj, which ends every worker of an earlier run.
+                    this.break_bj = Guid.NewGuid().ToString();
+                    string run = this.break_bj;
                     bool flag = false;
                     for (int index = 0; index < this.checkedListBox1.Items.Count; ++index)
                     {
                         if (this.checkedListBox1.GetItemChecked(index))
                         {
                             this._ip = this.checkedListBox1.Items[index].ToString();
-                            Thread thread = new Thread(this.bj_work);
+                            // Each worker is handed its own address, so the next checked server
+                            // cannot change it, however late the thread starts. Background threads
+                            // do not keep the program alive once it exits.
+                            string ip = this._ip;
+                            Thread thread = new Thread(() => this.bj_work(ip, run));
+                            thread.IsBackground = true;
                             thread.Start();
-                            // Each worker copies _ip into its own local when it starts, and the
-                            // next checked server overwrites _ip. This pause gives the thread just
-                            // started time to read its address first.
-                            Thread.Sleep(10);
                             flag = true;
                         }
                     }
@@ -214,19 +216,16 @@ namespace sytemex
             }
         }
 
-        private void bj_work()
+        private void bj_work(string strIp, string run)
         {
             try
             {
                 int num1 = 0;
-                // Copied once so that later starts, which reassign _ip, do not change which server
-                // this thread pings.
-                string strIp = this._ip;
                 while (true)
                 {
-                    // Any non-empty value stops every worker. It is checked once per cycle, so a
-                    // stop takes effect within one ping plus the two-second sleep.
-                    if (this.break_bj != "")
+                    // Any value other than this worker's run mark stops it. It is checked once per
+                    // cycle, so a stop takes effect within one ping plus the two-second sleep.
+                    if (this.break_bj != run)
                     {
                         break;
                     }
@@ -272,8 +271,9 @@ namespace sytemex
             }
             catch (Exception ex)
             {
-                // Any exception ends this server's monitoring. It is only logged.
+                // Any exception ends this server's monitoring. It is logged and shown.
                 DbHelper.write_log(ex.Message.ToString());
+                int num3 = (int)MessageBox.Show("备机:" + strIp + " 监控已停止:" + ex.Message, "优备提示");
             }
         }
 
@@ -295,6 +295,8 @@ namespace sytemex
 
         protected override void Dispose(bool disposing)
         {
+            // A closed screen stops its workers, as its stop button would.
+            this.break_bj = "break_bj";
             if (disposing && this.components != null)
                 this.components.Dispose();
             base.Dispose(disposing);
