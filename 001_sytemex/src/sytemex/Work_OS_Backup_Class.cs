@@ -262,7 +262,8 @@ namespace sytemex
                for (int i = 0; i < path_list.Length; i++)
                {
                    DirectoryInfo di2 = new DirectoryInfo(path_list[i].ToString());
-                   arr_max_min.Add(di2.LastWriteTime.ToString());
+                   // Kept as dates, so the sort below orders them in time and not as text.
+                   arr_max_min.Add(di2.LastWriteTime);
                }
                arr_max_min.Sort();
 
@@ -341,10 +342,11 @@ namespace sytemex
                        {
                            source_path = files_list[i].ToString();
                            // The name is the text after the last backslash plus the current time
-                           // with ':' replaced by ';', since ':' cannot be used in a folder name,
-                           // e.g. "12:30:05" becomes "12;30;05". For "C:\" the text after the
-                           // backslash is empty, so only the time is used.
-                           remote_time_path = files_list[i].ToString().Substring(files_list[i].ToString().LastIndexOf("\\")+1) + DateTime.Now.ToString().Replace(":",";") ;
+                           // in the program's own format, whatever the culture, with ':' replaced
+                           // by ';', since ':' cannot be used in a folder name, e.g. "12:30:05"
+                           // becomes "12;30;05". For "C:\" the text after the backslash is empty,
+                           // so only the time is used.
+                           remote_time_path = files_list[i].ToString().Substring(files_list[i].ToString().LastIndexOf("\\")+1) + DateTime.Now.ToString("yyyy-M-d H:mm:ss", System.Globalization.CultureInfo.InvariantCulture).Replace(":",";") ;
                            try
                            {
                                // This folder is the target root that DirSearch maps source_path
@@ -526,12 +528,15 @@ namespace sytemex
                }
        }
        /// <summary>
-       /// The delegate is invoked directly, so change runs on the calling thread.
+       /// Runs change on the thread of the task list form that owns the grid, or directly when
+       /// that form is not open or this is already its thread.
        /// </summary>
        private void thread_sync_change()
        {
            MethodInvoker inv = new MethodInvoker(change);
-           inv.Invoke();
+           Form f = System.Windows.Forms.Application.OpenForms["OS_Backup_Work_Form"];
+           try { if (f != null && f.InvokeRequired) f.Invoke(inv); else inv.Invoke(); }
+           catch { }
        }
    
        private void change()
