@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -99,6 +101,30 @@ namespace tests
                 Assert.NotEqual("下载成功", status);
             }
             finally { ftp.Kill(); }
+        }
+
+        [DllImport("libc")]
+        static extern int setfsuid(int uid);
+
+        [Fact]
+        public void A_folder_that_cannot_be_read_leaves_its_neighbours_in_the_local_tree()
+        {
+            string top = Path.Combine(Path.GetTempPath(), "tree_" + Guid.NewGuid().ToString("N"));
+            foreach (string n in new[] { "b", "a", "c", "d" }) Directory.CreateDirectory(Path.Combine(top, n, "sub"));
+            Process.Start("chmod", "000 " + Path.Combine(top, "b")).WaitForExit();
+            TreeView tv = new TreeView();
+            TreeNode node = tv.Nodes.Add("127.0.0.1").Nodes.Add("本地磁盘 (/)");
+            Local_TreeViewInFoLoad load = new Local_TreeViewInFoLoad();
+            foreach (string part in top.Trim('/').Split('/'))
+            {
+                load.tv_BeforeExpand(node, tv);
+                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Trim('/') == part);
+            }
+            // Read as an ordinary user, whom the folder's rights keep out (root may read it).
+            int uid = setfsuid(65534);
+            try { load.tv_BeforeExpand(node, tv); }
+            finally { setfsuid(uid); }
+            Assert.Equal(new[] { "a", "b", "c", "d" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text.Trim('/', '\\')).OrderBy(t => t));
         }
     }
 }

@@ -51,9 +51,9 @@ using System.Windows.Forms;
                         {
                             string str1=s.Trim().Substring(0,1);
                             DriveInfo driveinfo = new DriveInfo(str1);
-                            // CD-ROM and network drives are left out of both the grid and the
-                            // tree.
-                            if (driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("cdrom")<0 && driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("network")<0)
+                            // CD-ROM and network drives, and drives without media (not ready),
+                            // are left out of both the grid and the tree.
+                            if (driveinfo.IsReady && driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("cdrom")<0 && driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("network")<0)
                             {
 
                                 // index tracks the grid row, so it only advances for drives that
@@ -147,11 +147,18 @@ using System.Windows.Forms;
                             tv1.SelectedNode.LastNode.Checked = true;
                         }
                         // Only folders that have subfolders get a placeholder, so leaves show no
-                        // expand arrow. Reading an inaccessible folder throws, and the catch then
-                        // stops the rest of the listing.
-                        if (Directory.GetDirectories(s).Length > 0)
+                        // expand arrow. A folder that cannot be read gets none, and the listing
+                        // goes on with the next one.
+                        try
                         {
-                            tv1.SelectedNode.LastNode.Nodes.Add("o");
+                            if (Directory.GetDirectories(s).Length > 0)
+                            {
+                                tv1.SelectedNode.LastNode.Nodes.Add("o");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            DbHelper.write_log(ex.Message.ToString());
                         }
                     }
                 }
