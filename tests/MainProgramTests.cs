@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -125,6 +126,50 @@ namespace tests
             try { load.tv_BeforeExpand(node, tv); }
             finally { setfsuid(uid); }
             Assert.Equal(new[] { "a", "b", "c", "d" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text.Trim('/', '\\')).OrderBy(t => t));
+        }
+
+        /// <summary>Runs act, closing each message box it shows; the texts of the boxes.</summary>
+        static System.Collections.Generic.List<string> Answering(Action act)
+        {
+            System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "MessageBoxForm") { shown.Add(f.Text); f.Close(); return; }
+            };
+            timer.Start();
+            try { act(); } finally { timer.Stop(); }
+            return shown;
+        }
+
+        [Fact]
+        public void Sync_wizard_refuses_to_rename_a_task_onto_another()
+        {
+            string src = Path.Combine(Path.GetTempPath(), "wiz_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(src);
+            string a = FileSyncTests.NewTask("文件同步", src + "[***]", "/tmp"), b = FileSyncTests.NewTask("文件同步", src + "[***]", "/tmp");
+            string b_file = Path.Combine(Application.StartupPath, "sy_f_tmp", "tempf_" + b + ".mdb");
+            File.WriteAllText(b_file, "task b");
+            sytemex.File_Sync_Work_Source_Form.get_path_al = new System.Collections.ArrayList { src };
+            sytemex.File_Sync_Create_Work_Remote_Form.remoteip = "127.0.0.1";
+            sytemex.File_Sync_Create_Work_Remote_Form.remotepath = "/tmp";
+            DbHelper.edit_work_name = a;
+            sytemex.File_Sync_Work_info_Form wizard = new sytemex.File_Sync_Work_info_Form();
+            System.Collections.Generic.List<string> shown;
+            try
+            {
+                BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+                ((TextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_work", own).GetValue(wizard)).Text = b;
+                ((RichTextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_memo", own).GetValue(wizard)).Text = "m";
+                shown = Answering(() => typeof(sytemex.File_Sync_Work_info_Form).GetMethod("but_finishi_Click", own).Invoke(wizard, new object[] { null, EventArgs.Empty }));
+            }
+            finally { DbHelper.clear_edit_filework(); wizard.Dispose(); }
+            local l = new local();
+            Assert.Equal("1", l.GetFieldValue("select count(*) as n from sql_backup_sync_t where workname=@p0", "n", b));
+            Assert.Equal(a, l.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", a));
+            Assert.Equal("task b", File.ReadAllText(b_file));
+            Assert.Single(shown);
         }
     }
 }

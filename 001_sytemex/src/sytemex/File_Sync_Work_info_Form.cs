@@ -93,6 +93,12 @@ namespace sytemex
                 // Both name and description are required and are checked after trimming.
                 if ((this.txt_work.Text.Trim() != "") && (this.txt_memo.Text.Trim() != ""))
                 {
+                    // The name also names the job's database file, so it must be a plain file name.
+                    if (this.txt_work.Text.Trim().IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || this.txt_work.Text.IndexOf('\\') >= 0)
+                    {
+                        MessageBox.Show("对不起,任务名称不能含有 \\ / : * ? \" < > | 等字符!", "优备提示");
+                        return;
+                    }
                     string str = "";
                     for (int i = 0; i < File_Sync_Work_Source_Form.get_path_al.Count; i++)
                     {
@@ -125,14 +131,22 @@ namespace sytemex
                     }
                     else
                     {
+                        // A rename onto another job's name is refused, as for a new job. A change
+                        // of letter case alone keeps the job's own name.
+                        if (!string.Equals(DbHelper.edit_work_name.Trim(), this.txt_work.Text.Trim(), StringComparison.OrdinalIgnoreCase) && @this.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", this.txt_work.Text.Trim()).Trim() != "")
+                        {
+                            MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
+                            return;
+                        }
                         // The WHERE clause matches on the old name, so a rename changes the key in
                         // this same statement.
                         @this.ENQ("update sql_backup_sync_t set workname='" + SqlText(this.txt_work.Text.Trim()) + "',backup_dbs='" + SqlText(str) + "',remoteip='" + SqlText(File_Sync_Create_Work_Remote_Form.remoteip) + "',remote_tmp='" + SqlText(File_Sync_Create_Work_Remote_Form.remotepath) + "',work_memo='" + SqlText(this.txt_memo.Text.Trim()) + "' where workname='" + SqlText(DbHelper.edit_work_name.Trim()) + "'");
-                        if (DbHelper.edit_work_name.Trim() != this.txt_work.Text.Trim())
+                        if (!string.Equals(DbHelper.edit_work_name.Trim(), this.txt_work.Text.Trim(), StringComparison.OrdinalIgnoreCase))
                         {
                             // A rename moves the job's database by copying it to the new name and
                             // then deleting the old file. If the delete fails, it is ignored and
-                            // the old file stays.
+                            // the old file stays. A change of letter case alone names the same
+                            // file, so it is left where it is.
                             File.Copy(Application.StartupPath + @"\sy_f_tmp\tempf_" + DbHelper.edit_work_name.Trim() + ".mdb", Application.StartupPath + @"\sy_f_tmp\tempf_" + this.txt_work.Text.Trim() + ".mdb", true);
                             try
                             {
@@ -196,6 +210,7 @@ namespace sytemex
             catch (Exception exception)
             {
                 DbHelper.write_log(exception.Message.ToString());
+                MessageBox.Show(exception.Message.ToString(), "优备提示");
             }
         }
 
