@@ -60,29 +60,35 @@ namespace sytemex
         }
 
         /// <summary>
-        /// Passes the three strings as byte pointers in the system ANSI code page; they are not
-        /// null-terminated. Always returns false, whatever the copy did.
+        /// Passes the three strings as byte pointers in the system ANSI code page, each ended by a
+        /// null byte as the native copy expects. Always returns false, whatever the copy did.
         /// </summary>
         public static bool  copyf(string source, string det, string flag)
         {
             bool return_true = false;
-            sbyte[] source_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(source);
-            sbyte[] det_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(det);
-            sbyte[] flag_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(flag);
+            sbyte[] source_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(source + "\0");
+            sbyte[] det_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(det + "\0");
+            sbyte[] flag_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(flag + "\0");
             fixed (sbyte* p1= source_str, p2= det_str, p3= flag_str)
             {
+                int gs20101023_dllModule1 = 0;
                 try
                 {
-                    int gs20101023_dllModule1;
                     gs20101023_dllModule1 = QYMLIDLL_USE.LoadLibrary(Application.StartupPath + "\\asjwss.dll");
                     // A missing DLL or export makes the delegate null, and the call then throws
-                    // into the empty catch, which skips FreeLibrary.
+                    // into the empty catch; the library is freed in any case.
                     QYMLIDLL_USE.gscopy ooo20101023gscopy = ((QYMLIDLL_USE.gscopy)(QYMLIDLL_USE.GetFunctionAddress(gs20101023_dllModule1, "gs20101023copy", typeof(QYMLIDLL_USE.gscopy))));
                     ooo20101023gscopy(p1, p2, p3);
-                    QYMLIDLL_USE.FreeLibrary(gs20101023_dllModule1);
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    if (gs20101023_dllModule1 != 0)
+                    {
+                        QYMLIDLL_USE.FreeLibrary(gs20101023_dllModule1);
+                    }
                 }
             }
 
@@ -100,10 +106,11 @@ namespace sytemex
                 try
                 {
                     FileInfo finf = new FileInfo("C:\\boot.ini");
+                    FileAttributes boot_attr = finf.Attributes;
                     if (finf.Attributes.ToString().ToLower().IndexOf("readonly") != -1)
                     {
-                        // boot.ini is often read-only, so it is made writable to append and marked
-                        // read-only again afterwards.
+                        // boot.ini is often read-only, so it is made writable to append and given
+                        // back its own attributes afterwards.
                         finf.Attributes = FileAttributes.Normal;
 
                     }
@@ -119,7 +126,7 @@ namespace sytemex
 
                         QYMLIDLL_USE.pe_filecopy();
                     }
-                    finf.Attributes = FileAttributes.ReadOnly;
+                    finf.Attributes = boot_attr;
                 }
                 catch (Exception)
                 {

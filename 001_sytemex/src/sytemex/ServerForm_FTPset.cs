@@ -166,9 +166,9 @@ namespace sytemex
 				local mylocal=new local() ;
 				this.txt_FTP_user_name.Text=this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim();
 				// Each field is fetched separately by custom name and server IP.
-				this.txt_Ftp_path.Text=mylocal.GetFieldValue("select path from Port_Tran_Info where port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","path");
-				this.txt_Ftp_username.Text=mylocal.GetFieldValue("select username from Port_Tran_Info where port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","username");
-				this.txt_Ftp_psw.Text=mylocal.GetFieldValue("select psw from Port_Tran_Info where port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","psw");
+				this.txt_Ftp_path.Text=mylocal.GetFieldValue("select path from Port_Tran_Info where tran_type='ftp' and port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","path");
+				this.txt_Ftp_username.Text=mylocal.GetFieldValue("select username from Port_Tran_Info where tran_type='ftp' and port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","username");
+				this.txt_Ftp_psw.Text=mylocal.GetFieldValue("select psw from Port_Tran_Info where tran_type='ftp' and port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'","psw");
 			}
 		}
 		
@@ -180,7 +180,7 @@ namespace sytemex
 			{   TextBox txt_serverip = (TextBox)System.Windows.Forms.Application.OpenForms["ServerForm_Add"].Controls["groupBox1"].Controls["txt_serverip"];
 				// The database row is deleted before the list item is removed. If the delete
 				// throws, the list is left as it was and the error is shown.
-				mylocal.ENQ("delete from Port_Tran_Info where port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'");
+				mylocal.ENQ("delete from Port_Tran_Info where tran_type='ftp' and port_user_name='"+SqlText(this.list_FTP.Items[list_FTP.SelectedIndex].ToString().Trim())+"'"+" and serverip='"+SqlText(txt_serverip.Text.Trim())+"'");
 			    this.list_FTP.Items.RemoveAt(this.list_FTP.SelectedIndex);
 				this.txt_FTP_user_name.Text="";
 		        this.txt_Ftp_username.Text="";
