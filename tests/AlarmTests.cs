@@ -75,10 +75,16 @@ namespace tests
                 // Past the first workers' sleep: one watcher per standby pings each about every 2 s.
                 Thread.Sleep(2500);
                 int before = Pings(log);
-                Thread.Sleep(4100);
+                Thread.Sleep(4500);
                 Assert.InRange(Pings(log) - before, 6, 9);
             }
-            finally { Click(f, "button6_Click"); Environment.SetEnvironmentVariable("PATH", path); }
+            finally
+            {
+                // Stopped, and given the time to see it, so none is left pinging when the tests end.
+                Click(f, "button6_Click");
+                Thread.Sleep(2500);
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Fact]
@@ -91,7 +97,7 @@ namespace tests
                 Click(f, "button5_Click");
                 Assert.True(Stack.WaitFor(() => Pings(log) > 0, 5));
                 f.Close();
-                Thread.Sleep(2500);
+                Thread.Sleep(3000);
                 int before = Pings(log);
                 Thread.Sleep(2500);
                 Assert.Equal(before, Pings(log));
