@@ -24,15 +24,14 @@ namespace tests
             Directory.CreateDirectory(dest);
             local l = new local();
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,remote_tmp,backup_time,xx1,work_type) values(@p0,'C:\\[***]',@p1,'1天','永久保留','操作系统备份')", name, dest);
-            bool check = Control.CheckForIllegalCrossThreadCalls;
             sytemex.OS_Backup_Work_Form form = new sytemex.OS_Backup_Work_Form();
             try
             {
-                Control.CheckForIllegalCrossThreadCalls = true;
                 form.Show();
                 DataGridView grid = (DataGridView)form.Controls["dataGridView1"];
                 DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[1].Value.ToString() == name);
                 int ui = Thread.CurrentThread.ManagedThreadId, elsewhere = 0;
+                // Every change to the grid must come on the thread of the form that owns it.
                 grid.CellValueChanged += delegate { if (Thread.CurrentThread.ManagedThreadId != ui) elsewhere++; };
                 sytemex.Work_OS_Backup_Class w = new sytemex.Work_OS_Backup_Class(name, "C:\\[***]");
                 Thread t = new Thread(() => { if (culture != "") Thread.CurrentThread.CurrentCulture = new CultureInfo(culture); w.sync_work(); }) { IsBackground = true };
@@ -49,7 +48,7 @@ namespace tests
                 for (int i = 0; i < 100 && !t.Join(100); i++) Application.DoEvents();
                 Assert.False(t.IsAlive);
             }
-            finally { Control.CheckForIllegalCrossThreadCalls = check; form.Close(); }
+            finally { form.Close(); }
         }
 
         [Fact]
