@@ -27,7 +27,7 @@ namespace sytemex
 
         protected override void stop_work(string workname)
         {
-            Work_File_Sync_Class.work_brak_str += workname + "[***]";
+            lock (Work_File_Sync_Class.work_brak_lock) Work_File_Sync_Class.work_brak_str += workname + "[***]";
         }
 
         protected override void delete_work(string workname)

@@ -22,7 +22,7 @@ namespace sytemex
         /// <summary>The worker reads its stop flag from Work_File_Sync_Class.</summary>
         protected override void stop_work(string workname)
         {
-            Work_File_Sync_Class.work_brak_str += workname + "[***]";
+            lock (Work_File_Sync_Class.work_brak_lock) Work_File_Sync_Class.work_brak_str += workname + "[***]";
         }
     }
 

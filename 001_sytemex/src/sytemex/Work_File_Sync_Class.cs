@@ -23,6 +23,8 @@ namespace sytemex
         private string start_time = "";
 
         public static string work_brak_str = "";//单元作业中断字符串
+        /// <summary>Held around every read-modify-write of work_brak_str.</summary>
+        public static readonly object work_brak_lock = new object();
 
         private ArrayList files_list=new ArrayList();                       //当前要处理的目录
 
@@ -57,7 +59,7 @@ namespace sytemex
             {
                 // Clears an earlier stop marker for this task, otherwise the loop below would stop
                 // on its first pass.
-                work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
+                lock (work_brak_lock) work_brak_str = work_brak_str.Replace(_workname + "[***]", "");
                 // Drops changes left from an earlier run, since the full tree is sent again by
                 // bwork.
                 file_data.ExecuteCommand("delete from filetable");
@@ -198,7 +200,7 @@ namespace sytemex
             {
                 // The watchers are released and the stop marker ends the timer thread.
                 File_Watcher(false, files_list);
-                work_brak_str += _workname + "[***]";
+                lock (work_brak_lock) work_brak_str += _workname + "[***]";
                 DbHelper.write_log(er.Message.ToString());
             }
         }

@@ -91,7 +91,7 @@ namespace sytemex
            {
                // Clears any stop mark left from an earlier run, so an old request does not end
                // this run at once.
-               Work_File_Sync_Class.work_brak_str = Work_File_Sync_Class.work_brak_str.Replace(_workname + "[***]", "");
+               lock (Work_File_Sync_Class.work_brak_lock) Work_File_Sync_Class.work_brak_str = Work_File_Sync_Class.work_brak_str.Replace(_workname + "[***]", "");
                if (_workname != null)
                {
                  
