@@ -110,9 +110,9 @@ namespace tests
             {
                 Func<string, string> count = flag => l.GetFieldValue("select count(*) as n from [backtable_" + name + "] where flag=" + flag, "n");
                 // The first pass of log backups is over before the sync task leaves its next copy.
-                Assert.True(OracleTests.Pump(() => count("1") == "1" && count("2") != "0", 30));
+                Assert.True(Stack.Pump(() => count("1") == "1" && count("2") != "0", 30));
                 l.ENQCC("backup database " + db + " to disk='" + Path.Combine(sync, db + ".qm") + "'");
-                Assert.True(OracleTests.Pump(() => count("1") == "2", 45));
+                Assert.True(Stack.Pump(() => count("1") == "2", 45));
                 string[] copies = l.GetFieldValueList("select backname from [backtable_" + name + "] where flag=1", "backname").Cast<object>().Select(o => o.ToString()).ToArray();
                 Assert.NotEqual(copies[0], copies[1]);
                 Assert.True(File.Exists(Path.Combine(there, copies[0])) && File.Exists(Path.Combine(there, copies[1])));
@@ -122,7 +122,7 @@ namespace tests
             finally
             {
                 sytemex.Work_dbs_Backup_Class.work_brak_str += name + "[***]";
-                OracleTests.Pump(() => !t.IsAlive, 45);
+                Stack.Pump(() => !t.IsAlive, 45);
                 DbHelper.run_sync_data_list.Remove(db);
                 list.Dispose();
             }

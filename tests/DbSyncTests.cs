@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 namespace tests
@@ -71,25 +70,8 @@ namespace tests
             l.ENQ("delete from ServerT where serverip='127.0.0.10'");
             l.ENQ("insert into ServerT(id,serverip,port,role) values(@p0,'127.0.0.10',@p1,'备机')", new Random().Next(100000, 900000), Stack.FreePort().ToString());
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp) values(@p0,@p1,'数据库同步','127.0.0.10',@p2,@p2)", name, db + "[***]", here);
-            sytemex.Db_Sync_Work_Form list = new sytemex.Db_Sync_Work_Form();
-            list.Show();
-            DataGridView grid = (DataGridView)list.Controls["dataGridView1"];
-            Thread ui = Thread.CurrentThread;
-            bool other_thread = false;
-            string status = "";
-            grid.CellValueChanged += (s, e) =>
-            {
-                if (Thread.CurrentThread != ui) other_thread = true;
-                if (e.ColumnIndex == 4 && (string)grid.Rows[e.RowIndex].Cells[1].Value == name) status += grid.Rows[e.RowIndex].Cells[4].Value + ";";
-            };
-            Thread t = new Thread(new sytemex.Work_Sync_Class(name, db + "[***]").sync_work) { IsBackground = true };
-            t.Start();
-            try { Assert.True(OracleTests.Pump(() => status.Contains("数据库镜像网络中断中...;"), 20)); }
-            finally { sytemex.Work_Sync_Class.work_brak_str += name + "[***]"; }
-            Assert.True(OracleTests.Pump(() => !t.IsAlive, 30));
-            list.Dispose();
-            Assert.Contains("任务停止.;", status);
-            Assert.False(other_thread);
+            Assert.True(FileSyncTests.Shows(new sytemex.Db_Sync_Work_Form(), name, new sytemex.Work_Sync_Class(name, db + "[***]").sync_work, "数据库镜像网络中断中...",
+                () => sytemex.Work_Sync_Class.work_brak_str += name + "[***]"));
         }
     }
 }

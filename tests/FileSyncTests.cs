@@ -48,17 +48,11 @@ namespace tests
             dg.CellValueChanged += delegate { if (Thread.CurrentThread != ui) elsewhere = true; };
             Thread t = new Thread(work) { IsBackground = true };
             t.Start();
-            bool seen = Pump(() => dg.Rows.Cast<DataGridViewRow>().Any(r => name.Equals(r.Cells[1].Value) && status.Equals(r.Cells[4].Value) && !new[] { "无", "" }.Contains(r.Cells[5].Value)), 30);
+            bool seen = Stack.Pump(() => dg.Rows.Cast<DataGridViewRow>().Any(r => name.Equals(r.Cells[1].Value) && status.Equals(r.Cells[4].Value) && !new[] { "无", "" }.Contains(r.Cells[5].Value)), 30);
             stop();
-            Pump(() => !t.IsAlive, 30);
+            Stack.Pump(() => !t.IsAlive, 30);
             list.Close();
             return seen && !elsewhere && !t.IsAlive;
-        }
-
-        static bool Pump(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10 && !done(); i++) { Application.DoEvents(); Thread.Sleep(100); }
-            return done();
         }
 
         static string Dir(string tag)

@@ -60,12 +60,6 @@ namespace tests
             Assert.True(t.Join(75000));
         }
 
-        /// <summary>Waits for done while the test thread handles the forms' messages (the workers' status updates).</summary>
-        internal static bool Pump(Func<bool> done, int seconds)
-        {
-            return Stack.WaitFor(() => { Application.DoEvents(); return done(); }, seconds);
-        }
-
         /// <summary>Clicks a handler of a form, answering OK to each message box it shows.</summary>
         internal static void Click(Form form, string handler)
         {
@@ -120,18 +114,18 @@ namespace tests
             try
             {
                 Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells[1].Value == name);
-                Assert.True(Pump(() => row() != null, 10));
+                Assert.True(Stack.Pump(() => row() != null, 10));
                 row().Cells[0].Value = "true";
                 Click(list, "link_start_LinkClicked");
                 // The job's status reaches the list, written on the list's own thread.
-                Assert.True(Pump(() => (string)row().Cells[4].Value == "网络中断...", 20));
+                Assert.True(Stack.Pump(() => (string)row().Cells[4].Value == "网络中断...", 20));
                 Assert.False(other_thread);
                 row().Cells[0].Value = "true";
                 Click(list, "link_close_LinkClicked");
-                Assert.True(Pump(() => (string)row().Cells[4].Value == "任务停止.", 10));
+                Assert.True(Stack.Pump(() => (string)row().Cells[4].Value == "任务停止.", 10));
                 // No full backup is taken after the stop, and the folder is no longer watched.
                 File.WriteAllText(Path.Combine(local_dir, "redoincr_after_stop"), "x");
-                Assert.False(Pump(() => Directory.GetFiles(local_dir, "redofull*").Length > 0
+                Assert.False(Stack.Pump(() => Directory.GetFiles(local_dir, "redofull*").Length > 0
                     || l.GetFieldValue("select count(*) as n from [backtable_" + name + "]", "n") != "0", 5));
             }
             finally

@@ -55,6 +55,12 @@ namespace tests
             return done();
         }
 
+        /// <summary>Waits for done while the test thread handles the forms' messages (the workers' status updates).</summary>
+        public static bool Pump(Func<bool> done, int seconds)
+        {
+            return WaitFor(() => { System.Windows.Forms.Application.DoEvents(); return done(); }, seconds);
+        }
+
         public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
