@@ -54,7 +54,6 @@ namespace tests
         }
 
         static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-        static void Click(object o, string name) { o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty }); }
         static int Pings(string log) { return File.ReadAllLines(log).Length; }
 
         [Fact]
@@ -67,11 +66,11 @@ namespace tests
                 // Workers that start late, as on a busy machine: each waits 100 ms before its first step.
                 AsyncLocal<int> slow = new AsyncLocal<int>(a => { if (a.ThreadContextChanged && a.CurrentValue == 1) Thread.Sleep(100); });
                 slow.Value = 1;
-                Click(f, "button5_Click");
+                Screens.Click(f, "button5_Click");
                 slow.Value = 0;
                 Assert.True(Stack.WaitFor(() => File.ReadAllLines(log).Distinct().Count() == 3, 5));
-                Click(f, "button6_Click");
-                Click(f, "button5_Click");
+                Screens.Click(f, "button6_Click");
+                Screens.Click(f, "button5_Click");
                 // Past the first workers' sleep: one watcher per standby pings each about every 2 s.
                 Thread.Sleep(2500);
                 int before = Pings(log);
@@ -81,7 +80,7 @@ namespace tests
             finally
             {
                 // Stopped, and given the time to see it, so none is left pinging when the tests end.
-                Click(f, "button6_Click");
+                Screens.Click(f, "button6_Click");
                 Thread.Sleep(2500);
                 Environment.SetEnvironmentVariable("PATH", path);
             }
@@ -94,7 +93,7 @@ namespace tests
             sytemex.System_Bj_Info_Form f = Screen(log, "127.0.0.24");
             try
             {
-                Click(f, "button5_Click");
+                Screens.Click(f, "button5_Click");
                 Assert.True(Stack.WaitFor(() => Pings(log) > 0, 5));
                 f.Close();
                 Thread.Sleep(3000);
@@ -102,7 +101,7 @@ namespace tests
                 Thread.Sleep(2500);
                 Assert.Equal(before, Pings(log));
             }
-            finally { Click(f, "button6_Click"); Environment.SetEnvironmentVariable("PATH", path); }
+            finally { Screens.Click(f, "button6_Click"); Environment.SetEnvironmentVariable("PATH", path); }
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -14,48 +12,10 @@ namespace tests
     {
         public DataManageTests() { Stack.Sql(); }
 
-        /// <summary>Answers each message box as it opens, from any thread: Cancel where its text holds one of cancel, else OK.</summary>
-        sealed class Answerer : IDisposable
-        {
-            public readonly List<string> Shown = new List<string>();
-            volatile bool stop;
-
-            public Answerer(params string[] cancel)
-            {
-                FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                HashSet<Form> done = new HashSet<Form>();
-                new Thread(() =>
-                {
-                    while (!stop)
-                    {
-                        try
-                        {
-                            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                                if (f.GetType() == text.DeclaringType && f.IsHandleCreated && done.Add(f))
-                                {
-                                    string s = (string)text.GetValue(f);
-                                    lock (Shown) Shown.Add(s);
-                                    f.Invoke(new MethodInvoker(() => f.DialogResult = cancel.Any(c => s.Contains(c)) ? DialogResult.Cancel : DialogResult.OK));
-                                }
-                        }
-                        catch (Exception) { }
-                        Thread.Sleep(100);
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose() { stop = true; }
-        }
-
         static void Set(object form, string control, string property, object value)
         {
             object c = form.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             c.GetType().GetProperty(property).SetValue(c, value, null);
-        }
-
-        static void Click(object form, string handler)
-        {
-            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
         static string Dir(string tag)
@@ -97,7 +57,7 @@ namespace tests
                 Set(form, "txt_export_path", "Text", export);
                 Set(form, "export_date", "Value", now.AddDays(-5));
                 Set(form, "export_date1", "Value", now.AddDays(5));
-                using (Answerer a = new Answerer()) Click(form, "but_export_Click");
+                using (Screens.Answerer a = new Screens.Answerer()) Screens.Click(form, "but_export_Click");
             }
             finally { form.Close(); }
             // From the full backup that holds the start up to the first one after the end.
@@ -143,9 +103,9 @@ namespace tests
                 Set(form, "textBox1", "Text", Dir("dml"));
                 Set(form, "txt_time", "Text", time);
                 FieldInfo msg = form.GetType().GetField("msg", BindingFlags.NonPublic | BindingFlags.Instance);
-                using (Answerer a = new Answerer("需要更换"))
+                using (Screens.Answerer a = new Screens.Answerer("需要更换"))
                 {
-                    Click(form, "but_restore_Click");
+                    Screens.Click(form, "but_restore_Click");
                     Stack.WaitFor(() => (string)msg.GetValue(form) == "数据恢复失败..." || a.Shown.Count(s => s == "数据恢复成功!") == dbs, 20);
                     Assert.Equal("数据恢复成功!", (string)msg.GetValue(form));
                 }

@@ -95,6 +95,18 @@ namespace tests
             Assert.True(t.Join(20000));
         }
 
+        /// <summary>Opens the local tree down to path, as a user clicks through it; path's node, not yet expanded.</summary>
+        internal static TreeNode Open(TreeView tv, Local_TreeViewInFoLoad load, string path)
+        {
+            TreeNode node = tv.Nodes.Add("127.0.0.1").Nodes.Add("本地磁盘 (/)");
+            foreach (string part in path.Trim('/').Split('/'))
+            {
+                load.tv_BeforeExpand(node, tv);
+                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Trim('/') == part);
+            }
+            return node;
+        }
+
         [Fact]
         public void Edited_task_ticks_its_own_folders_and_not_those_above()
         {
@@ -103,13 +115,8 @@ namespace tests
             Directory.CreateDirectory(Path.Combine(top, "src2"));
             DbHelper.edit_work_source_path = src + "[***]";
             TreeView tv = new TreeView();
-            TreeNode node = tv.Nodes.Add("127.0.0.1").Nodes.Add("本地磁盘 (/)");
             Local_TreeViewInFoLoad load = new Local_TreeViewInFoLoad();
-            foreach (string part in top.Trim('/').Split('/'))
-            {
-                load.tv_BeforeExpand(node, tv);
-                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Trim('/') == part);
-            }
+            TreeNode node = Open(tv, load, top);
             load.tv_BeforeExpand(node, tv);
             System.Collections.ArrayList ticked = new System.Collections.ArrayList();
             typeof(sytemex.File_Sync_Work_Source_Form).GetMethod("checked_paths", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tv.Nodes, ticked });

@@ -114,33 +114,13 @@ namespace tests
             foreach (string n in new[] { "b", "a", "c", "d" }) Directory.CreateDirectory(Path.Combine(top, n, "sub"));
             Process.Start("chmod", "000 " + Path.Combine(top, "b")).WaitForExit();
             TreeView tv = new TreeView();
-            TreeNode node = tv.Nodes.Add("127.0.0.1").Nodes.Add("本地磁盘 (/)");
             Local_TreeViewInFoLoad load = new Local_TreeViewInFoLoad();
-            foreach (string part in top.Trim('/').Split('/'))
-            {
-                load.tv_BeforeExpand(node, tv);
-                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Trim('/') == part);
-            }
+            TreeNode node = FileSyncTests.Open(tv, load, top);
             // Read as an ordinary user, whom the folder's rights keep out (root may read it).
             int uid = setfsuid(65534);
             try { load.tv_BeforeExpand(node, tv); }
             finally { setfsuid(uid); }
             Assert.Equal(new[] { "a", "b", "c", "d" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text.Trim('/', '\\')).OrderBy(t => t));
-        }
-
-        /// <summary>Runs act, closing each message box it shows; the texts of the boxes.</summary>
-        static System.Collections.Generic.List<string> Answering(Action act)
-        {
-            System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f.GetType().Name == "MessageBoxForm") { shown.Add(f.Text); f.Close(); return; }
-            };
-            timer.Start();
-            try { act(); } finally { timer.Stop(); }
-            return shown;
         }
 
         [Fact]
@@ -162,7 +142,11 @@ namespace tests
                 BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
                 ((TextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_work", own).GetValue(wizard)).Text = b;
                 ((RichTextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_memo", own).GetValue(wizard)).Text = "m";
-                shown = Answering(() => typeof(sytemex.File_Sync_Work_info_Form).GetMethod("but_finishi_Click", own).Invoke(wizard, new object[] { null, EventArgs.Empty }));
+                using (Screens.Answerer boxes = new Screens.Answerer())
+                {
+                    Screens.Click(wizard, "but_finishi_Click");
+                    shown = boxes.Shown;
+                }
             }
             finally { DbHelper.clear_edit_filework(); wizard.Dispose(); }
             local l = new local();

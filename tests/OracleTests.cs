@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -17,19 +16,8 @@ namespace tests
         [Fact]
         public void Pieces_control_and_redo_files_and_the_time_span_reach_the_standby()
         {
-            string top = Path.Combine(Path.GetTempPath(), "ora" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string top = WizardPages("127.0.0.1");
             string files = Path.Combine(top, "oradata"), local_dir = Path.Combine(top, "local"), remote = Path.Combine(top, "remote");
-            Directory.CreateDirectory(files);
-            sytemex.Oracle_Work_Source_Form.check_db_list.Clear();
-            foreach (string f in new[] { "init.ora", "pwd.ora", "spfile.ora", "sncf.ora", "control01.ctl", "control02.ctl", "control03.ctl", "redo01.log", "redo02.log", "redo03.log" })
-            {
-                File.WriteAllText(Path.Combine(files, f), f);
-                sytemex.Oracle_Work_Source_Form.check_db_list.Add(Path.Combine(files, f));
-            }
-            sytemex.Oracle_Work_Source_Form.db_name = "orcl";
-            sytemex.Oracle_Work_Source_Form.db_psw = "secret";
-            sytemex.Oracle_Work_Remote_Form.backup_type = "Oracle备份";
-            sytemex.Oracle_Work_Remote_Form.remote_ip = "127.0.0.1";
             string name = "o" + Guid.NewGuid().ToString("N").Substring(0, 8);
             FileSyncTests.Standby();
             sytemex.Oracle_Work_Form list = new sytemex.Oracle_Work_Form();
@@ -40,7 +28,6 @@ namespace tests
             Assert.Equal(name, ((DataGridView)list.Controls["dataGridView1"]).Rows[0].Cells[1].Value);
             list.Dispose();
             Assert.StartsWith("#!", File.ReadAllText(Path.Combine(Application.StartupPath, "redo_" + name, "a.bat")));
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stack.Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
 
             Thread t = new Thread(new sytemex.Oracle_Work__Class(name).sync_work) { IsBackground = true };
             t.Start();
@@ -60,26 +47,11 @@ namespace tests
             Assert.True(t.Join(75000));
         }
 
-        /// <summary>Clicks a handler of a form, answering OK to each message box it shows.</summary>
-        internal static void Click(Form form, string handler)
-        {
-            System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer { Interval = 200 };
-            ok.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f.GetType().Name == "MessageBoxForm") { f.DialogResult = DialogResult.OK; f.Close(); break; }
-            };
-            ok.Start();
-            try { form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null }); }
-            finally { ok.Stop(); ok.Dispose(); }
-        }
-
-        /// <summary>An Oracle task with its Oracle files as the wizard saves it, its standby at ip; its name.</summary>
-        static string NewTask(string ip, out string local_dir)
+        /// <summary>Oracle files, chosen on the wizard's pages with the standby at ip, and the RMAN stand-in on the PATH; the task's folder.</summary>
+        static string WizardPages(string ip)
         {
             string top = Path.Combine(Path.GetTempPath(), "ora" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string files = Path.Combine(top, "oradata");
-            local_dir = Path.Combine(top, "local");
             Directory.CreateDirectory(files);
             sytemex.Oracle_Work_Source_Form.check_db_list.Clear();
             foreach (string f in new[] { "init.ora", "pwd.ora", "spfile.ora", "sncf.ora", "control01.ctl", "control02.ctl", "control03.ctl", "redo01.log", "redo02.log", "redo03.log" })
@@ -91,9 +63,17 @@ namespace tests
             sytemex.Oracle_Work_Source_Form.db_psw = "secret";
             sytemex.Oracle_Work_Remote_Form.backup_type = "Oracle备份";
             sytemex.Oracle_Work_Remote_Form.remote_ip = ip;
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stack.Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return top;
+        }
+
+        /// <summary>An Oracle task with its Oracle files as the wizard saves it, its standby at ip; its name.</summary>
+        static string NewTask(string ip, out string local_dir)
+        {
+            string top = WizardPages(ip);
+            local_dir = Path.Combine(top, "local");
             string name = "o" + Guid.NewGuid().ToString("N").Substring(0, 8);
             sytemex.Oracle_Work_Remote_Form.save_work(name, local_dir, Path.Combine(top, "remote"), "30秒", "m", false);
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(Stack.Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
             return name;
         }
 
@@ -116,12 +96,12 @@ namespace tests
                 Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells[1].Value == name);
                 Assert.True(Stack.Pump(() => row() != null, 10));
                 row().Cells[0].Value = "true";
-                Click(list, "link_start_LinkClicked");
+                using (new Screens.Answerer()) Screens.Click(list, "link_start_LinkClicked");
                 // The job's status reaches the list, written on the list's own thread.
                 Assert.True(Stack.Pump(() => (string)row().Cells[4].Value == "网络中断...", 20));
                 Assert.False(other_thread);
                 row().Cells[0].Value = "true";
-                Click(list, "link_close_LinkClicked");
+                using (new Screens.Answerer()) Screens.Click(list, "link_close_LinkClicked");
                 Assert.True(Stack.Pump(() => (string)row().Cells[4].Value == "任务停止.", 10));
                 // No full backup is taken after the stop, and the folder is no longer watched.
                 File.WriteAllText(Path.Combine(local_dir, "redoincr_after_stop"), "x");
