@@ -22,7 +22,14 @@ namespace System.Data.OleDb
                 if (eq > 0 && part.Substring(0, eq).Trim().ToLower() == "data source")
                     file = part.Substring(eq + 1).Trim();
             }
-            inner = new SqliteConnection("Data Source=" + file.Replace('\\', '/') + ";Version=3");
+            file = file.Replace('\\', '/');
+            // Jet finds the file whatever the case of its name, as Windows does; SQLite would make a
+            // new, empty one.
+            string dir = System.IO.Path.GetDirectoryName(file);
+            if (dir != "" && System.IO.Directory.Exists(dir) && Array.IndexOf(System.IO.Directory.GetFiles(dir), file) < 0)
+                foreach (string f in System.IO.Directory.GetFiles(dir))
+                    if (string.Equals(f, file, StringComparison.OrdinalIgnoreCase)) file = f;
+            inner = new SqliteConnection("Data Source=" + file + ";Version=3");
         }
 
         public void Open() { inner.Open(); }
