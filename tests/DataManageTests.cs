@@ -65,23 +65,26 @@ namespace tests
             Assert.Equal(new[] { "d1.qm", "d2.qm" }, Directory.GetFiles(export, "*.qm").Select(Path.GetFileName).OrderBy(f => f).ToArray());
         }
 
-        /// <summary>A database with a table t holding the given values; its name.</summary>
-        static string NewDb(params string[] values)
+        /// <summary>A database, named db or a new name, with a table t holding the value; its name.</summary>
+        static string NewDb(string value, string db = null)
         {
             local l = new local();
-            string db = "rs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            db = db ?? "rs" + Guid.NewGuid().ToString("N").Substring(0, 8);
             l.ENQCC("create database " + db);
             l.ENQCC("create table [" + db + "].dbo.t(id int identity(1,1), v varchar(20))");
-            foreach (string v in values) l.ENQCC("insert into [" + db + "].dbo.t(v) values('" + v + "')");
+            l.ENQCC("insert into [" + db + "].dbo.t(v) values('" + value + "')");
             return db;
         }
 
-        /// <summary>Backs db up into the task's folder and records it as the task does (flag 1 full, 2 log).</summary>
-        static void Backup(string name, string db, string remote, int flag, string file, DateTime when)
+        /// <summary>Backs db up into the task's folder and records it as the task does (flag 1 full
+        /// <db><stamp>.qm, 2 log <db>log<stamp>); the file's name.</summary>
+        static string Backup(string name, string db, string remote, int flag, DateTime when)
         {
             local l = new local();
+            string file = db + (flag == 1 ? "" : "log") + when.ToString().Replace("-", "").Replace(":", "").Replace(" ", "") + (flag == 1 ? ".qm" : "");
             l.ENQCC("backup " + (flag == 1 ? "database" : "log") + " [" + db + "] to disk='" + remote + "\\" + file + "'");
             l.ENQ("insert into [backtable_" + name + "](backname,flag,f_mdf,f_ldf,m_date) values(@p0,@p1,@p2,@p3,@p4)", file, flag, db, db + "_log", when);
+            return file;
         }
 
         static string[] Values(string db)
@@ -117,10 +120,11 @@ namespace tests
         public void Full_backup_restore_restores_every_ticked_database()
         {
             string remote = Dir("dmr");
-            string a = NewDb("a1"), b = NewDb("b1");
+            // b's name goes on from a's with a digit: b's backups are not a's.
+            string a = NewDb("a1"), b = NewDb("b1", a + "2");
             string name = NewTask("全备", a + "[***]" + b + "[***]", remote);
-            Backup(name, a, remote, 1, a + "1.qm", DateTime.Now.AddHours(-1));
-            Backup(name, b, remote, 1, b + "1.qm", DateTime.Now.AddHours(-1));
+            Backup(name, a, remote, 1, DateTime.Now.AddHours(-1));
+            Backup(name, b, remote, 1, DateTime.Now.AddHours(-1));
             new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
             new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
             Restore(name, DateTime.Now.ToString(), 2, a, b);
@@ -137,18 +141,18 @@ namespace tests
             // a has a full backup and no log yet; b has logs before and after the chosen time.
             string a = NewDb("a1"), b = NewDb("b1");
             string name = NewTask("增量", a + "[***]" + b + "[***]", remote);
-            Backup(name, a, remote, 1, a + "1.qm", now.AddHours(-4));
+            Backup(name, a, remote, 1, now.AddHours(-4));
             new local().ENQCC("insert into [" + a + "].dbo.t(v) values('a2')");
-            Backup(name, b, remote, 1, b + "1.qm", now.AddHours(-4));
+            Backup(name, b, remote, 1, now.AddHours(-4));
             new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b2')");
-            Backup(name, b, remote, 2, b + "log1", now.AddHours(-2));
+            Backup(name, b, remote, 2, now.AddHours(-2));
             new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b3')");
-            Backup(name, b, remote, 2, b + "log2", now.AddHours(1));
+            string log2 = Backup(name, b, remote, 2, now.AddHours(1));
             new local().ENQCC("insert into [" + b + "].dbo.t(v) values('b4')");
             Restore(name, time, 2, a, b);
             Assert.Equal(new[] { "a1" }, Values(a));
             // The log holding the chosen time is the last one applied, stopped at that time.
-            string stopped = new local().GetFieldValue("select HFdate from [backtable_" + name + "] where backname=@p0", "HFdate", b + "log2");
+            string stopped = new local().GetFieldValue("select HFdate from [backtable_" + name + "] where backname=@p0", "HFdate", log2);
             Assert.Equal(time, stopped == "" ? "" : DateTime.Parse(stopped).ToString());
             Assert.Equal(new[] { "b1", "b2", "b3" }, Values(b));
         }

@@ -52,6 +52,9 @@ namespace tests
             Assert.True(t.Join(75000));
         }
     
+        /// <summary>The stamp a backup taken k minutes from now is named by, as the job writes it.</summary>
+        static string Stamp(int k) { return DateTime.Now.AddMinutes(k).ToString().Replace("-", "").Replace(":", "").Replace(" ", ""); }
+
         [Fact]
         public void Full_backups_beyond_the_keep_count_are_removed_from_the_standby()
         {
@@ -62,7 +65,7 @@ namespace tests
             Directory.CreateDirectory(here);
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time,xx1) values(@p0,@p1,'数据库备份','127.0.0.1',@p2,@p3,'全备','1小时','2')", name, db + "[***]", here, there);
             l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
-            string[] fulls = { db + "1.qm", db + "2.qm", db + "3.qm" };
+            string[] fulls = { db + Stamp(0) + ".qm", db + Stamp(1) + ".qm", db + Stamp(2) + ".qm" };
             foreach (string f in fulls)
             {
                 File.WriteAllText(Path.Combine(here, f), f);
@@ -133,12 +136,13 @@ namespace tests
         {
             FileSyncTests.Standby();
             local l = new local();
-            string db = "pre" + Guid.NewGuid().ToString("N").Substring(0, 6), other = db + "x", name = "w" + db;
+            string db = "pre" + Guid.NewGuid().ToString("N").Substring(0, 6), other = db + "2", name = "w" + db;
             string here = Path.Combine(Path.GetTempPath(), db + "_local"), there = Path.Combine(Path.GetTempPath(), db + "_remote");
             Directory.CreateDirectory(here);
             l.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,local_tmp,remote_tmp,backup_type,backup_time,xx1) values(@p0,@p1,'数据库备份','127.0.0.1',@p2,@p3,'全备','1小时','2')", name, db + "[***]" + other + "[***]", here, there);
             l.ENQ("create table [backtable_" + name + "](id int identity(1,1) primary key, backname nvarchar(1000), flag int, f_mdf nvarchar(255), f_ldf nvarchar(255), m_date datetime default getdate(), f_enable nvarchar(10) default '', HFdate nvarchar(50))");
-            string[] fulls = { other + "1.qm", db + "1.qm", db + "2.qm", db + "3.qm" };
+            string[] fulls = new string[4];
+            for (int k = 0; k < 4; k++) fulls[k] = (k == 0 ? other : db) + Stamp(k) + ".qm";
             foreach (string f in fulls)
             {
                 File.WriteAllText(Path.Combine(here, f), f);

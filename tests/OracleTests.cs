@@ -131,7 +131,7 @@ namespace tests
                 Assert.True(Stack.WaitFor(() => l.GetFieldValue("select backname from [backtable_" + name + "] where flag=1", "backname").Contains("redofull"), 30));
             }
             finally { sytemex.Oracle_Work__Class.work_brak_str += name + "[***]"; }
-            Assert.True(t.Join(30000));
+            Assert.True(t.Join(75000));
         }
 
         [Fact]

@@ -1417,7 +1417,7 @@ namespace sytemex
 					  if(file_name.Trim()!="")
 					  {
 						  //===========copy file======
-						  f.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+work_tmpfile+"\\"+file_name+"[dest_path]"+my_export_path+"\\"+file_name+"[keep_backup]"+keep_backup);
+						  if(f.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+work_tmpfile+"\\"+file_name+"[dest_path]"+my_export_path+"\\"+file_name+"[keep_backup]"+keep_backup)=="no") throw new Exception("无法连接备机服务器!");
 						  //==========update fenable
 						  l.ENQ("update "+backtable(my_workname)+" set f_enable='1' where id='"+sql_text(arr[i].ToString())+"'");
 						  //===========add id to file===

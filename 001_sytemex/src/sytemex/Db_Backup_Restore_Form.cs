@@ -697,6 +697,17 @@ namespace sytemex
         }
 
         /// <summary>
+        /// The condition for the backups of one database: <db><stamp>.qm (full) or <db>log<stamp>
+        /// (log), the stamp beginning with the year the row was written. A database whose name
+        /// goes on from this one is left out: erp2's erp22026....qm is not erp's.
+        /// </summary>
+        private static string backname_like(string db)
+        {
+            string year = "' + convert(varchar(4), m_date, 120) + '%'";
+            return "(backname like '" + sql_text(db) + year + " or backname like '" + sql_text(db) + "log" + year + ")";
+        }
+
+        /// <summary>
         /// Runs on a worker thread started by but_restore_Click and reports progress only through
         /// msg, which timer1 copies to label4. For each database it fetches the backup files into
         /// local_path, then runs one T-SQL batch. db_list holds the source names used to find
@@ -739,17 +750,17 @@ namespace sytemex
                     // that database only.
                     HFdatatime = hf_start;
                     // Base of the chain: the newest full backup (flag=1) taken before the restore
-                    // time, skipping rows with f_enable='1'. The like filter matches backup names
-                    // that start with the database name.
+                    // time, skipping rows with f_enable='1'. backname_like keeps to this database's
+                    // own backup names.
                     string last_id = local.GetFieldValue(string.Concat(new string[]
 					{
 						"select max(id) as id from ",
 						sql_name("backtable_" + work_name),
 						" where flag=1 and m_date<'",
 						sql_text(HFdatatime),
-						"' and backname like '",
-						sql_text(db_list[i].ToString().Trim()),
-						"%' and f_enable<>'1'"
+						"' and ",
+						backname_like(db_list[i].ToString().Trim()),
+						" and f_enable<>'1'"
 					}), "id");
                     // No full backup before the restore time, so fall back to the earliest one
                     // after it. For incremental jobs the restore time is then moved to the first
@@ -763,9 +774,9 @@ namespace sytemex
 							sql_name("backtable_" + work_name),
 							" where flag=1 and m_date>'",
 							sql_text(HFdatatime),
-							"' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%' and f_enable<>'1'"
+							"' and ",
+							backname_like(db_list[i].ToString().Trim()),
+							" and f_enable<>'1'"
 						}), "id");
                         if (backup_type == "全备")
                         {
@@ -775,9 +786,8 @@ namespace sytemex
 								sql_name("backtable_" + work_name),
 								" where id='",
 								sql_text(last_id),
-								"' and backname like '",
-								sql_text(db_list[i].ToString().Trim()),
-								"%'"
+								"' and ",
+								backname_like(db_list[i].ToString().Trim())
 							}), "backname").Trim();
                             if (text.Trim() != "")
                             {
@@ -856,9 +866,9 @@ namespace sytemex
 							sql_name("backtable_" + work_name),
 							" where flag=2 and id>'",
 							sql_text(last_id),
-							"' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%' and f_enable<>'1'"
+							"' and ",
+							backname_like(db_list[i].ToString().Trim()),
+							" and f_enable<>'1'"
 						}), "m_date");
                         HFdatatime = hf_time;
                     }
@@ -870,9 +880,8 @@ namespace sytemex
 							sql_name("backtable_" + work_name),
 							" where id='",
 							sql_text(last_id),
-							"' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%'"
+							"' and ",
+							backname_like(db_list[i].ToString().Trim())
 						}), "backname").Trim();
                         if (text.Trim() != "")
                         {
@@ -947,9 +956,8 @@ namespace sytemex
 						sql_name("backtable_" + work_name),
 						" where id='",
 						sql_text(last_id),
-						"' and backname like '",
-						sql_text(db_list[i].ToString().Trim()),
-						"%'"
+						"' and ",
+						backname_like(db_list[i].ToString().Trim())
 					}), "backname").Trim();
                     mdf = local.GetFieldValue(string.Concat(new string[]
 					{
@@ -982,9 +990,9 @@ namespace sytemex
 						sql_name("backtable_" + work_name),
 						" where flag=1 and m_date>'",
 						sql_text(HFdatatime),
-						"' and backname like '",
-						sql_text(db_list[i].ToString().Trim()),
-						"%' and f_enable<>'1'"
+						"' and ",
+						backname_like(db_list[i].ToString().Trim()),
+						" and f_enable<>'1'"
 					}), "id");
                     if (log_id2.Trim() != "")
                     {
@@ -1000,9 +1008,8 @@ namespace sytemex
 						sql_name("backtable_" + work_name),
 						" where flag=2  and m_date>'",
 						sql_text(HFdatatime),
-						"'  and f_enable<>'1' and backname like '",
-						sql_text(db_list[i].ToString().Trim()),
-						"%'",
+						"'  and f_enable<>'1' and ",
+						backname_like(db_list[i].ToString().Trim()),
 						log_id2
 					}), "id");
                     // No log after the restore time: use the last log before it and move the
@@ -1017,11 +1024,10 @@ namespace sytemex
 							last_id,
 							" and m_date<'",
 							sql_text(HFdatatime),
-							"' and f_enable<>'1' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%'"
+							"' and f_enable<>'1' and ",
+							backname_like(db_list[i].ToString().Trim())
 						}), "id");
-                        string hf_time2 = local.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and backname like @p1 and f_enable<>'1'", "m_date", m_date_id, db_list[i].ToString().Trim() + "%");
+                        string hf_time2 = local.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and " + backname_like(db_list[i].ToString().Trim()) + " and f_enable<>'1'", "m_date", m_date_id);
                         HFdatatime = hf_time2;
                     }
                     if (text.Trim() != "")
@@ -1077,9 +1083,9 @@ namespace sytemex
 						sql_text(m_date_id),
 						"' and id>'",
 						sql_text(last_id),
-						"' and f_enable<>'1' and backname like '",
-						sql_text(db_list[i].ToString().Trim()),
-						"%' order by id"
+						"' and f_enable<>'1' and ",
+						backname_like(db_list[i].ToString().Trim()),
+						" order by id"
 					}), "id");
                     // Every log except the last is applied whole. The last one is handled after
                     // this loop with stopat.
@@ -1091,9 +1097,8 @@ namespace sytemex
 							sql_name("backtable_" + work_name),
 							" where id='",
 							sql_text(logarr[j].ToString()),
-							"' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%'"
+							"' and ",
+							backname_like(db_list[i].ToString().Trim())
 						}), "backname");
                         string m_date2 = local.GetFieldValue(string.Concat(new string[]
 						{
@@ -1101,9 +1106,8 @@ namespace sytemex
 							sql_name("backtable_" + work_name),
 							" where id='",
 							sql_text(logarr[j].ToString()),
-							"' and backname like '",
-							sql_text(db_list[i].ToString().Trim()),
-							"%'"
+							"' and ",
+							backname_like(db_list[i].ToString().Trim())
 						}), "HFdate");
                         restorefile.restorefile(string.Concat(new string[]
 						{

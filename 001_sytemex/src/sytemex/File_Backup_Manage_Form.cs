@@ -2746,7 +2746,7 @@ namespace sytemex
 
                         {
 
-                            bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+oldfile+"[dest_path]"+toaddress+oldfile+"[keep_backup]"+keep_backup);
+                            if(bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+oldfile+"[dest_path]"+toaddress+oldfile+"[keep_backup]"+keep_backup)=="no") throw new Exception("无法连接备机服务器!");
 
                             lc.ENQ("update filetable_"+workname1+" set f_enable='1' where id='"+SqlText(ids[i].ToString())+"'");
 
@@ -2764,7 +2764,7 @@ namespace sytemex
 
                             //需要转移的文件与导出目录
 
-                            bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+sourefileinfo+"[dest_path]"+toaddress+sourefileinfo+"[keep_backup]"+keep_backup);
+                            if(bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+sourefileinfo+"[dest_path]"+toaddress+sourefileinfo+"[keep_backup]"+keep_backup)=="no") throw new Exception("无法连接备机服务器!");
 
                             lc.ENQ("update filetable_"+workname1+" set f_enable='1' where id='"+SqlText(ids[i].ToString())+"'");
 
@@ -2778,7 +2778,7 @@ namespace sytemex
 
                         {
 
-                            bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+fileinfo+"[dest_path]"+toaddress+fileinfo+"[keep_backup]"+keep_backup);
+                            if(bc.send_del_file_info(remoteip,remoteport,"[file_copy_info]"+remotepath+fileinfo+"[dest_path]"+toaddress+fileinfo+"[keep_backup]"+keep_backup)=="no") throw new Exception("无法连接备机服务器!");
 
                             lc.ENQ("update filetable_"+workname1+" set f_enable='1' where id='"+SqlText(ids[i].ToString())+"'");
 

@@ -447,10 +447,11 @@ namespace sytemex
                   for (int i = 0; i < dbs_list.Count; i++)
                   {
                       // A database's full backups are named <db><stamp>.qm and its log backups
-                      // <db>log<stamp>, the stamp made of digits, so these patterns leave out the
-                      // files of another database whose name goes on from this one with a letter.
-                      string full_like = sql_str(dbs_list[i].ToString().Trim()) + "[0-9]%";
-                      string log_like = sql_str(dbs_list[i].ToString().Trim()) + "log[0-9]%";
+                      // <db>log<stamp>, the stamp beginning with the year the row was written, so
+                      // these patterns leave out the files of another database whose name goes on
+                      // from this one, with a letter or a digit (erp2's erp22026... for erp).
+                      string full_like = sql_str(dbs_list[i].ToString().Trim()) + "' + convert(varchar(4), m_date, 120) + '%";
+                      string log_like = sql_str(dbs_list[i].ToString().Trim()) + "log' + convert(varchar(4), m_date, 120) + '%";
                       // The count reaches xx1 only when at least that many full backups exist.
                       // With fewer, nothing is deleted.
                       string m_count = work_local.GetFieldValue("SELECT COUNT(*) AS m_count FROM (SELECT TOP " + clear_maxnumber.Trim() + " id  FROM backtable_" + _workname.Trim() + " WHERE (flag = 1) and backname like '" + full_like + "' ORDER BY id DESC) DERIVEDTBL", "m_count");

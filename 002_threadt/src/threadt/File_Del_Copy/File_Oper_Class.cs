@@ -169,7 +169,7 @@ namespace threadt.File_Del_Copy
                 try
                 {
                     createdir(d_path);
-                    System.IO.File.Copy(s_path, d_path);
+                    System.IO.File.Copy(s_path, d_path, true);
             
 
                 }
