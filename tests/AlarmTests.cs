@@ -47,13 +47,12 @@ namespace tests
             Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
             File.WriteAllText(log, "");
             sytemex.System_Bj_Info_Form f = new sytemex.System_Bj_Info_Form();
-            foreach (string ip in ips) Field<CheckedListBox>(f, "checkedListBox1").Items.Add(ip, true);
-            Field<ListBox>(f, "listBox1").Items.Add("13800000000");
-            Field<RichTextBox>(f, "richTextBox1").Text = "备机网络中断";
+            foreach (string ip in ips) Screens.Field<CheckedListBox>(f, "checkedListBox1").Items.Add(ip, true);
+            Screens.Field<ListBox>(f, "listBox1").Items.Add("13800000000");
+            Screens.Field<RichTextBox>(f, "richTextBox1").Text = "备机网络中断";
             return f;
         }
 
-        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
         static int Pings(string log) { return File.ReadAllLines(log).Length; }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace tests
 
         static void Set(object form, string control, string property, object value)
         {
-            object c = form.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            object c = Screens.Field<object>(form, control);
             c.GetType().GetProperty(property).SetValue(c, value, null);
         }
 
@@ -100,7 +100,7 @@ namespace tests
             try
             {
                 Set(form, "combox_work", "Text", name);
-                TreeView tv = (TreeView)form.GetType().GetField("treeView1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                TreeView tv = Screens.Field<TreeView>(form, "treeView1");
                 foreach (string db in ticked)
                     tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == db).Checked = true;
                 Set(form, "textBox1", "Text", Dir("dml"));

@@ -146,7 +146,7 @@ namespace tests
             })).ToArray();
             foreach (Thread t in watchers) t.Start();
             foreach (Thread t in watchers) t.Join();
-            Assert.Equal(80000, ((System.Collections.ArrayList)type.GetField("reli", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w)).Count);
+            Assert.Equal(80000, Screens.Field<System.Collections.ArrayList>(w, "reli").Count);
         }
 
         [Fact]
@@ -169,7 +169,7 @@ namespace tests
             type.GetMethod("fileWatcher1_Renamed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, new RenamedEventArgs(WatcherChangeTypes.Renamed, a, "g4.txt", "f.txt") });
             Thread timer = new Thread(() => type.GetMethod("timer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, null)) { IsBackground = true };
             timer.Start();
-            System.Collections.ArrayList reli = (System.Collections.ArrayList)type.GetField("reli", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
+            System.Collections.ArrayList reli = Screens.Field<System.Collections.ArrayList>(w, "reli");
             Assert.True(Stack.WaitFor(() => reli.Count == 0, 20));
             sytemex.Work_File_Sync_Class.work_brak_str += name + "[***]";
             Assert.True(timer.Join(5000));

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -139,9 +138,8 @@ namespace tests
             System.Collections.Generic.List<string> shown;
             try
             {
-                BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
-                ((TextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_work", own).GetValue(wizard)).Text = b;
-                ((RichTextBox)typeof(sytemex.File_Sync_Work_info_Form).GetField("txt_memo", own).GetValue(wizard)).Text = "m";
+                Screens.Field<TextBox>(wizard, "txt_work").Text = b;
+                Screens.Field<RichTextBox>(wizard, "txt_memo").Text = "m";
                 using (Screens.Answerer boxes = new Screens.Answerer())
                 {
                     Screens.Click(wizard, "but_finishi_Click");

@@ -16,6 +16,12 @@ namespace tests
             form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
         }
 
+        /// <summary>A screen's (or any object's) own field, such as one of its controls.</summary>
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
         /// <summary>Answers each message box as it opens, from any thread: Cancel where its text holds one of cancel, else OK.</summary>
         public sealed class Answerer : IDisposable
         {

@@ -31,6 +31,17 @@ public class DbHelper
         catch { }
     }
 
+    /// <summary>
+    /// Runs m on the thread of the open form form_name, whose grid it changes, or at once where
+    /// that form is not open or this is already its thread. A task thread shows its status so.
+    /// </summary>
+    public static void on_form_thread(string form_name, MethodInvoker m)
+    {
+        Form f = Application.OpenForms[form_name];
+        try { if (f != null && f.InvokeRequired) f.Invoke(m); else m(); }
+        catch { }
+    }
+
     /// <summary>Records what a user did in log_table.</summary>
     public static void add_log(string log_type, string log_text)
     {

@@ -51,8 +51,6 @@ namespace sytemex
 		/// resize only adds the change since the previous one.
 		/// </summary>
 		private int current_frm_Width = 0;
-		/// <summary>The job thread of each task started from this screen, by task name.</summary>
-		private static Hashtable work_threads = new Hashtable();
 
 
 
@@ -500,12 +498,8 @@ namespace sytemex
 		//任务是否运行中
 		private static bool is_running(object workname)
 		{
-			// A task runs while the job thread this screen started for it is alive.
-			lock(work_threads)
-			{
-				Thread t=(Thread)work_threads[workname.ToString().Trim()];
-				return t!=null&&t.IsAlive;
-			}
+			// A task runs while the job thread started for it is alive, as in the other task lists.
+			return Work_List_Form.is_running(workname.ToString().Trim());
 		}
 
 		//SQL字符串转义
@@ -734,7 +728,7 @@ namespace sytemex
 								// Threads are foreground by default, so a running sync keeps the
 								// process alive after the form closes.
 								mmt.Start();
-								lock(work_threads) work_threads[workname.Trim()]=mmt;
+								lock(Work_List_Form.running) Work_List_Form.running[workname.Trim()]=mmt;
 								DbHelper.add_log("Oracle同步备份","启动任务"+workname.Trim());
 							}
 

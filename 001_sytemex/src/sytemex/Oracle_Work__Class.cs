@@ -522,9 +522,7 @@ namespace sytemex
         private void thread_sync_change()
         {
             System.Windows.Forms.MethodInvoker mii = new MethodInvoker(change);
-            Form f = Application.OpenForms["Oracle_Work_Form"];
-            try { if (f != null && f.InvokeRequired) f.Invoke(mii); else mii.Invoke(); }
-            catch { }
+            DbHelper.on_form_thread("Oracle_Work_Form", mii);
         }
         #endregion
         #region 改变界面显示

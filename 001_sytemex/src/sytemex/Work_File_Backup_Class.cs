@@ -229,9 +229,7 @@ namespace sytemex
         private void thread_sync_change()
         {
             MethodInvoker mi = new MethodInvoker(change);
-            Form f = System.Windows.Forms.Application.OpenForms["File_Backup_Work_Form"];
-            try { if (f != null && f.InvokeRequired) f.Invoke(mi); else mi.Invoke(); }
-            catch { }
+            DbHelper.on_form_thread("File_Backup_Work_Form", mi);
         }
         /// <summary>
         /// 状态改变

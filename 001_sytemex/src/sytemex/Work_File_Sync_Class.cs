@@ -211,9 +211,7 @@ namespace sytemex
         private void thread_sync_change()
         {
             MethodInvoker d = new MethodInvoker(change);
-            Form f = Application.OpenForms["File_Sync_Work_Form"];
-            try { if (f != null && f.InvokeRequired) f.Invoke(d); else d(); }
-            catch { }
+            DbHelper.on_form_thread("File_Sync_Work_Form", d);
         }
         //直接操作GUI
         private void change()

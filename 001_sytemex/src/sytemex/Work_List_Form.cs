@@ -14,8 +14,8 @@ namespace sytemex
     {
         protected DataGridView dataGridView1 = new DataGridView();
         protected string work_type;
-        /// <summary>The thread of each running task, by task name.</summary>
-        protected static Dictionary<string, Thread> running = new Dictionary<string, Thread>();
+        /// <summary>The thread of each running task, by task name; the Oracle list keeps its tasks here too.</summary>
+        protected internal static Dictionary<string, Thread> running = new Dictionary<string, Thread>();
 
         protected Work_List_Form(string name, string title, string type)
         {

@@ -534,9 +534,7 @@ namespace sytemex
        private void thread_sync_change()
        {
            MethodInvoker inv = new MethodInvoker(change);
-           Form f = System.Windows.Forms.Application.OpenForms["OS_Backup_Work_Form"];
-           try { if (f != null && f.InvokeRequired) f.Invoke(inv); else inv.Invoke(); }
-           catch { }
+           DbHelper.on_form_thread("OS_Backup_Work_Form", inv);
        }
    
        private void change()

@@ -453,9 +453,7 @@ namespace sytemex
         private void thread_sync_change()
         {
             MethodInvoker m = new MethodInvoker(this.change);
-            Form f = Application.OpenForms["Db_Sync_Work_Form"];
-            try { if (f != null && f.InvokeRequired) f.Invoke(m); else m.Invoke(); }
-            catch { }
+            DbHelper.on_form_thread("Db_Sync_Work_Form", m);
         }
 
         private void change()

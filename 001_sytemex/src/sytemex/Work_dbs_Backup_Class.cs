@@ -520,9 +520,7 @@ namespace sytemex
       private void thread_sync_change()
       {
           MethodInvoker mi = new MethodInvoker(change);
-          Form f = Application.OpenForms["Db_Backup_Work_Form"];
-          try { if (f != null && f.InvokeRequired) f.Invoke(mi); else mi.Invoke(); }
-          catch { }
+          DbHelper.on_form_thread("Db_Backup_Work_Form", mi);
       }
       /// <summary>
       /// The row whose column 1 equals the work name (ignoring case) gets the status in column 4
