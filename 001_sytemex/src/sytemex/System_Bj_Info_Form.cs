@@ -49,36 +49,36 @@ namespace sytemex
             this.groupBox1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.pictureBox1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.checkedListBox1.Items.Clear();
-            local local = new local();
-            ArrayList fieldValueList = local.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip");
-            for (int index = 0; index < fieldValueList.Count; ++index)
-                this.checkedListBox1.Items.Add(fieldValueList[index].ToString());
+            local lo = new local();
+            ArrayList servers = lo.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip");
+            for (int index = 0; index < servers.Count; ++index)
+                this.checkedListBox1.Items.Add(servers[index].ToString());
             this.listBox1.Items.Clear();
-            ArrayList fieldValueList1 = local.GetFieldValueList("select mobile from bj_table", "mobile");
-            for (int index = 0; index < fieldValueList1.Count; ++index)
-                this.listBox1.Items.Add(fieldValueList1[index].ToString());
-            this.richTextBox1.Text = local.GetFieldValue("select bj_content from sys_table", "bj_content");
+            ArrayList mobiles = lo.GetFieldValueList("select mobile from bj_table", "mobile");
+            for (int index = 0; index < mobiles.Count; ++index)
+                this.listBox1.Items.Add(mobiles[index].ToString());
+            this.richTextBox1.Text = lo.GetFieldValue("select bj_content from sys_table", "bj_content");
         }
 
         private void but_add_Click(object sender, EventArgs e)
         {
             try
             {
-                local local = new local();
+                local lo = new local();
                 // Apostrophes are removed before both the duplicate check and the insert, because
                 // the number is placed inside a quoted SQL literal. Blank input returns without a
                 // message.
                 this.textBox1.Text = this.textBox1.Text.Replace("'", "");
-                if (!(this.textBox1.Text.Trim() != ""))
+                if (this.textBox1.Text.Trim() == "")
                     return;
-                string fieldValue = local.GetFieldValue("select mobile from bj_table where mobile='" + this.textBox1.Text.Trim() + "'", "mobile");
-                if (!(fieldValue.Trim() == ""))
+                string existing = lo.GetFieldValue("select mobile from bj_table where mobile='" + this.textBox1.Text.Trim() + "'", "mobile");
+                if (existing.Trim() != "")
                 {
-                    int num = (int)MessageBox.Show("对不起，此手机号列表中已经存在!", "优备提示");
+                    MessageBox.Show("对不起，此手机号列表中已经存在!", "优备提示");
                 }
                 else
                 {
-                    local.ENQ("insert into bj_table(mobile)values('" + this.textBox1.Text.Trim() + "')");
+                    lo.ENQ("insert into bj_table(mobile)values('" + this.textBox1.Text.Trim() + "')");
                     this.listBox1.Items.Add(this.textBox1.Text.Trim());
                     this.textBox1.Text = "";
                     this.textBox1.Focus();
@@ -86,7 +86,7 @@ namespace sytemex
             }
             catch (Exception ex)
             {
-                int num = (int)MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message.ToString());
             }
         }
 
@@ -94,23 +94,23 @@ namespace sytemex
         {
             try
             {
-                local local = new local();
+                local lo = new local();
 
                 if (this.listBox1.SelectedIndex >= 0)
                 {
                     // The row is matched on the displayed text, with quotes doubled for the SQL
                     // literal.
-                    local.ENQ("delete from bj_table where mobile='" + this.listBox1.Items[this.listBox1.SelectedIndex].ToString().Trim().Replace("'", "''") + "'");
+                    lo.ENQ("delete from bj_table where mobile='" + this.listBox1.Items[this.listBox1.SelectedIndex].ToString().Trim().Replace("'", "''") + "'");
                     this.listBox1.Items.RemoveAt(this.listBox1.SelectedIndex);
                 }
                 else
                 {
-                    int num = (int)MessageBox.Show("请选择您要删除的手机号!", "优备提示");
+                    MessageBox.Show("请选择您要删除的手机号!", "优备提示");
                 }
             }
             catch (Exception ex)
             {
-                int num = (int)MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message.ToString());
             }
         }
 
@@ -121,16 +121,16 @@ namespace sytemex
                 try
                 {
                     new local().ENQ("update sys_table set bj_content='" + this.richTextBox1.Text.Trim().Replace("'", "''") + "'");
-                    int num = (int)MessageBox.Show("保存成功!", "优备提示");
+                    MessageBox.Show("保存成功!", "优备提示");
                 }
                 catch (Exception ex)
                 {
-                    int num = (int)MessageBox.Show(ex.Message.ToString());
+                    MessageBox.Show(ex.Message.ToString());
                 }
             }
             else
             {
-                int num = (int)MessageBox.Show("对不起,报警内容不能为空!", "优备提示");
+                MessageBox.Show("对不起,报警内容不能为空!", "优备提示");
             }
         }
 
@@ -146,20 +146,20 @@ namespace sytemex
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.CreateNoWindow = true;
-            string str1 = "";
+            string result = "";
             process.Start();
 
             // ReadToEnd blocks until ping exits, so one cycle takes the ping time plus the
             // two-second sleep.
-            string str2 = process.StandardOutput.ReadToEnd();
+            string output = process.StandardOutput.ReadToEnd();
             // Only this exact text in ping's output counts as connected. Any other output,
             // including a timeout, is treated as a failure.
-            if (str2.IndexOf("(0% loss)") != -1)
-                str1 = "连接";
+            if (output.IndexOf("(0% loss)") != -1)
+                result = "连接";
             else
-                str1 = "异常";
+                result = "异常";
             process.Close();
-            return str1;
+            return result;
         }
 
         private void button5_Click(object sender, EventArgs e)
@@ -169,7 +169,7 @@ namespace sytemex
             this._bj_content = this.richTextBox1.Text.Trim();
             if (this._bj_content.Trim() == "")
             {
-                int num = (int)MessageBox.Show("报警内容不能为空!", "优备提示");
+                MessageBox.Show("报警内容不能为空!", "优备提示");
             }
             else
             {
@@ -178,7 +178,7 @@ namespace sytemex
                     this.mobile_list.Add(this.listBox1.Items[index].ToString());
                 if (this.mobile_list.Count < 1)
                 {
-                    int num = (int)MessageBox.Show("手机号列表不能为空!", "优备提示");
+                    MessageBox.Show("手机号列表不能为空!", "优备提示");
                 }
                 else
                 {
@@ -186,7 +186,7 @@ namespace sytemex
                     // start, changes break_bj, which ends every worker of an earlier run.
                     this.break_bj = Guid.NewGuid().ToString();
                     string run = this.break_bj;
-                    bool flag = false;
+                    bool started = false;
                     for (int index = 0; index < this.checkedListBox1.Items.Count; ++index)
                     {
                         if (this.checkedListBox1.GetItemChecked(index))
@@ -199,12 +199,12 @@ namespace sytemex
                             Thread thread = new Thread(() => this.bj_work(ip, run));
                             thread.IsBackground = true;
                             thread.Start();
-                            flag = true;
+                            started = true;
                         }
                     }
-                    if (!flag)
+                    if (!started)
                     {
-                        int num = (int)MessageBox.Show("没有选中监控备机!", "优备提示");
+                        MessageBox.Show("没有选中监控备机!", "优备提示");
                     }
                     else
                     {
@@ -220,7 +220,7 @@ namespace sytemex
         {
             try
             {
-                int num1 = 0;
+                int fail_count = 0;
                 while (true)
                 {
                     // Any value other than this worker's run mark stops it. It is checked once per
@@ -229,41 +229,42 @@ namespace sytemex
                     {
                         break;
                     }
-                    string cmdPing = System_Bj_Info_Form.CmdPing(strIp); //即时获取IP的状态 连接 或 异常
-                    if (!(cmdPing == "异常"))//正常连接
+                    string state = CmdPing(strIp); //即时获取IP的状态 连接 或 异常
+                    if (state != "异常")//正常连接
                     {
                         // One good ping resets the streak, so only five failures in a row raise
                         // the alarm. For example, fail, fail, ok, then five fails alarms on the
                         // eighth ping.
-                        if (cmdPing == "连接" && num1 < 5)
+                        if (state == "连接" && fail_count < 5)
                         {
-                            num1 = 0;
+                            fail_count = 0;
                         }
                     }
                     else//异常
                     {
-                        ++num1;  //异常次数
+                        ++fail_count;  //异常次数
                     }
                     // After the alarm the loop breaks, so each server alarms at most once per
                     // start and is no longer watched.
-                    if (num1 >= 5 && cmdPing == "异常")    //连续检测异常达到5次,则发送短信报警
+                    if (fail_count >= 5 && state == "异常")    //连续检测异常达到5次,则发送短信报警
                     {
-                        string str = "";
+                        string failed_mobiles = "";
                         for (int index = 0; index < this.mobile_list.Count; ++index)
                         {
                             // The modem is initialised again before every number. A number counts
                             // as failed if either the init or the send returns false.
                             if (!smsend.InitModem(1, 115200) || !smsend.SendSms(1, 115200, this._bj_content, this.mobile_list[index].ToString().Trim(), false, false, false))
-                                str = str + this.mobile_list[index].ToString().Trim() + ",";
+                                failed_mobiles = failed_mobiles + this.mobile_list[index].ToString().Trim() + ",";
                         }
-                        if (str == "")
+                        if (failed_mobiles == "")
                         {
-                            int num2 = (int)MessageBox.Show("备机:" + strIp + " 网络中断,已成功进行手机报警!", "优备提示");
+                            MessageBox.Show("备机:" + strIp + " 网络中断,已成功进行手机报警!", "优备提示");
                             break;
                         }
-                        // str ends with a trailing comma, which Substring drops, so "a,b," is
-                        // shown as "a,b". str is non-empty here, so the length is at least 1.
-                        int num2_1 = (int)MessageBox.Show("备机:" + strIp + " 网络中断,已进行手机报警,但手机号:" + str.Substring(0, str.Length - 1) + " 报警信息发送失败!", "优备提示");
+                        // failed_mobiles ends with a trailing comma, which Substring drops, so
+                        // "a,b," is shown as "a,b". failed_mobiles is non-empty here, so the
+                        // length is at least 1.
+                        MessageBox.Show("备机:" + strIp + " 网络中断,已进行手机报警,但手机号:" + failed_mobiles.Substring(0, failed_mobiles.Length - 1) + " 报警信息发送失败!", "优备提示");
                         break;
                     }
                     Thread.Sleep(2000);
@@ -273,7 +274,7 @@ namespace sytemex
             {
                 // Any exception ends this server's monitoring. It is logged and shown.
                 DbHelper.write_log(ex.Message.ToString());
-                int num3 = (int)MessageBox.Show("备机:" + strIp + " 监控已停止:" + ex.Message, "优备提示");
+                MessageBox.Show("备机:" + strIp + " 监控已停止:" + ex.Message, "优备提示");
             }
         }
 
@@ -287,10 +288,10 @@ namespace sytemex
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             this.checkedListBox1.Items.Clear();
-            local local = new local();
-            ArrayList fieldValueList = local.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip");
-            for (int index = 0; index < fieldValueList.Count; ++index)
-                this.checkedListBox1.Items.Add(fieldValueList[index].ToString());
+            local lo = new local();
+            ArrayList servers = lo.GetFieldValueList("select serverip from ServerT where role!='主机'", "serverip");
+            for (int index = 0; index < servers.Count; ++index)
+                this.checkedListBox1.Items.Add(servers[index].ToString());
         }
 
         protected override void Dispose(bool disposing)
@@ -304,7 +305,7 @@ namespace sytemex
 
         private void InitializeComponent()
         {
-            ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(System_Bj_Info_Form));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(System_Bj_Info_Form));
             this.label1 = new Label();
             this.pictureBox1 = new PictureBox();
             this.groupBox1 = new GroupBox();
@@ -332,27 +333,27 @@ namespace sytemex
             this.label1.Size = new Size(77, 12);
             this.label1.TabIndex = 0;
             this.label1.Text = "移动无线报警";
-            this.pictureBox1.Image = (Image)componentResourceManager.GetObject("pictureBox1.Image");
+            this.pictureBox1.Image = (Image)resources.GetObject("pictureBox1.Image");
             this.pictureBox1.Location = new Point(4, 3);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new Size(672, 21);
             this.pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
             this.pictureBox1.TabIndex = 45;
             this.pictureBox1.TabStop = false;
-            this.groupBox1.Controls.Add((Control)this.linkLabel1);
-            this.groupBox1.Controls.Add((Control)this.label5);
-            this.groupBox1.Controls.Add((Control)this.checkedListBox1);
-            this.groupBox1.Controls.Add((Control)this.button6);
-            this.groupBox1.Controls.Add((Control)this.button5);
-            this.groupBox1.Controls.Add((Control)this.but_save);
-            this.groupBox1.Controls.Add((Control)this.but_del);
-            this.groupBox1.Controls.Add((Control)this.but_add);
-            this.groupBox1.Controls.Add((Control)this.richTextBox1);
-            this.groupBox1.Controls.Add((Control)this.label4);
-            this.groupBox1.Controls.Add((Control)this.listBox1);
-            this.groupBox1.Controls.Add((Control)this.label3);
-            this.groupBox1.Controls.Add((Control)this.label2);
-            this.groupBox1.Controls.Add((Control)this.textBox1);
+            this.groupBox1.Controls.Add(this.linkLabel1);
+            this.groupBox1.Controls.Add(this.label5);
+            this.groupBox1.Controls.Add(this.checkedListBox1);
+            this.groupBox1.Controls.Add(this.button6);
+            this.groupBox1.Controls.Add(this.button5);
+            this.groupBox1.Controls.Add(this.but_save);
+            this.groupBox1.Controls.Add(this.but_del);
+            this.groupBox1.Controls.Add(this.but_add);
+            this.groupBox1.Controls.Add(this.richTextBox1);
+            this.groupBox1.Controls.Add(this.label4);
+            this.groupBox1.Controls.Add(this.listBox1);
+            this.groupBox1.Controls.Add(this.label3);
+            this.groupBox1.Controls.Add(this.label2);
+            this.groupBox1.Controls.Add(this.textBox1);
             this.groupBox1.Location = new Point(4, 30);
             this.groupBox1.Name = "groupBox1";
             this.groupBox1.Size = new Size(671, 505);
@@ -457,9 +458,9 @@ namespace sytemex
             this.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = Color.FromArgb(236, 235, 231);
             this.ClientSize = new Size(680, 541);
-            this.Controls.Add((Control)this.groupBox1);
-            this.Controls.Add((Control)this.label1);
-            this.Controls.Add((Control)this.pictureBox1);
+            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.pictureBox1);
             this.FormBorderStyle = FormBorderStyle.None;
             this.Name = "System_Bj_Info_Form";
             this.Text = "System_Bj_Info_Form";
