@@ -69,20 +69,20 @@ namespace sytemex
         /// </summary>
         public static void close_all_work()
         {
-            Form form = Application.OpenForms["File_Sync_Work_Source_Form"];
-            if (form != null)
+            Form source = Application.OpenForms["File_Sync_Work_Source_Form"];
+            if (source != null)
             {
-                form.Close();
+                source.Close();
             }
-            Form form2 = Application.OpenForms["File_Sync_Create_Work_Remote_Form"];
-            if (form2 != null)
+            Form remote = Application.OpenForms["File_Sync_Create_Work_Remote_Form"];
+            if (remote != null)
             {
-                form2.Close();
+                remote.Close();
             }
-            Form form3 = Application.OpenForms["File_Sync_Work_info_Form"];
-            if (form3 != null)
+            Form info = Application.OpenForms["File_Sync_Work_info_Form"];
+            if (info != null)
             {
-                form3.Close();
+                info.Close();
             }
         }
 
@@ -99,25 +99,25 @@ namespace sytemex
                         MessageBox.Show("对不起,任务名称不能含有 \\ / : * ? \" < > | 等字符!", "优备提示");
                         return;
                     }
-                    string str = "";
+                    string paths = "";
                     for (int i = 0; i < File_Sync_Work_Source_Form.get_path_al.Count; i++)
                     {
                         // Every path gets the "[***]" marker after it, so the list always ends
                         // with one, e.g. "C:\a[***]D:\b[***]".
-                        str = str + File_Sync_Work_Source_Form.get_path_al[i].ToString().Trim() + "[***]";
+                        paths = paths + File_Sync_Work_Source_Form.get_path_al[i].ToString().Trim() + "[***]";
                     }
-                    local @this = new local();
+                    local lo = new local();
                     // An empty edit_work_name means a new job. Otherwise it holds the current name
                     // of the job being edited.
                     if (DbHelper.edit_work_name.Trim() == "")
                     {
-                        string str2 = @this.GetFieldValue("select workname from sql_backup_sync_t where workname='" + SqlText(this.txt_work.Text.Trim()) + "'", "workname");
+                        string existing_name = lo.GetFieldValue("select workname from sql_backup_sync_t where workname='" + SqlText(this.txt_work.Text.Trim()) + "'", "workname");
                         // An empty lookup result is taken to mean no job has this name yet. Job
                         // names must stay unique because they key both the table row and the
                         // database file name.
-                        if (str2.Trim() == "")
+                        if (existing_name.Trim() == "")
                         {
-                            @this.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,remote_tmp,work_memo,create_user)values('" + SqlText(this.txt_work.Text.Trim()) + "','" + SqlText(str) + "','文件同步','" + SqlText(File_Sync_Create_Work_Remote_Form.remoteip) + "','" + SqlText(File_Sync_Create_Work_Remote_Form.remotepath) + "','" + SqlText(this.txt_memo.Text.Trim()) + "','" + SqlText(DbHelper._username) + "')");
+                            lo.ENQ("insert into sql_backup_sync_t(workname,backup_dbs,work_type,remoteip,remote_tmp,work_memo,create_user)values('" + SqlText(this.txt_work.Text.Trim()) + "','" + SqlText(paths) + "','文件同步','" + SqlText(File_Sync_Create_Work_Remote_Form.remoteip) + "','" + SqlText(File_Sync_Create_Work_Remote_Form.remotepath) + "','" + SqlText(this.txt_memo.Text.Trim()) + "','" + SqlText(DbHelper._username) + "')");
                             // Each job gets its own copy of the template database, named after the
                             // job. The copy overwrites any existing file of that name.
                             File.Copy(Application.StartupPath + @"\sy_f_tmp\tempf.mdb", Application.StartupPath + @"\sy_f_tmp\tempf_" + this.txt_work.Text.Trim() + ".mdb", true);
@@ -133,14 +133,14 @@ namespace sytemex
                     {
                         // A rename onto another job's name is refused, as for a new job. A change
                         // of letter case alone keeps the job's own name.
-                        if (!string.Equals(DbHelper.edit_work_name.Trim(), this.txt_work.Text.Trim(), StringComparison.OrdinalIgnoreCase) && @this.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", this.txt_work.Text.Trim()).Trim() != "")
+                        if (!string.Equals(DbHelper.edit_work_name.Trim(), this.txt_work.Text.Trim(), StringComparison.OrdinalIgnoreCase) && lo.GetFieldValue("select workname from sql_backup_sync_t where workname=@p0", "workname", this.txt_work.Text.Trim()).Trim() != "")
                         {
                             MessageBox.Show("对不起,任务名称已经存在,请重新命名!", "优备提示");
                             return;
                         }
                         // The WHERE clause matches on the old name, so a rename changes the key in
                         // this same statement.
-                        @this.ENQ("update sql_backup_sync_t set workname='" + SqlText(this.txt_work.Text.Trim()) + "',backup_dbs='" + SqlText(str) + "',remoteip='" + SqlText(File_Sync_Create_Work_Remote_Form.remoteip) + "',remote_tmp='" + SqlText(File_Sync_Create_Work_Remote_Form.remotepath) + "',work_memo='" + SqlText(this.txt_memo.Text.Trim()) + "' where workname='" + SqlText(DbHelper.edit_work_name.Trim()) + "'");
+                        lo.ENQ("update sql_backup_sync_t set workname='" + SqlText(this.txt_work.Text.Trim()) + "',backup_dbs='" + SqlText(paths) + "',remoteip='" + SqlText(File_Sync_Create_Work_Remote_Form.remoteip) + "',remote_tmp='" + SqlText(File_Sync_Create_Work_Remote_Form.remotepath) + "',work_memo='" + SqlText(this.txt_memo.Text.Trim()) + "' where workname='" + SqlText(DbHelper.edit_work_name.Trim()) + "'");
                         if (!string.Equals(DbHelper.edit_work_name.Trim(), this.txt_work.Text.Trim(), StringComparison.OrdinalIgnoreCase))
                         {
                             // A rename moves the job's database by copying it to the new name and
@@ -164,14 +164,14 @@ namespace sytemex
                         // Turns the stored form into a display form by swapping each marker for a
                         // comma and then dropping the final comma, e.g. "C:\a,D:\b,". Display
                         // becomes "C:\a,D:\b".
-                        str = str.Replace("[***]", ",");
-                        str = str.Substring(0, str.Length - 1);
+                        paths = paths.Replace("[***]", ",");
+                        paths = paths.Substring(0, paths.Length - 1);
                         if (DbHelper.edit_work_name.Trim() == "")
                         {
                             view.Rows.Add();
                             view.Rows[view.Rows.Count - 1].Cells[0].Value = "false";
                             view.Rows[view.Rows.Count - 1].Cells[1].Value = this.txt_work.Text.Trim();
-                            view.Rows[view.Rows.Count - 1].Cells[2].Value = str;
+                            view.Rows[view.Rows.Count - 1].Cells[2].Value = paths;
                             view.Rows[view.Rows.Count - 1].Cells[3].Value = "文件同步";
                             view.Rows[view.Rows.Count - 1].Cells[4].Value = "无";
                             view.Rows[view.Rows.Count - 1].Cells[5].Value = "无";
@@ -184,7 +184,7 @@ namespace sytemex
                                 if (view.Rows[j].Cells[1].Value.ToString().ToLower() == DbHelper.edit_work_name.ToLower().Trim())
                                 {
                                     view.Rows[j].Cells[1].Value = this.txt_work.Text.Trim();
-                                    view.Rows[j].Cells[2].Value = str;
+                                    view.Rows[j].Cells[2].Value = paths;
                                 }
                             }
                         }
@@ -221,9 +221,9 @@ namespace sytemex
                 // In edit mode, the fields are filled from the stored job.
                 if (DbHelper.edit_work_name.Trim() != "")
                 {
-                    local @this = new local();
+                    local lo = new local();
                     this.txt_work.Text = DbHelper.edit_work_name.Trim();
-                    this.txt_memo.Text = @this.GetFieldValue("select work_memo from sql_backup_sync_t where workname='" + SqlText(this.txt_work.Text.Trim()) + "'", "work_memo");
+                    this.txt_memo.Text = lo.GetFieldValue("select work_memo from sql_backup_sync_t where workname='" + SqlText(this.txt_work.Text.Trim()) + "'", "work_memo");
                 }
             }
             catch (Exception exception)
