@@ -13,7 +13,7 @@ namespace sytemex
     {
         public  delegate int gscopy(sbyte* sq1, sbyte* sq2, sbyte* sq3);
         [DllImport("Kernel32", CharSet = CharSet.Ansi, EntryPoint = "LoadLibrary", ExactSpelling=false, PreserveSig=true)]
-        public static extern int LoadLibrary(string funcname);
+        public static extern int LoadLibrary(string fileName);
 
         [DllImport("Kernel32", CharSet = CharSet.Ansi, EntryPoint = "GetProcAddress", ExactSpelling=false, PreserveSig=true)]
         public static extern int GetProcAddress(int handle, string funcname);
@@ -65,34 +65,34 @@ namespace sytemex
         /// </summary>
         public static bool  copyf(string source, string det, string flag)
         {
-            bool return_true = false;
+            bool result = false;
             sbyte[] source_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(source + "\0");
             sbyte[] det_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(det + "\0");
             sbyte[] flag_str = (sbyte[])(object)System.Text.Encoding.Default.GetBytes(flag + "\0");
             fixed (sbyte* p1= source_str, p2= det_str, p3= flag_str)
             {
-                int gs20101023_dllModule1 = 0;
+                int dllModule = 0;
                 try
                 {
-                    gs20101023_dllModule1 = QYMLIDLL_USE.LoadLibrary(Application.StartupPath + "\\asjwss.dll");
+                    dllModule = QYMLIDLL_USE.LoadLibrary(Application.StartupPath + "\\asjwss.dll");
                     // A missing DLL or export makes the delegate null, and the call then throws
                     // into the empty catch; the library is freed in any case.
-                    QYMLIDLL_USE.gscopy ooo20101023gscopy = ((QYMLIDLL_USE.gscopy)(QYMLIDLL_USE.GetFunctionAddress(gs20101023_dllModule1, "gs20101023copy", typeof(QYMLIDLL_USE.gscopy))));
-                    ooo20101023gscopy(p1, p2, p3);
+                    QYMLIDLL_USE.gscopy copy = ((QYMLIDLL_USE.gscopy)(QYMLIDLL_USE.GetFunctionAddress(dllModule, "gs20101023copy", typeof(QYMLIDLL_USE.gscopy))));
+                    copy(p1, p2, p3);
                 }
                 catch (Exception)
                 {
                 }
                 finally
                 {
-                    if (gs20101023_dllModule1 != 0)
+                    if (dllModule != 0)
                     {
-                        QYMLIDLL_USE.FreeLibrary(gs20101023_dllModule1);
+                        QYMLIDLL_USE.FreeLibrary(dllModule);
                     }
                 }
             }
 
-            return return_true;
+            return result;
         }
         /// <summary>
         /// Adds the boot menu line only once, detected by the "sytemex-SoftWare" marker, and
