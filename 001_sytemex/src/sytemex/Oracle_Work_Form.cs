@@ -542,23 +542,22 @@ namespace sytemex
 		{
 			local oper = new local();
 			DataGridView d = this.dataGridView1;
-			int tp_row=d.Rows.Count;
 			d.Rows.Clear();
 			// Only tasks whose work_type starts with "Oracle" are listed. Each field is read with
 			// its own query by id.
-			ArrayList ss=oper.GetFieldValueList("select id from sql_backup_sync_t where work_type like 'Oracle%'","id");
-			for(int i=0;i<ss.Count;i++)
+			ArrayList ids=oper.GetFieldValueList("select id from sql_backup_sync_t where work_type like 'Oracle%'","id");
+			for(int i=0;i<ids.Count;i++)
 			{
-				string workname=oper.GetFieldValue("select workname from sql_backup_sync_t where id='"+sql_text(ss[i].ToString().Trim())+"'","workname");
-				string remoteip=oper.GetFieldValue("select backup_dbs from sql_backup_sync_t where id='"+sql_text(ss[i].ToString().Trim())+"'","backup_dbs").Trim();
+				string workname=oper.GetFieldValue("select workname from sql_backup_sync_t where id='"+sql_text(ids[i].ToString().Trim())+"'","workname");
+				string db_name=oper.GetFieldValue("select backup_dbs from sql_backup_sync_t where id='"+sql_text(ids[i].ToString().Trim())+"'","backup_dbs").Trim();
 				// backup_dbs must start with five characters to skip and contain the "[参数]"
 				// marker. If the marker is missing, IndexOf gives -1 and the length becomes -6, so
 				// Substring throws and the load stops with the grid only partly filled.
-				remoteip=remoteip.Substring(5,(remoteip.IndexOf("[参数]")-5));
+				db_name=db_name.Substring(5,(db_name.IndexOf("[参数]")-5));
 
-				string work_start=oper.GetFieldValue("select work_start from sql_backup_sync_t where id='"+sql_text(ss[i].ToString().Trim())+"'","work_start");
+				string work_start=oper.GetFieldValue("select work_start from sql_backup_sync_t where id='"+sql_text(ids[i].ToString().Trim())+"'","work_start");
 
-				string work_type=oper.GetFieldValue("select work_type from sql_backup_sync_t where id='"+sql_text(ss[i].ToString().Trim())+"'","work_type");
+				string work_type=oper.GetFieldValue("select work_type from sql_backup_sync_t where id='"+sql_text(ids[i].ToString().Trim())+"'","work_type");
 
 				if(d!=null)
 				{
@@ -567,7 +566,7 @@ namespace sytemex
 					d.Rows[i].Cells[1].Value=workname;
 					// The "[***]" separators are removed for display, so a value like
 					// "db1[***]db2[***]" is shown as "db1db2".
-					d.Rows[i].Cells[2].Value=remoteip.Replace("[***]","");
+					d.Rows[i].Cells[2].Value=db_name.Replace("[***]","");
 					d.Rows[i].Cells[3].Value=work_type;
 					// The job writes its status here while it runs. The start, close, edit and
 					// delete handlers go by the job's thread, not by this cell.
