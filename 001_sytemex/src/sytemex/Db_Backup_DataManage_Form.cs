@@ -1465,10 +1465,10 @@ namespace sytemex
 						MessageBox.Show("对不起,您没有选择导出路径!","系统提示");
 						return;
 					}
-					string my_export_path=txt_import.Text.Trim();
-					if(my_export_path.Substring(my_export_path.Length-1,1)=="\\")
+					string my_import_path=txt_import.Text.Trim();
+					if(my_import_path.Substring(my_import_path.Length-1,1)=="\\")
 					{
-						my_export_path=my_export_path.Substring(0,my_export_path.Length-1);
+						my_import_path=my_import_path.Substring(0,my_import_path.Length-1);
 					}
 					DbHelper db=new DbHelper();
 					db.get_serverip_port(my_workname,out remoteip,out remoteport);
@@ -1487,7 +1487,7 @@ namespace sytemex
 					  {
 
 					  }
-					f2.restorefile("[file_backup][file_backup_restore]"+my_export_path+"\\"+my_workname+".sytemex",System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex",remoteip,remoteport);
+					f2.restorefile("[file_backup][file_backup_restore]"+my_import_path+"\\"+my_workname+".sytemex",System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex",remoteip,remoteport);
 					 objReader=System.IO.File.OpenText(System.Windows.Forms.Application.StartupPath+"\\"+my_workname+".sytemex");
 					 string sInputLine=null;
 					 string my_filename;
@@ -1500,7 +1500,7 @@ namespace sytemex
 						my_filename=l.GetFieldValue("select backname  from "+backtable(my_workname)+" where id='"+sql_text(sInputLine.Trim())+"'","backname");
 						if(my_filename.Trim()!="")
 						{
-							f.send_del_file_info(remoteip,remoteport,"[file_copy_info_import]"+my_export_path+"\\"+my_filename+"[dest_path]"+work_tmpfile+"\\"+my_filename);
+							f.send_del_file_info(remoteip,remoteport,"[file_copy_info_import]"+my_import_path+"\\"+my_filename+"[dest_path]"+work_tmpfile+"\\"+my_filename);
 							l.ENQ("update "+backtable(my_workname)+" set f_enable='' where id='"+sql_text(sInputLine.Trim())+"'");
 						}
 					 }

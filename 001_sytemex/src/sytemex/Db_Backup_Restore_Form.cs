@@ -432,13 +432,13 @@ namespace sytemex
             {
                 local lo = new local();
 
-                ArrayList array = lo.GetFieldValueList("select workname from sql_backup_sync_t where work_type='数据库备份'", "workname");
+                ArrayList worknames = lo.GetFieldValueList("select workname from sql_backup_sync_t where work_type='数据库备份'", "workname");
 
                 combox_work.Items.Clear();
 
-                for (int k = 0; k < array.Count; k++)
+                for (int k = 0; k < worknames.Count; k++)
                 {
-                    combox_work.Items.Add(array[k].ToString());
+                    combox_work.Items.Add(worknames[k].ToString());
                 }
             }
             catch (Exception ex)
@@ -456,17 +456,17 @@ namespace sytemex
 
             local lo = new local();
 
-            ArrayList array = lo.GetMasterFieldValueList("SELECT name FROM sysdatabases ORDER BY name", "name");
+            ArrayList databases = lo.GetMasterFieldValueList("SELECT name FROM sysdatabases ORDER BY name", "name");
 
-            for (int i = 0; i < array.Count; i++)
+            for (int i = 0; i < databases.Count; i++)
             {
-                string dbname = array[i].ToString().Trim();
+                string dbname = databases[i].ToString().Trim();
 
                 // This is a substring test, so any database whose name merely contains one of
                 // these words is hidden too.
                 if (dbname.ToLower().IndexOf("master") < 0 && dbname.ToLower().IndexOf("msdb") < 0 && dbname.ToLower().IndexOf("model") < 0 && dbname.ToLower().IndexOf("pubs") < 0 && dbname.ToLower().IndexOf("northwind") < 0 && dbname.ToLower().IndexOf("rcafe") < 0)
                 {
-                    treeView2.Nodes[0].Nodes.Add(array[i].ToString());
+                    treeView2.Nodes[0].Nodes.Add(databases[i].ToString());
                     treeView2.Nodes[0].LastNode.ImageIndex = 2;
                     treeView2.Nodes[0].LastNode.SelectedImageIndex = 2;
                 }
@@ -585,8 +585,8 @@ namespace sytemex
         {
             try
             {
-                DialogResult dialogResult = MessageBox.Show("确定要进行数据恢复吗?", "优备提示", MessageBoxButtons.OKCancel);
-                if (dialogResult == DialogResult.OK)
+                DialogResult result = MessageBox.Show("确定要进行数据恢复吗?", "优备提示", MessageBoxButtons.OKCancel);
+                if (result == DialogResult.OK)
                 {
                     if (combox_work.Text.Trim() == "")
                     {
@@ -609,24 +609,24 @@ namespace sytemex
                         // Cleared before the rename question, so the worker restores under the
                         // original names unless the rename form fills this list again.
                         DB_Restore_Rename_Form._ok_db_list.Clear();
-                        DialogResult dialogResult2 = MessageBox.Show("需要更换“数据库名称”进行数据恢复吗?", "优备提示", MessageBoxButtons.OKCancel);
-                        if (dialogResult2 == DialogResult.OK)
+                        DialogResult rename_answer = MessageBox.Show("需要更换“数据库名称”进行数据恢复吗?", "优备提示", MessageBoxButtons.OKCancel);
+                        if (rename_answer == DialogResult.OK)
                         {
-                            DB_Restore_Rename_Form db_Restore_Rename_Form = new DB_Restore_Rename_Form();
-                            db_Restore_Rename_Form.db_list = db_list;
+                            DB_Restore_Rename_Form rename_form = new DB_Restore_Rename_Form();
+                            rename_form.db_list = db_list;
                             // Shown modeless, so this method goes on and starts the worker at
                             // once. The worker waits for hf_start_str instead.
-                            db_Restore_Rename_Form.Show();
+                            rename_form.Show();
                         }
-                        DbHelper dbHelper = new DbHelper();
-                        dbHelper.get_serverip_port(combox_work.Text.Trim(), out remoteip, out remoteport);
-                        local local = new local();
+                        DbHelper db = new DbHelper();
+                        db.get_serverip_port(combox_work.Text.Trim(), out remoteip, out remoteport);
+                        local lo = new local();
                         try
                         {
                             // Creates the helper that kills every session on a database, because
                             // RESTORE needs exclusive access. Creating it fails once the procedure
                             // exists, and that error is swallowed so later restores reuse it.
-                            local.ENQCC(@"CREATE PROC killspid(@dbname varchar(128))
+                            lo.ENQCC(@"CREATE PROC killspid(@dbname varchar(128))
                     AS
                     BEGIN     
                     DECLARE     @sql     nvarchar(500),     @temp     varchar(1000)     
@@ -651,7 +651,7 @@ namespace sytemex
                         catch
                         {
                         }
-                        remote_path = local.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "remote_tmp").Trim();
+                        remote_path = lo.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "remote_tmp").Trim();
                         local_path = textBox1.Text.Trim();
                         // Drops one trailing backslash so the paths built with "\\" below get no
                         // doubled separator. textBox1 was checked non-empty above, so Substring
@@ -664,7 +664,7 @@ namespace sytemex
                         // The restore time is sent to SQL as typed, or as DateTime.Now.ToString()
                         // from the link, in the current culture's format.
                         HFdatatime = txt_time.Text.Trim();
-                        backup_type = local.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "backup_type").Trim();
+                        backup_type = lo.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + combox_work.Text.Trim().Replace("'", "''") + "'", "backup_type").Trim();
                         msg = "";
                         restore_thread = new System.Threading.Thread(new System.Threading.ThreadStart(datarestoreWork));
                         restore_thread.Start();
@@ -711,37 +711,37 @@ namespace sytemex
         /// Runs on a worker thread started by but_restore_Click and reports progress only through
         /// msg, which timer1 copies to label4. For each database it fetches the backup files into
         /// local_path, then runs one T-SQL batch. db_list holds the source names used to find
-        /// backup rows. arrayList holds the names restored into, matched by the same index i.
+        /// backup rows. restore_names holds the names restored into, matched by the same index i.
         /// </summary>
         private void datarestoreWork()
         {
             DB_Restore_Rename_Form.hf_start_str = "";
-            ArrayList arrayList = new ArrayList();
+            ArrayList restore_names = new ArrayList();
             // When the rename form has filled _ok_db_list, this waits in 2 s steps until that form
             // sets hf_start_str; there is no timeout. The renamed list must keep db_list's order
-            // and have at least as many entries, since arrayList[i] is read for every db_list[i].
+            // and have at least as many entries, since restore_names[i] is read for every db_list[i].
             if (DB_Restore_Rename_Form._ok_db_list.Count > 0)
             {
                 while (DB_Restore_Rename_Form.hf_start_str.Trim() == "")
                 {
                     System.Threading.Thread.Sleep(2000);
                 }
-                arrayList = DB_Restore_Rename_Form._ok_db_list;
+                restore_names = DB_Restore_Rename_Form._ok_db_list;
             }
             else
             {
-                arrayList = db_list;
+                restore_names = db_list;
             }
             try
             {
                 errorstr = "";
                 msg = "准备数据恢复...";
-                local local = new local();
+                local lo = new local();
                 string hf_start = HFdatatime;
                 int i = 0;
                 while (i < db_list.Count)
                 {
-                    string text = "";
+                    string backname = "";
                     string mdf = "";
                     string ldf = "";
                     msg = "数据正在恢复...";
@@ -752,7 +752,7 @@ namespace sytemex
                     // Base of the chain: the newest full backup (flag=1) taken before the restore
                     // time, skipping rows with f_enable='1'. backname_like keeps to this database's
                     // own backup names.
-                    string last_id = local.GetFieldValue(string.Concat(new string[]
+                    string last_id = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select max(id) as id from ",
 						sql_name("backtable_" + work_name),
@@ -768,7 +768,7 @@ namespace sytemex
                     // forward.
                     if (last_id.Trim() == "")
                     {
-                        last_id = local.GetFieldValue(string.Concat(new string[]
+                        last_id = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select min(id) as id from ",
 							sql_name("backtable_" + work_name),
@@ -780,7 +780,7 @@ namespace sytemex
 						}), "id");
                         if (backup_type == "全备")
                         {
-                            text = local.GetFieldValue(string.Concat(new string[]
+                            backname = lo.GetFieldValue(string.Concat(new string[]
 							{
 								"select backname from ",
 								sql_name("backtable_" + work_name),
@@ -789,22 +789,22 @@ namespace sytemex
 								"' and ",
 								backname_like(db_list[i].ToString().Trim())
 							}), "backname").Trim();
-                            if (text.Trim() != "")
+                            if (backname.Trim() != "")
                             {
-                                mdf = local.GetFieldValue(string.Concat(new string[]
+                                mdf = lo.GetFieldValue(string.Concat(new string[]
 								{
 									"select f_mdf from ",
 									sql_name("backtable_" + work_name),
 									" where  backname='",
-									sql_text(text.Trim()),
+									sql_text(backname.Trim()),
 									"'"
 								}), "f_mdf").Trim();
-                                ldf = local.GetFieldValue(string.Concat(new string[]
+                                ldf = lo.GetFieldValue(string.Concat(new string[]
 								{
 									"select f_ldf from ",
 									sql_name("backtable_" + work_name),
 									" where  backname='",
-									sql_text(text.Trim()),
+									sql_text(backname.Trim()),
 									"'"
 								}), "f_ldf").Trim();
                                 // Data files already in the chosen folder are not overwritten. The
@@ -820,25 +820,25 @@ namespace sytemex
 									"[file_backup][file_backup_restore]",
 									remote_path,
 									"\\",
-									text
+									backname
 								}), string.Concat(new string[]
 								{
 									local_path,
 									"\\",
-									text
+									backname
 								}), remoteip, remoteport);
                                 // Full-backup jobs have no log chain, so the full backup is
                                 // restored with recovery and replace and is online at once.
                                 strsql = string.Concat(new string[]
 								{
 									"use master exec     killspid     '",
-									sql_text(arrayList[i].ToString().Trim()),
+									sql_text(restore_names[i].ToString().Trim()),
 									"'   RESTORE DATABASE ",
-									sql_name(arrayList[i].ToString().Trim()),
+									sql_name(restore_names[i].ToString().Trim()),
 									" FROM DISK = '",
 									sql_text(local_path),
 									"\\",
-									sql_text(text),
+									sql_text(backname),
 									"' with  MOVE   '",
 									sql_text(mdf),
 									"'   to   '",
@@ -853,14 +853,14 @@ namespace sytemex
 									sql_text(ldf),
 									".ldf',recovery,replace"
 								});
-                                local.ENQCC(strsql);
+                                lo.ENQCC(strsql);
                                 msg = "数据恢复成功!";
                                 MessageBox.Show(msg);
                             }
                             i++;
                             continue;
                         }
-                        string hf_time = local.GetFieldValue(string.Concat(new string[]
+                        string hf_time = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select min(m_date) as m_date from ",
 							sql_name("backtable_" + work_name),
@@ -874,7 +874,7 @@ namespace sytemex
                     }
                     else if (backup_type == "全备")
                     {
-                        text = local.GetFieldValue(string.Concat(new string[]
+                        backname = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select backname from ",
 							sql_name("backtable_" + work_name),
@@ -883,22 +883,22 @@ namespace sytemex
 							"' and ",
 							backname_like(db_list[i].ToString().Trim())
 						}), "backname").Trim();
-                        if (text.Trim() != "")
+                        if (backname.Trim() != "")
                         {
-                            mdf = local.GetFieldValue(string.Concat(new string[]
+                            mdf = lo.GetFieldValue(string.Concat(new string[]
 							{
 								"select f_mdf from ",
 								sql_name("backtable_" + work_name),
 								" where  backname='",
-								sql_text(text.Trim()),
+								sql_text(backname.Trim()),
 								"'"
 							}), "f_mdf").Trim();
-                            ldf = local.GetFieldValue(string.Concat(new string[]
+                            ldf = lo.GetFieldValue(string.Concat(new string[]
 							{
 								"select f_ldf from ",
 								sql_name("backtable_" + work_name),
 								" where  backname='",
-								sql_text(text.Trim()),
+								sql_text(backname.Trim()),
 								"'"
 							}), "f_ldf").Trim();
                             if (File.Exists(local_path + "\\" + mdf + ".mdf") || File.Exists(local_path + "\\" + ldf + ".ldf"))
@@ -912,23 +912,23 @@ namespace sytemex
 								"[file_backup][file_backup_restore]",
 								remote_path,
 								"\\",
-								text
+								backname
 							}), string.Concat(new string[]
 							{
 								local_path,
 								"\\",
-								text
+								backname
 							}), remoteip, remoteport);
                             strsql = string.Concat(new string[]
 							{
 								"use master exec     killspid     '",
-								sql_text(arrayList[i].ToString().Trim()),
+								sql_text(restore_names[i].ToString().Trim()),
 								"'   RESTORE DATABASE ",
-								sql_name(arrayList[i].ToString().Trim()),
+								sql_name(restore_names[i].ToString().Trim()),
 								" FROM DISK = '",
 								sql_text(local_path),
 								"\\",
-								sql_text(text),
+								sql_text(backname),
 								"' with  MOVE   '",
 								sql_text(mdf),
 								"'   to   '",
@@ -943,14 +943,14 @@ namespace sytemex
 								sql_text(ldf),
 								".ldf',recovery,replace"
 							});
-                            local.ENQCC(strsql);
+                            lo.ENQCC(strsql);
                             msg = "数据恢复成功!";
                             MessageBox.Show(msg);
                         }
                         i++;
                         continue;
                     }
-                    text = local.GetFieldValue(string.Concat(new string[]
+                    backname = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select backname from ",
 						sql_name("backtable_" + work_name),
@@ -959,20 +959,20 @@ namespace sytemex
 						"' and ",
 						backname_like(db_list[i].ToString().Trim())
 					}), "backname").Trim();
-                    mdf = local.GetFieldValue(string.Concat(new string[]
+                    mdf = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select f_mdf from ",
 						sql_name("backtable_" + work_name),
 						" where  backname='",
-						sql_text(text.Trim()),
+						sql_text(backname.Trim()),
 						"'"
 					}), "f_mdf").Trim();
-                    ldf = local.GetFieldValue(string.Concat(new string[]
+                    ldf = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select f_ldf from ",
 						sql_name("backtable_" + work_name),
 						" where  backname='",
-						sql_text(text.Trim()),
+						sql_text(backname.Trim()),
 						"'"
 					}), "f_ldf").Trim();
                     if (File.Exists(local_path + "\\" + mdf + ".mdf") || File.Exists(local_path + "\\" + ldf + ".ldf"))
@@ -984,7 +984,7 @@ namespace sytemex
                     // Upper bound for the log chain: logs taken after the next full backup belong
                     // to a later chain and are cut off with "id < next full id". It stays empty
                     // when no later full backup exists.
-                    string log_id2 = local.GetFieldValue(string.Concat(new string[]
+                    string log_id2 = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select min(id) as id from ",
 						sql_name("backtable_" + work_name),
@@ -1002,7 +1002,7 @@ namespace sytemex
                     // moment and gets the stopat. Example: full id 10, logs 11 to 15, restore time
                     // between the times of logs 13 and 14 gives m_date_id 14, and logs 11, 12, 13
                     // and 14 are applied.
-                    string m_date_id = local.GetFieldValue(string.Concat(new string[]
+                    string m_date_id = lo.GetFieldValue(string.Concat(new string[]
 					{
 						"select min(id) as id from ",
 						sql_name("backtable_" + work_name),
@@ -1016,7 +1016,7 @@ namespace sytemex
                     // restore time to that log's own time, so stopat stays inside the last log.
                     if (m_date_id.Trim() == "")
                     {
-                        m_date_id = local.GetFieldValue(string.Concat(new string[]
+                        m_date_id = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select max(id) as id from ",
 							sql_name("backtable_" + work_name),
@@ -1027,22 +1027,22 @@ namespace sytemex
 							"' and f_enable<>'1' and ",
 							backname_like(db_list[i].ToString().Trim())
 						}), "id");
-                        string hf_time2 = local.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and " + backname_like(db_list[i].ToString().Trim()) + " and f_enable<>'1'", "m_date", m_date_id);
-                        HFdatatime = hf_time2;
+                        string hf_time = lo.GetFieldValue("select m_date from " + sql_name("backtable_" + work_name) + " where id=@p0 and " + backname_like(db_list[i].ToString().Trim()) + " and f_enable<>'1'", "m_date", m_date_id);
+                        HFdatatime = hf_time;
                     }
-                    if (text.Trim() != "")
+                    if (backname.Trim() != "")
                     {
                         restorefile.restorefile(string.Concat(new string[]
 						{
 							"[file_backup][file_backup_restore]",
 							remote_path,
 							"\\",
-							text
+							backname
 						}), string.Concat(new string[]
 						{
 							local_path,
 							"\\",
-							text
+							backname
 						}), remoteip, remoteport);
                         // The full backup is restored with norecovery so the logs below can still
                         // be applied. strsql stays empty when no backup name was found, and the
@@ -1050,13 +1050,13 @@ namespace sytemex
                         strsql = string.Concat(new string[]
 						{
 							"use master exec     killspid     '",
-							sql_text(arrayList[i].ToString().Trim()),
+							sql_text(restore_names[i].ToString().Trim()),
 							"'   RESTORE DATABASE ",
-							sql_name(arrayList[i].ToString().Trim()),
+							sql_name(restore_names[i].ToString().Trim()),
 							" FROM DISK = '",
 							sql_text(local_path),
 							"\\",
-							sql_text(text),
+							sql_text(backname),
 							"' with  MOVE   '",
 							sql_text(mdf),
 							"'   to   '",
@@ -1075,7 +1075,7 @@ namespace sytemex
                     // Logs are applied in id order, from just after the full backup up to and
                     // including m_date_id. SQL Server rejects a log chain restored out of order or
                     // with a gap.
-                    ArrayList logarr = local.GetFieldValueList(string.Concat(new string[]
+                    ArrayList logarr = lo.GetFieldValueList(string.Concat(new string[]
 					{
 						"select id from ",
 						sql_name("backtable_" + work_name),
@@ -1091,7 +1091,7 @@ namespace sytemex
                     // this loop with stopat.
                     for (int j = 0; j < logarr.Count - 1; j++)
                     {
-                        string eachfilename = local.GetFieldValue(string.Concat(new string[]
+                        string eachfilename = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select backname from ",
 							sql_name("backtable_" + work_name),
@@ -1100,7 +1100,7 @@ namespace sytemex
 							"' and ",
 							backname_like(db_list[i].ToString().Trim())
 						}), "backname");
-                        string m_date2 = local.GetFieldValue(string.Concat(new string[]
+                        string hf_date = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select HFdate from ",
 							sql_name("backtable_" + work_name),
@@ -1125,9 +1125,9 @@ namespace sytemex
 						{
 							strsql,
 							" use master exec     killspid     '",
-							sql_text(arrayList[i].ToString().Trim()),
+							sql_text(restore_names[i].ToString().Trim()),
 							"' RESTORE log ",
-							sql_name(arrayList[i].ToString().Trim()),
+							sql_name(restore_names[i].ToString().Trim()),
 							" FROM DISK = '",
 							sql_text(local_path),
 							"\\",
@@ -1139,7 +1139,7 @@ namespace sytemex
                     // full restore and the final recovery step.
                     if (logarr.Count > 0)
                     {
-                        string eachfilename = local.GetFieldValue(string.Concat(new string[]
+                        string eachfilename = lo.GetFieldValue(string.Concat(new string[]
 						{
 							"select backname from ",
 							sql_name("backtable_" + work_name),
@@ -1163,9 +1163,9 @@ namespace sytemex
 						{
 							strsql,
 							" use master exec     killspid     '",
-							sql_text(arrayList[i].ToString().Trim()),
+							sql_text(restore_names[i].ToString().Trim()),
 							"' RESTORE log ",
-							sql_name(arrayList[i].ToString().Trim()),
+							sql_name(restore_names[i].ToString().Trim()),
 							" FROM DISK = '",
 							sql_text(local_path),
 							"\\",
@@ -1175,7 +1175,7 @@ namespace sytemex
 							"',norecovery "
 						});
                         // Records in the last log's row the point in time it was restored to.
-                        local.ENQ(string.Concat(new string[]
+                        lo.ENQ(string.Concat(new string[]
 						{
 							"update ",
 							sql_name("backtable_" + work_name),
@@ -1192,15 +1192,15 @@ namespace sytemex
 					{
 						strsql,
 						" use master exec     killspid     '",
-						sql_text(arrayList[i].ToString().Trim()),
+						sql_text(restore_names[i].ToString().Trim()),
 						"' restore   log   ",
-						sql_name(arrayList[i].ToString().Trim()),
+						sql_name(restore_names[i].ToString().Trim()),
 						"   with  recovery"
 					});
                     // One batch: the full restore, every log restore and the recovery step run
                     // together. Each is preceded by killspid to drop open sessions on the target
                     // database.
-                    local.ENQCC(strsql);
+                    lo.ENQCC(strsql);
                     msg = "数据恢复成功!";
                     MessageBox.Show(msg);
                     i++;
@@ -1259,13 +1259,13 @@ namespace sytemex
                 MessageBox.Show("请选择本地数据库保存路径!", "优备提示");
                 return;
             }
-            local local = new local();
+            local lo = new local();
             string workname = combox_work.Text.Trim();
-            string backuptype = local.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + workname.Trim().Replace("'", "''") + "'", "backup_type").Trim();
+            string backuptype = lo.GetFieldValue("select backup_type from sql_backup_sync_t where workname='" + workname.Trim().Replace("'", "''") + "'", "backup_type").Trim();
             if (backuptype == "增量")
             {
-                string start_date = local.GetFieldValue("select min(m_date) as m_date from " + sql_name("backtable_" + workname) + " where flag=2  and f_enable<>'1'", "m_date");
-                string end_date = local.GetFieldValue("select max(m_date) as m_date from " + sql_name("backtable_" + workname) + " where  flag=2 and f_enable<>'1'", "m_date");
+                string start_date = lo.GetFieldValue("select min(m_date) as m_date from " + sql_name("backtable_" + workname) + " where flag=2  and f_enable<>'1'", "m_date");
+                string end_date = lo.GetFieldValue("select max(m_date) as m_date from " + sql_name("backtable_" + workname) + " where  flag=2 and f_enable<>'1'", "m_date");
                 if (start_date.Trim() != "" && end_date.Trim() != "")
                 {
                     label7.Text = start_date + "----" + end_date;
@@ -1277,11 +1277,11 @@ namespace sytemex
             }
             if (backuptype == "全备")
             {
-                string start_date2 = local.GetFieldValue("select min(m_date) as m_date from " + sql_name("backtable_" + workname) + " where flag=1  and f_enable<>'1'", "m_date");
-                string end_date2 = local.GetFieldValue("select max(m_date) as m_date from " + sql_name("backtable_" + workname) + " where  flag=1 and f_enable<>'1'", "m_date");
-                if (start_date2.Trim() != "" && end_date2.Trim() != "")
+                string start_date = lo.GetFieldValue("select min(m_date) as m_date from " + sql_name("backtable_" + workname) + " where flag=1  and f_enable<>'1'", "m_date");
+                string end_date = lo.GetFieldValue("select max(m_date) as m_date from " + sql_name("backtable_" + workname) + " where  flag=1 and f_enable<>'1'", "m_date");
+                if (start_date.Trim() != "" && end_date.Trim() != "")
                 {
-                    label7.Text = start_date2 + "----" + end_date2;
+                    label7.Text = start_date + "----" + end_date;
                     return;
                 }
                 label7.Text = "没有备份集!";
