@@ -1948,11 +1948,11 @@ namespace sytemex
 
         {
 
-            tabControl1.Anchor = ((AnchorStyles)(((AnchorStyles.Top|AnchorStyles.Bottom)|AnchorStyles.Left)|AnchorStyles.Right));
+            tabControl1.Anchor = AnchorStyles.Top|AnchorStyles.Bottom|AnchorStyles.Left|AnchorStyles.Right;
 
-            panel1.Anchor = ((AnchorStyles)((AnchorStyles.Top|AnchorStyles.Left)|AnchorStyles.Right));
+            panel1.Anchor = AnchorStyles.Top|AnchorStyles.Left|AnchorStyles.Right;
 
-            pictureBox1.Anchor = ((AnchorStyles)((AnchorStyles.Top|AnchorStyles.Left)|AnchorStyles.Right));
+            pictureBox1.Anchor = AnchorStyles.Top|AnchorStyles.Left|AnchorStyles.Right;
 
             if (DbHelper._username.ToLower()=="admin")
 
