@@ -144,8 +144,8 @@ namespace sytemex
                         // the outer loop.
                         if (backup_time_flag.Trim() == "1")//备份周期
                         {
-                            long _second = Convert.ToInt64(backup_time);
-                            for (long i = _second; i > 0; i = i - 2000)
+                            long wait_ms = Convert.ToInt64(backup_time);
+                            for (long i = wait_ms; i > 0; i = i - 2000)
                             {
                                 if (Work_File_Backup_Class.work_brak_str.IndexOf(_workname + "[***]") >= 0)
                                 {

@@ -69,8 +69,8 @@ namespace sytemex
                 msg = "文件正在同步中...";
                 thread_sync_change();
                 bwork();
-                Thread time = new Thread(new ThreadStart(timer));
-                time.Start();
+                Thread timer_thread = new Thread(new ThreadStart(timer));
+                timer_thread.Start();
                 if (_workname != null)
                 {
                     start_time = DateTime.Now.ToString();
@@ -452,11 +452,11 @@ namespace sytemex
         {
             if (restoresum != 0)
             {
-                double i = step / restoresum * 100;
+                double percent = step / restoresum * 100;
                 // Keeps the display at or below 100% when step passes the count.
-                if (i < 101)
+                if (percent < 101)
                 {
-                    msg = "正在同步中..." + i.ToString("0") + "%";
+                    msg = "正在同步中..." + percent.ToString("0") + "%";
                     thread_sync_change();
                 }
             }

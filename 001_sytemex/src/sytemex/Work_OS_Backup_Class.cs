@@ -124,7 +124,7 @@ namespace sytemex
                        // With backup_time "60000" the wait runs 30 steps of 2 s, so about 60 s,
                        // plus the 2 s sleep after the loop.
                        long xhsj = Convert.ToInt64(backup_time);
-                       long yman = 1;
+                       long wait_steps = 1;
                        for (long i = xhsj; i > 0; i = i - 2000)
                        {
                            if (Work_File_Sync_Class.work_brak_str.IndexOf(_workname + "[***]") >= 0)
@@ -136,17 +136,17 @@ namespace sytemex
                            msg = "本次备份完成,准备下次备份中...";
                            thread_sync_change();
                            System.Threading.Thread.Sleep(2000);
-                           yman = yman + 1;
-                           // yman starts at 1, so it reaches 3600 after 3599 sleeps of 2 s, about
-                           // 7198 s or two hours of waiting. Pruning happens only during waits, so
-                           // waits shorter than that never prune.
-                           if (yman == 3600)
+                           wait_steps = wait_steps + 1;
+                           // wait_steps starts at 1, so it reaches 3600 after 3599 sleeps of 2 s,
+                           // about 7198 s or two hours of waiting. Pruning happens only during
+                           // waits, so waits shorter than that never prune.
+                           if (wait_steps == 3600)
                            {
                                if (clear_data_day != "永久保留")
                                {
                                    this.Clear_Dir(remotepath, clear_data_day);
                                }
-                               yman = 1;
+                               wait_steps = 1;
                            }
                        }
 
@@ -257,7 +257,7 @@ namespace sytemex
            try
            {
                ArrayList arr_max_min = new ArrayList();
-               ArrayList arr3 = new ArrayList();
+               ArrayList del_times = new ArrayList();
                string[] path_list = Directory.GetDirectories(p);
                for (int i = 0; i < path_list.Length; i++)
                {
@@ -269,27 +269,27 @@ namespace sytemex
 
                // The date of the first sorted entry is the starting reference; entries on that
                // same date never differ from it while it stays the reference, so they are not
-               // added to arr3.
+               // added to del_times.
                DateTime dt1 = Convert.ToDateTime(arr_max_min[0].ToString());
                string date_tmp_str = dt1.ToShortDateString();
-               int aaa = 1;
+               int kept_days = 1;
                // Walks from the last sorted entry back. Each entry on a new date counts as one
                // kept day until day_count days are counted; after that, entries whose date differs
-               // from the last kept date go to arr3 for deletion.
+               // from the last kept date go to del_times for deletion.
                for (int q = arr_max_min.Count - 1; q >= 0; q--)
                {
                    DateTime dt2 = Convert.ToDateTime(arr_max_min[q].ToString());
                    if (dt2.ToShortDateString() != date_tmp_str)
                    {
-                       if (aaa <= Convert.ToInt32(day_count))
+                       if (kept_days <= Convert.ToInt32(day_count))
                        {
-                           aaa = aaa + 1;
+                           kept_days = kept_days + 1;
                            DateTime dt3 = Convert.ToDateTime(arr_max_min[q].ToString());
                            date_tmp_str = dt3.ToShortDateString();
                        }
                        else
                        {
-                           arr3.Add(arr_max_min[q].ToString());
+                           del_times.Add(arr_max_min[q].ToString());
                        }
 
 
@@ -301,9 +301,9 @@ namespace sytemex
 
                    DirectoryInfo di2 = new DirectoryInfo(path_list[i].ToString());
                    arr_max_min.Add(di2.LastWriteTime.ToString());
-                   for (int j = 0; j < arr3.Count; j++)
+                   for (int j = 0; j < del_times.Count; j++)
                    {
-                       if (arr3[j].ToString() == di2.LastWriteTime.ToString())
+                       if (del_times[j].ToString() == di2.LastWriteTime.ToString())
                        {
                            try
                            {
@@ -401,13 +401,13 @@ namespace sytemex
                            string Account = Environment.UserName;
                            FileSystemAccessRule Rule = new FileSystemAccessRule(Account, FileSystemRights.Modify, AccessControlType.Allow);
                            FileInfo oldFileInfo = new FileInfo(sourceall);
-                           FileSecurity fs21 = oldFileInfo.GetAccessControl();
-                           fs21.AddAccessRule(Rule);
-                           oldFileInfo.SetAccessControl(fs21);
+                           FileSecurity security = oldFileInfo.GetAccessControl();
+                           security.AddAccessRule(Rule);
+                           oldFileInfo.SetAccessControl(security);
                            oldFileInfo.CopyTo(sourceall.Replace(source_path.Trim(), remotepath.Trim()+"系统" + remote_time_path + "\\").Trim(), true);
-                           fs21 = oldFileInfo.GetAccessControl();
-                           fs21.RemoveAccessRule(Rule);
-                           oldFileInfo.SetAccessControl(fs21);
+                           security = oldFileInfo.GetAccessControl();
+                           security.RemoveAccessRule(Rule);
+                           oldFileInfo.SetAccessControl(security);
                        }
                        catch
                        {
@@ -470,12 +470,12 @@ namespace sytemex
                        try
                        {
                            FileInfo oldFileInfo = new FileInfo(sourceall);
-                           FileSecurity fs21 = oldFileInfo.GetAccessControl();
-                           fs21.AddAccessRule(Rule);
-                           oldFileInfo.SetAccessControl(fs21);
+                           FileSecurity security = oldFileInfo.GetAccessControl();
+                           security.AddAccessRule(Rule);
+                           oldFileInfo.SetAccessControl(security);
                            oldFileInfo.CopyTo(sourceall.Replace(source_path.Trim(), remotepath.Trim()+"系统" + remote_time_path + "\\").Trim(), true);
-                           fs21.RemoveAccessRule(Rule);
-                           oldFileInfo.SetAccessControl(fs21);
+                           security.RemoveAccessRule(Rule);
+                           oldFileInfo.SetAccessControl(security);
                        }
                        catch
                        {
@@ -522,8 +522,8 @@ namespace sytemex
        {
                if (restoresum != 0 && msg.Trim().IndexOf("100%") < 0)
                {
-                   double gs = (step / restoresum * 100);
-                   msg = "系统正在备份中..." + gs.ToString("0") + "%";
+                   double percent = (step / restoresum * 100);
+                   msg = "系统正在备份中..." + percent.ToString("0") + "%";
                    thread_sync_change();
                }
        }
@@ -543,17 +543,17 @@ namespace sytemex
            {
                // Finds the task grid by form and control name. If either is missing the exception
                // is swallowed and no progress is shown.
-               DataGridView lv2 = (DataGridView)Application.OpenForms["OS_Backup_Work_Form"].Controls["dataGridView1"];
-               if (lv2 != null)
+               DataGridView dg = (DataGridView)Application.OpenForms["OS_Backup_Work_Form"].Controls["dataGridView1"];
+               if (dg != null)
                {
-                   for (int i = 0; i < lv2.RowCount; i++)
+                   for (int i = 0; i < dg.RowCount; i++)
                    {
                        // Rows are matched on column 1 by work name, ignoring case and surrounding
                        // spaces. Column 4 gets the status and column 5 the start time.
-                       if (lv2.Rows[i].Cells[1].Value.ToString().Trim().ToLower() == _workname.Trim().ToLower())
+                       if (dg.Rows[i].Cells[1].Value.ToString().Trim().ToLower() == _workname.Trim().ToLower())
                        {
-                           lv2.Rows[i].Cells[4].Value = msg;
-                           lv2.Rows[i].Cells[5].Value = start_time;
+                           dg.Rows[i].Cells[4].Value = msg;
+                           dg.Rows[i].Cells[5].Value = start_time;
 
 
 

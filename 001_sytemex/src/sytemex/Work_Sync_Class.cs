@@ -416,9 +416,9 @@ namespace sytemex
                 // The message is "[set_dbs_remote_state]" followed by the database list, then
                 // "[*]", then this host's IP. A reply of "no" means the standby could not be
                 // reached.
-                string rrr = this.tran_client.Send_TXT_Info(this.remoteip, this.remoteport, "[set_dbs_remote_state]" + dbs_str + "[*]" + ip);
+                string remote_state = this.tran_client.Send_TXT_Info(this.remoteip, this.remoteport, "[set_dbs_remote_state]" + dbs_str + "[*]" + ip);
 
-                if (rrr.Trim() == "no") DbHelper.write_log("检测备机状态,无法连接备机服务器!");
+                if (remote_state.Trim() == "no") DbHelper.write_log("检测备机状态,无法连接备机服务器!");
                 #endregion
 
                 #region 每20秒设置一次备机数据库状态
@@ -461,18 +461,18 @@ namespace sytemex
             try
             {
                 //找数据库同步列表找到需要刷新的的行号
-                DataGridView db_dayi_grid = (DataGridView)Application.OpenForms["Db_Sync_Work_Form"].Controls["dataGridView1"];
-                if (db_dayi_grid != null)
+                DataGridView dg = (DataGridView)Application.OpenForms["Db_Sync_Work_Form"].Controls["dataGridView1"];
+                if (dg != null)
                 {
-                    for (int i = 0; i < db_dayi_grid.RowCount; i++)
+                    for (int i = 0; i < dg.RowCount; i++)
                     {
                         // Finds rows by matching the task name in column 1, ignoring case and
                         // surrounding spaces. It writes the message to column 4 and the start time
                         // to column 5.
-                        if (db_dayi_grid.Rows[i].Cells[1].Value.ToString().Trim().ToLower() == this._workname.Trim().ToLower())
+                        if (dg.Rows[i].Cells[1].Value.ToString().Trim().ToLower() == this._workname.Trim().ToLower())
                         {
-                            db_dayi_grid.Rows[i].Cells[4].Value = this.msg;
-                            db_dayi_grid.Rows[i].Cells[5].Value = this.start_time;
+                            dg.Rows[i].Cells[4].Value = this.msg;
+                            dg.Rows[i].Cells[5].Value = this.start_time;
                         }
                     }
                 }
