@@ -36,19 +36,19 @@ public class File_Backup_Data_Class
     public int ExecuteCommand(string sql)
     {
 
-        OleDbConnection cccc = new OleDbConnection(connnn);
-        cccc.Close();
-        cccc.Open();
+        OleDbConnection CN = new OleDbConnection(connnn);
+        CN.Close();
+        CN.Open();
         try
         {
-            cmd = new OleDbCommand(sql, cccc);
+            cmd = new OleDbCommand(sql, CN);
             // Zero means no timeout, so a long backup statement can block this call indefinitely.
             cmd.CommandTimeout = 0;
             return cmd.ExecuteNonQuery();
         }
         finally
         {
-            cccc.Close();
+            CN.Close();
         }
     }
 

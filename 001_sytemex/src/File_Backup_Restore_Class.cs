@@ -27,7 +27,6 @@ public class File_Backup_Restore_Class
     //source Path is previous full path name with filename,fileInfo is backup file name's path		
     public void restorefile(string sourcefileinfo, string fileinfo,string remoteip,string port)
     {
-        string fileName = sourcefileinfo;
         TcpClient clientSocket = new TcpClient();
         FileStream fs = null;
         BinaryWriter w = null;
@@ -35,13 +34,13 @@ public class File_Backup_Restore_Class
         try //connect with other host
         {
 
-            clientSocket.Client.Connect(remoteip, Convert.ToInt32(Convert.ToInt32(port)));
+            clientSocket.Client.Connect(remoteip, Convert.ToInt32(port));
             NetworkStream serverStream = clientSocket.GetStream();
             if (clientSocket.Client.Connected)
             {
                 byte[] SendingMsg = new byte[buff_size];
                 // UTF-32 uses four bytes per character, so "abc" is sent as 12 bytes.
-                SendingMsg = System.Text.Encoding.UTF32.GetBytes(fileName.Trim());
+                SendingMsg = System.Text.Encoding.UTF32.GetBytes(sourcefileinfo.Trim());
                 clientSocket.Client.Send(SendingMsg);
             }
 
@@ -104,9 +103,9 @@ public class File_Backup_Restore_Class
             fs.Close();
             clientSocket.Close();
         }
-        catch (Exception eeee)
+        catch (Exception ex)
         {
-            DbHelper.write_log(eeee.Message.ToString());
+            DbHelper.write_log(ex.Message.ToString());
         }
         finally
         {

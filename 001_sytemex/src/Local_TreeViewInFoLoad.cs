@@ -41,16 +41,16 @@ using System.Windows.Forms;
                     tv.Nodes.Add(ipstr);
                     tv.Nodes[0].ImageIndex = 2;
                     tv.Nodes[0].SelectedImageIndex = 2;
-                    string[] texts = Directory.GetLogicalDrives();
+                    string[] drives = Directory.GetLogicalDrives();
                     int index = 0;
-                    foreach(string s in texts)
+                    foreach(string s in drives)
                     {
                         // Any drive path containing "A" is skipped, which covers the floppy drive
                         // A: only because drive letters are single characters.
                         if (s.ToUpper().IndexOf("A")<0)
                         {
-                            string str1=s.Trim().Substring(0,1);
-                            DriveInfo driveinfo = new DriveInfo(str1);
+                            string drive_letter=s.Trim().Substring(0,1);
+                            DriveInfo driveinfo = new DriveInfo(drive_letter);
                             // CD-ROM and network drives, and drives without media (not ready),
                             // are left out of both the grid and the tree.
                             if (driveinfo.IsReady && driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("cdrom")<0 && driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("network")<0)
@@ -59,7 +59,7 @@ using System.Windows.Forms;
                                 // index tracks the grid row, so it only advances for drives that
                                 // were actually added; it assumes the grid starts empty.
                                 dg2.Rows.Add();
-                                dg2.Rows[index].Cells[0].Value = str1 + "盘";
+                                dg2.Rows[index].Cells[0].Value = drive_letter + "盘";
                                 if (driveinfo.DriveType.ToString().ToLower().Trim().IndexOf("removable") >= 0)
                                 {
                                     dg2.Rows[index].Cells[1].Value = "可移动磁盘";
@@ -120,11 +120,11 @@ using System.Windows.Forms;
             try
             {
                 tv1.SelectedNode = node;
-                string[] strings = Directory.GetDirectories(path);
+                string[] dirs = Directory.GetDirectories(path);
                 // Clearing here removes the "o" placeholder as well as any earlier listing, so
                 // re-expanding never duplicates entries.
                 tv1.SelectedNode.Nodes.Clear();
-                foreach (string s in strings)
+                foreach (string s in dirs)
                 {
                     if (s.ToLower().IndexOf("system volume information") < 0)
                     {
@@ -179,25 +179,25 @@ using System.Windows.Forms;
         {
             try
             {
-                TreeNode step = node.Parent;
+                TreeNode parent = node.Parent;
                 // Stops at the root server-IP node, which is not part of the path.
-                if ((step != null) && (tv1.TopNode != null) && (step.Text != tv1.Nodes[0].Text))
+                if ((parent != null) && (tv1.TopNode != null) && (parent.Text != tv1.Nodes[0].Text))
                 {
-                    if (step.Text.IndexOf("本地磁盘") >= 0 || step.Text.IndexOf("可移动磁盘") >= 0)
+                    if (parent.Text.IndexOf("本地磁盘") >= 0 || parent.Text.IndexOf("可移动磁盘") >= 0)
                     {
                         // Stripping the label and parentheses turns "本地磁盘 (C:)" into "C:" plus the
                         // leading space, which the Trim below removes.
-                        parent_str = step.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/')+ (step.Text.EndsWith("/)") ? "/" : "\\") + parent_str;
+                        parent_str = parent.Text.Replace("本地磁盘", "").Replace("可移动磁盘", "").Replace("(", "").Replace(")", "").Trim().TrimEnd('/')+ (parent.Text.EndsWith("/)") ? "/" : "\\") + parent_str;
                     }
                     else
                     {
-                        parent_str = step.Text + "\\" + parent_str;
+                        parent_str = parent.Text + "\\" + parent_str;
                     }
                     parent_str = parent_str.Trim();
                     // Recursion ends at the drive node because it is the top of the path.
-                    if (step.Text.IndexOf("本地磁盘") < 0 && step.Text.IndexOf("可移动磁盘") < 0)
+                    if (parent.Text.IndexOf("本地磁盘") < 0 && parent.Text.IndexOf("可移动磁盘") < 0)
                     {
-                        get_parent(step, tv1);
+                        get_parent(parent, tv1);
                     }
                 }
             }
