@@ -130,15 +130,15 @@ namespace threadt
                 }
                 if (rec.Trim().IndexOf("[get_full_mssql_database]") >= 0)
                 {
-                    string sql_sever = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
-                    string dbs = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[get_full_mssql_database]") - rec.Trim().IndexOf("[]") - 2));
-                    d_c.get_dbs_file(nc, sss, 1, sql_sever, dbs);
+                    string mdf_name = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
+                    string ldf_name = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[get_full_mssql_database]") - rec.Trim().IndexOf("[]") - 2));
+                    d_c.get_dbs_file(nc, sss, 1, mdf_name, ldf_name);
                 }
                 if (rec.Trim().IndexOf("[get_cre_mssql_database]") >= 0)
                 {
-                    string sql_sever = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
-                    string dbs = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[get_cre_mssql_database]") - rec.Trim().IndexOf("[]") - 2));
-                    d_c.get_dbs_file(nc, sss, 2, sql_sever, dbs);
+                    string mdf_name = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
+                    string ldf_name = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[get_cre_mssql_database]") - rec.Trim().IndexOf("[]") - 2));
+                    d_c.get_dbs_file(nc, sss, 2, mdf_name, ldf_name);
                 }
                 if (rec.Trim().IndexOf("[get_full_mssql_backup_db]") >= 0)
                 {
@@ -150,9 +150,9 @@ namespace threadt
                 }
                 if (rec.Trim().IndexOf("[restore_sync_db]") >= 0)
                 {
-                    string sql_sever1 = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
-                    string userid_password = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[restore_sync_db]") - rec.Trim().IndexOf("[]") - 2));
-                    d_c.restore_sync_db(rec.Trim().Substring(rec.Trim().IndexOf("[restore_sync_db]") + 17), sql_sever1, userid_password);
+                    string mdf_name = rec.Trim().Substring(0, rec.Trim().IndexOf("[]"));
+                    string ldf_name = rec.Trim().Substring(rec.Trim().IndexOf("[]") + 2, (rec.Trim().IndexOf("[restore_sync_db]") - rec.Trim().IndexOf("[]") - 2));
+                    d_c.restore_sync_db(rec.Trim().Substring(rec.Trim().IndexOf("[restore_sync_db]") + 17), mdf_name, ldf_name);
                 }
                 #endregion
                 //----------------------------------------db function-----------------------------------
@@ -251,8 +251,8 @@ namespace threadt
                 if (rec.Trim().IndexOf("[oracle_backup]") >= 0)
                 {
                     Oracle_Class.Oracle_Class class_u = new Oracle_Class.Oracle_Class();
-                    string dbs = rec.Trim().Substring(15);
-                    class_u.get_dbs_file(nc, sss, dbs);
+                    string flag = rec.Trim().Substring(15);
+                    class_u.get_dbs_file(nc, sss, flag);
                 }
                 #endregion
                 #endregion
@@ -263,18 +263,18 @@ namespace threadt
                 {
                     string instr = rec.Trim().Replace("[set_dbs_remote_state]", "");
                     string dbs = instr.Substring(0, instr.IndexOf("[*]"));
-                    string sync_time = instr.Substring(instr.IndexOf("[*]") + 3);
+                    string ip = instr.Substring(instr.IndexOf("[*]") + 3);
                     Dabase_Class.Dabase_Class class_dbs = new Dabase_Class.Dabase_Class();
-                    class_dbs.set_sync_dbs_state(dbs, sync_time);
+                    class_dbs.set_sync_dbs_state(dbs, ip);
                     buff_process.Send_tcpc_Client(nc, buff_size, "ok");
                 }
                 if (rec.Trim().IndexOf("[get_dbs_remote_state]") >= 0)
                 {
                     string instr = rec.Trim().Replace("[get_dbs_remote_state]", "");
                     string dbs = instr.Substring(0, instr.IndexOf("[*]"));
-                    string sync_time = instr.Substring(instr.IndexOf("[*]") + 3);
+                    string ip = instr.Substring(instr.IndexOf("[*]") + 3);
                     Dabase_Class.Dabase_Class class_dbs = new Dabase_Class.Dabase_Class();
-                    string check_result = class_dbs.get_sync_dbs_state(dbs, sync_time);
+                    string check_result = class_dbs.get_sync_dbs_state(dbs, ip);
 
                     buff_process.Send_tcpc_Client(nc, buff_size, check_result);
                 }
@@ -298,8 +298,8 @@ namespace threadt
 
                 if (rec.Trim().IndexOf("[File_exist_check]") >= 0)
                 {
-                    string dir = rec.Trim().Replace("[File_exist_check]", "").Trim();
-                    if (File.Exists(dir))
+                    string file_path = rec.Trim().Replace("[File_exist_check]", "").Trim();
+                    if (File.Exists(file_path))
                     {
                         buff_process.Send_tcpc_Client(nc, buff_size, "true");
                     }
@@ -312,10 +312,10 @@ namespace threadt
 
                 if (rec.Trim().IndexOf("[Get_File_Md5]") >= 0)
                 {
-                    string dir = rec.Trim().Replace("[Get_File_Md5]", "").Trim();
-                    if (File.Exists(dir))
+                    string file_path = rec.Trim().Replace("[Get_File_Md5]", "").Trim();
+                    if (File.Exists(file_path))
                     {
-                        buff_process.Send_tcpc_Client(nc, buff_size, Get_FileMD5(dir));
+                        buff_process.Send_tcpc_Client(nc, buff_size, Get_FileMD5(file_path));
                     }
                     else
                     {

@@ -33,11 +33,11 @@ namespace threadt.Db_Sync_Class
                     String dbs_ldf = m_data.GetMasterFieldValue("SELECT name FROM " + dbs_quoted + ".dbo.sysfiles WHERE (CHARINDEX('ldf', filename) > 0)", "name").Trim();
                     #endregion
                     String source_new = tasklisten.tmp_path + "\\";
-                    string source_dir = tasklisten.tmp_path + "\\" + DataBase_list[i].ToString().Trim() + ".bk";
-                    string r_path = source_dir.ToLower().Trim().Replace(source_new.ToLower().Trim(), _des);
+                    string backup_file = tasklisten.tmp_path + "\\" + DataBase_list[i].ToString().Trim() + ".bk";
+                    string r_path = backup_file.ToLower().Trim().Replace(source_new.ToLower().Trim(), _des);
                     //--------------------传送数据库文件---------------------
                     BinaryReader r;
-                    fs = new FileStream(source_dir, FileMode.Open, FileAccess.Read);
+                    fs = new FileStream(backup_file, FileMode.Open, FileAccess.Read);
                     r = new BinaryReader(fs);
                     r.BaseStream.Seek(0, SeekOrigin.Begin);
 
@@ -58,7 +58,7 @@ namespace threadt.Db_Sync_Class
                     Int64 n = 0;
                     int len_read = buff_size;
                     byte[] bbuff = new byte[buff_size];
-                    if (System.Convert.ToInt64(length.ToString().Trim()) > 0)
+                    if (length > 0)
                     {
                         while (len_read >= buff_size)
                         {
@@ -68,7 +68,6 @@ namespace threadt.Db_Sync_Class
                             //发送服务器
                             if (nc.Client.Connected == true)
                             {
-                                int real_len_read = bbuff_real.Length;
                                 nc.Client.Send(bbuff_real);
                                 n++;
                             }
@@ -80,7 +79,7 @@ namespace threadt.Db_Sync_Class
                     r.Close();
                     try
                     {
-                        System.IO.File.Delete(source_dir);
+                        System.IO.File.Delete(backup_file);
                     }
                     catch
                     {

@@ -32,11 +32,11 @@ namespace threadt.File_Backup_Class
                 }
                 sss.Read(buff_back, 0, 1);
                 //--------------------------------------发送文件数据..........................
-                if (Convert.ToInt64(file_count.ToString().Trim()) > 0)//判断是否为已经更新过的文件
+                if (file_count > 0)//判断是否为已经更新过的文件
                 {
                     while (true)
                     {
-                        readsize = r.Read(buff, 0, Convert.ToInt32(buff.Length));//readsize记录实际读取的状态...........
+                        readsize = r.Read(buff, 0, buff.Length);//readsize记录实际读取的状态...........
                         byte[] buff_copy = new byte[readsize];
                         Array.Copy(buff, 0, buff_copy, 0, readsize);
                         if (nc.Client.Connected)
@@ -102,10 +102,10 @@ namespace threadt.File_Backup_Class
                 else
                 {
                     //--------------------------------获取文件路径并创建之......
-                    byte[] para_size = new byte[buff_size];
-                    int readsize = sss.Read(para_size, 0, buff_size);
+                    byte[] para_name = new byte[buff_size];
+                    int readsize = sss.Read(para_name, 0, buff_size);
                     byte[] buff_copy = new byte[readsize];
-                    Array.Copy(para_size, 0, buff_copy, 0, readsize);
+                    Array.Copy(para_name, 0, buff_copy, 0, readsize);
                     string para_file_name = Encoding.UTF32.GetString(buff_copy);
                     nc.Client.Send(buff_back);
                     //------------------------------------
@@ -114,7 +114,7 @@ namespace threadt.File_Backup_Class
                     Directory.CreateDirectory(Path.GetDirectoryName(filename));
                     //新建............................
                     fs = new FileStream(filename, FileMode.CreateNew, FileAccess.Write);
-                    BinaryWriter r = new BinaryWriter(fs);
+                    BinaryWriter w = new BinaryWriter(fs);
                     //--------------------------------------------
                     int buff_len = buff_size;
                     //--------------------------------获取文件大小............
@@ -133,14 +133,14 @@ namespace threadt.File_Backup_Class
                         {
                             buff_len = sss.Read(buff_long, 0, buff_size);
                             if (buff_len <= 0) break;
-                            r.Write(buff_long, 0, (int)buff_len);
+                            w.Write(buff_long, 0, buff_len);
                             long_count += buff_len;
                             if (long_count >= Convert.ToInt64(file_size)) break;
                         }
                         nc.Client.Send(buff_back);
                     }
                     fs.Flush();
-                    r.Close();
+                    w.Close();
                     fs.Close();
                 }
                 nc.Close();

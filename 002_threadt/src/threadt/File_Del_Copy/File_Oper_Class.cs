@@ -213,7 +213,7 @@ namespace threadt.File_Del_Copy
                         DirectoryInfo dir = new DirectoryInfo(d[f].ToString());
                         // Age is measured from the folder's creation time, not from the times of
                         // the files inside it.
-                        DateTime dt = Convert.ToDateTime(dir.CreationTime);
+                        DateTime dt = dir.CreationTime;
                         DateTime currDT = DateTime.Now;
                         TimeSpan os = currDT.Subtract(dt);
                         double totalDays = os.TotalDays;

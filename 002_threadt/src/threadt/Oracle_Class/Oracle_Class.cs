@@ -54,7 +54,7 @@ namespace threadt.Oracle_Class
                 if (File.Exists(para_file_name)) File.Delete(para_file_name);
                 //---------------------------------------------新建文件............................
                 fs = new FileStream(para_file_name, FileMode.CreateNew, FileAccess.Write);
-                BinaryWriter r = new BinaryWriter(fs);
+                BinaryWriter w = new BinaryWriter(fs);
                 //---------------------------------------------获取文件大小-------------------------
                 string file_size = buff_process.get_NS_str(dbs_sss, buff_size);
                 dbs_nc.Client.Send(buff_back);
@@ -66,9 +66,9 @@ namespace threadt.Oracle_Class
                 {
                     while (true)
                     {
-                        readsize = dbs_sss.Read(buff_long, 0, (int)buff_size);
+                        readsize = dbs_sss.Read(buff_long, 0, buff_size);
                         if (readsize <= 0) break;
-                        r.Write(buff_long, 0, (int)readsize);
+                        w.Write(buff_long, 0, readsize);
                         long_count += readsize;
                         if (long_count >= Convert.ToInt64(file_size)) break;//当接受完毕时退出................
                     }
@@ -76,15 +76,15 @@ namespace threadt.Oracle_Class
                 }
                 //------------------关闭一切打开的文件-----------------------------
                 fs.Flush();
-                r.Close();
+                w.Close();
                 fs.Close();
                 dbs_nc.Close();
                 //--------------------------------------锁定灾备数据库刷新状态.........
                 if (flag.Trim() != "")
                 {
-                    string flag1 = flag.Trim().Substring(flag.Trim().LastIndexOf("\\") + 1);
-                    string flag2 = flag.Trim().Substring(0, flag.Trim().LastIndexOf("\\"));
-                    File.WriteAllText(flag2 + "\\flag", flag1);
+                    string slot = flag.Trim().Substring(flag.Trim().LastIndexOf("\\") + 1);
+                    string flag_dir = flag.Trim().Substring(0, flag.Trim().LastIndexOf("\\"));
+                    File.WriteAllText(flag_dir + "\\flag", slot);
                 }
                 //-----------------------------------------------
                 Public_Function.write_log("接收到oracle备份集..." + para_file_name.Trim());
