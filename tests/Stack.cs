@@ -24,7 +24,7 @@ namespace tests
                 threadt.tasklisten.set_culture();
                 string data = Path.Combine(Path.GetTempPath(), "mssql_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(data);
-                Run(Exe(), "--data " + data + " --db sytemex --script " + Path.Combine(Repo, "001_sytemex", "sytemex.sql")).WaitForExit();
+                Run(Exe(), "--data " + data + " --db sytemex --script " + Path.Combine(Repo, "sytemex", "sytemex.sql")).WaitForExit();
                 int port = NewSqlServer(data);
                 server = true;
                 local.conn_str = "Data Source=127.0.0.1," + port + ";Initial Catalog=sytemex;User ID=sa;Password=sa;Pooling=false";
@@ -80,7 +80,7 @@ namespace tests
             {
                 string dir = Path.Combine(Path.GetTempPath(), "standby2_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(dir);
-                foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_threadt", "bin", "Debug")))
+                foreach (string f in Directory.GetFiles(Path.Combine(Repo, "threadt", "bin", "Debug")))
                     File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
                 int sql = NewSqlServer(Path.Combine(dir, "sql"));
                 string standby_sql = "Data Source=127.0.0.1," + sql + ";Initial Catalog=master;User ID=sa;Password=sa;Pooling=false";
