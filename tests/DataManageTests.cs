@@ -37,17 +37,19 @@ namespace tests
         }
 
         [Fact]
-        public void Export_starts_at_the_first_full_backup_of_the_last_round_before_the_chosen_start()
+        public void Export_starts_at_the_lowest_of_the_databases_last_full_backups_before_the_chosen_start()
         {
             string remote = Dir("dmr"), export = Dir("dme");
             string name = NewTask("全备", "d[***]e[***]", remote);
             local l = new local();
             DateTime now = DateTime.Now;
-            // The round ten days back backs up both databases, d first, under one time.
-            string[] file = { "d0.qm", "d1.qm", "e1.qm", "d2.qm", "d3.qm" };
-            DateTime[] when = { now.AddDays(-20), now.AddDays(-10), now.AddDays(-10), now, now.AddDays(10) };
+            // The round ten days back backs up both databases, e a few seconds after d, as the worker writes them.
+            string[] db = { "d", "d", "e", "d", "d" };
+            DateTime[] when = { now.AddDays(-20), now.AddDays(-10), now.AddDays(-10).AddSeconds(3), now, now.AddDays(10) };
+            string[] file = new string[when.Length];
             for (int i = 0; i < when.Length; i++)
             {
+                file[i] = db[i] + when[i].ToString("yyyyMMddHHmmss") + ".qm";
                 File.WriteAllText(Path.Combine(remote, file[i]), "full " + i);
                 l.ENQ("insert into [backtable_" + name + "](backname,flag,m_date) values(@p0,1,@p1)", file[i], when[i]);
             }
@@ -62,9 +64,9 @@ namespace tests
                 using (Screens.Answerer a = new Screens.Answerer()) Screens.Click(form, "but_export_Click");
             }
             finally { form.Close(); }
-            // From the round that holds the start, every database's full, up to the first one after the end.
+            // From the lowest of d's and e's last fulls at or before the start, up to the first row at or after the end.
             Assert.Equal(new object[] { "", "1", "1", "1", "" }, l.GetFieldValueList("select f_enable from [backtable_" + name + "] order by id", "f_enable").ToArray());
-            Assert.Equal(new[] { "d1.qm", "d2.qm", "e1.qm" }, Directory.GetFiles(export, "*.qm").Select(Path.GetFileName).OrderBy(f => f).ToArray());
+            Assert.Equal(new[] { file[1], file[3], file[2] }, Directory.GetFiles(export, "*.qm").Select(Path.GetFileName).OrderBy(f => f).ToArray());
         }
 
         /// <summary>A database, named db or a new name, with a table t holding the value; its name.</summary>

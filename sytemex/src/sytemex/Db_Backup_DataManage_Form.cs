@@ -1377,11 +1377,16 @@ namespace sytemex
 					string my_end_time=export_date1.Value.ToShortDateString()+" "+combox_Hours_export1.Text.Trim()+":"+combox_Minutes_export1.Text.Trim()+":"+combox_Seconds_export1.Text.Trim();
 					local l=new local();
 					string work_tmpfile=l.GetFieldValue("select remote_tmp from sql_backup_sync_t where workname='"+sql_text(my_workname.Trim())+"'","remote_tmp");
-				  // Export looks for the first full backup of the last round at or before the start
-				  // time (one round stamps the full backups of all its databases with one m_date)
-				  // and a row at or after the end time. The messages therefore ask to move the start
-				  // later and the end earlier, the opposite of clearing.
-				  string id_start=l.GetFieldValue("SELECT TOP 1 id FROM "+backtable(my_workname)+" WHERE (m_date <=@p0) AND (flag = 1) order by m_date desc, id","id",my_start_time);
+				  // Export starts at the lowest of the task's databases' last full backups at or
+				  // before the start time (<db><stamp>.qm), so every database's full goes with its
+				  // logs, and stops before a row at or after the end time. The messages therefore
+				  // ask to move the start later and the end earlier, the opposite of clearing.
+				  string id_start="";
+				  foreach(object backup_db in db.get_dbs(DbHelper.work_field(my_workname,"backup_dbs")))
+				  {
+					  string last_full=l.GetFieldValue("SELECT max(id) AS id FROM "+backtable(my_workname)+" WHERE (m_date <=@p0) AND (flag = 1) AND backname like @p1+convert(varchar(4), m_date, 120)+'%'","id",my_start_time,backup_db.ToString().Trim());
+					  if(last_full!="" && (id_start=="" || int.Parse(last_full)<int.Parse(id_start))) id_start=last_full;
+				  }
 				  if(id_start.Trim()=="")
 				  {
 					  MessageBox.Show("对不起!在起始时间处还没有备份,请将起始时间向大调整!","系统提示");
